@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace RalbeVex.Private {
+	public class AY_WebGL
+	{
+	}
+}

@@ -1,0 +1,82 @@
+using UnityEngine.UI;
+using System;
+using System.Text;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using RalbeVex.Public;
+using SimpleJSON;
+using UnityEngine;
+
+// 通知管理类
+public static class NotificationMgr
+{
+
+    private static int notifyHour = 18;
+    private static int notifyMinute;
+
+    private const int dailyPuzzleNotificationId = 99;
+
+    // 初始化，应用运行时本地通知
+    public static void Init()
+    {
+        ModifyDailyNotificationOnRun(GetNotifacationMessages());
+    }
+
+    // 得到本地通知语句
+    public static JSONArray GetNotifacationMessages()
+    {
+        JSONArray notifacationMessages = AY_Data.GetJsonNode(AY_Localization.Language, "NotifacationMessages").AsArray;
+        return notifacationMessages;
+    }
+        
+    // 应用运行时修改每日一题通知
+    private static void ModifyDailyNotificationOnRun(JSONArray notifacationMessages)
+    {
+        string[] splits = AY_Data.GetString("appparams", "dp_nt_t", ParamsUtils.GetDefault<string>("dp_nt_t")).Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+        int.TryParse(splits[0], out notifyHour);
+        int.TryParse(splits[1], out notifyMinute);
+
+        string title = AY_Localization.GetText("NotifacationAndroidTitle");
+        string ticker = AY_Localization.GetText("NotifacationAndroidTicker");
+        string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
+        bool endSticky = true;
+        string soundFile = string.Empty;
+
+        LevelMgr lvlMgr = GameApp.levelMgr;
+
+        if (lvlMgr.IsReasonableDailyLevel)
+        {
+            if (lvlMgr.IsEffectiveDailyLevel)
+            {
+                // 明天发送每日一题通知
+                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, 0, notifyHour, notifyMinute, endSticky, soundFile);
+            }
+            else
+            {
+                // 过几天发送每日一题通知
+                int offset = lvlMgr.NextEffectiveDailyLevel - lvlMgr.CurrentDailyLevel;
+                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, offset, notifyHour, notifyMinute, endSticky, soundFile);
+            }
+        }
+    }
+
+    // 当今日每日一题完成，修改通知，明天提醒
+    public static void ModifyDailyNotificationOnDailyFinished()
+    {
+        string[] splits = AY_Data.GetString("appparams", "dp_nt_t", ParamsUtils.GetDefault<string>("dp_nt_t")).Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+        int.TryParse(splits[0], out notifyHour);
+        int.TryParse(splits[1], out notifyMinute);
+
+        string title = AY_Localization.GetText("NotifacationAndroidTitle");
+        string ticker = AY_Localization.GetText("NotifacationAndroidTicker");
+        JSONArray notifacationMessages = GetNotifacationMessages();
+
+        string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
+        bool endSticky = true;
+        int moveToLast = 1;
+        string soundFile = string.Empty;
+
+        AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, moveToLast, notifyHour, notifyMinute, endSticky, soundFile);
+    }
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SelfRotation1 : MonoBehaviour
+{
+    public int Speed;
+    // Update is called once per frame
+    void Update()
+    {
+        gameObject.transform.Rotate(Vector3.forward, Speed * Time.deltaTime);
+    }
+}

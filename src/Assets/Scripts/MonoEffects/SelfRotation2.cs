@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class SelfRotation2 : MonoBehaviour {
+    private float mTime;
+    public float angle;
+    public float Interval;
+    // Update is called once per frame
+    void Update()
+    {
+        if ((Time.time - mTime) > Interval)
+        {
+            mTime = Time.time;
+            gameObject.transform.Rotate(Vector3.forward, angle);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SYVORIX.UIFrame
+{
+    public class OnEffectEvent : UnityEngine.Events.UnityEvent<object>
+    {
+    }
+}

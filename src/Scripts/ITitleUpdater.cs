@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ITitleUpdater : MonoBehaviour
+{
+  public virtual void UpdateDisplay()
+  {
+
+  }
+}
