@@ -1,3 +1,4 @@
+using RalbeVex.Public;
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;

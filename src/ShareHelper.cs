@@ -1,3 +1,4 @@
+using RalbeVex.Public;
 using UnityEngine;
 
 public class ShareHelper

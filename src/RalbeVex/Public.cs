@@ -255,7 +255,7 @@ namespace RalbeVex.Public {
 								string action = actionJson["action"].Value;
 								if (action == "get_item") {
 										if(actionJson["item_name"] != null && actionJson["value"] != null) {
-												AY_ItemMgr.ReceiveItem(actionJson["item_name"].Value, actionJson["value"].AsInt, null, (int)AY_ItemMgr.ItemGetFrom.SYSTEM);
+												AY_ItemMgr.ReceiveItem(actionJson["item_name"].Value, actionJson["value"].AsInt, null, AY_ItemMgr.GET_ITEM_SOURCE_REDEEM);
 										}
 										ret = true;
 								} else if (action == "remove_ad") {

@@ -1,6 +1,6 @@
 using System.Collections;
 using RalbeVex.Public;
-using SYVORIX.AY_GridView;
+using static SYVORIX.AY_GridView;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using SimpleJSON;
 using AY_Common;
 using SYVORIX.UIFrame;
 using RalbeVex.Public;
-using SYVORIX.Toolkit;
 using Facebook.Unity;
 
 public class PlayGroundScreen : AY_ScreenView

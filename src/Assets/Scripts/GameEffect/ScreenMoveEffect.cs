@@ -1,3 +1,4 @@
+using RalbeVex.Public;
 using SYVORIX;
 using SYVORIX.UIFrame;
 using UnityEngine;

@@ -267,13 +267,13 @@ public class SubLevelScreen : AY_ScreenView
 	{
 		if(onInitInvoked)                                                          
         {                                                                      
-            onInitUpdated(this);     
+            onInitUpdated.Invoke(this);     
 			onInitInvoked = false;
         }
 
 		if(onLoadInvoked && thumbnailsCached)                                                              
         {                                                                      
-            onLoadUpdated(this);                                               
+            onLoadUpdated.Invoke(this);                                               
 			onLoadInvoked = false;
         }
 	}

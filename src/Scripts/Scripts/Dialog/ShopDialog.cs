@@ -60,7 +60,7 @@ public class ShopDialog : AY_DialogView
     private void BtnBuy5()
     {
         AY_GTA.TrackeventShopClick("btn_Buy5");
-        if (AY_Utils.GetTargetType() == (int)RalbeVex.RalbeVex.TargetMarketTypes.TargetAmazon)
+        if (AY_Utils.GetTargetType() == 3)
         {
             BuyHint(10);
         }
@@ -73,7 +73,7 @@ public class ShopDialog : AY_DialogView
     private void BtnBuy4()
     {
         AY_GTA.TrackeventShopClick("btn_Buy4");
-        if (AY_Utils.GetTargetType() == (int)RalbeVex.RalbeVex.TargetMarketTypes.TargetAmazon)
+        if (AY_Utils.GetTargetType() == 3)
         {
             BuyHint(9);
         }
@@ -86,7 +86,7 @@ public class ShopDialog : AY_DialogView
     private void BtnBuy3()
     {
         AY_GTA.TrackeventShopClick("btn_Buy3");
-        if (AY_Utils.GetTargetType() == (int)RalbeVex.RalbeVex.TargetMarketTypes.TargetAmazon)
+        if (AY_Utils.GetTargetType() == 3)
         {
             BuyHint(8);
         }
@@ -99,7 +99,7 @@ public class ShopDialog : AY_DialogView
     private void BtnBuy2()
     {
         AY_GTA.TrackeventShopClick("btn_Buy2");
-        if (AY_Utils.GetTargetType() == (int)RalbeVex.RalbeVex.TargetMarketTypes.TargetAmazon)
+        if (AY_Utils.GetTargetType() == 3)
         {
             BuyHint(7);
         }
@@ -112,7 +112,7 @@ public class ShopDialog : AY_DialogView
     private void BtnBuy1()
     {
         AY_GTA.TrackeventShopClick("btn_Buy1");
-        if (AY_Utils.GetTargetType() == (int)RalbeVex.RalbeVex.TargetMarketTypes.TargetAmazon)
+        if (AY_Utils.GetTargetType() == 3)
         {
             BuyHint(6);
         }
@@ -143,7 +143,7 @@ public class ShopDialog : AY_DialogView
 
     private void UpdatePriceTag()
     {
-        if (AY_Utils.GetTargetType() == (int)RalbeVex.RalbeVex.TargetMarketTypes.TargetAmazon)
+        if (AY_Utils.GetTargetType() == 3)
         {
             for (int i = 0; i < PriceTagAmazon.Length; i++)
             {

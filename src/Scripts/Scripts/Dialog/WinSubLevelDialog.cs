@@ -1,3 +1,4 @@
+using RalbeVex.Public;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

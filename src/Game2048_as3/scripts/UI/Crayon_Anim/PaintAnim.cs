@@ -1,3 +1,4 @@
+using RalbeVex.Public;
 using SYVORIX.UIFrame;
 using System.Collections.Generic;
 using UnityEngine;

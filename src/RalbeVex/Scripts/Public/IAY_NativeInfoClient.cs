@@ -1,0 +1,7 @@
+namespace RalbeVex.Public
+{
+    public interface IAY_NativeInfoClient
+    {
+        float GetScreenScale();
+    }
+}

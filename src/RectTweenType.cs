@@ -1,0 +1,8 @@
+public enum RectTweenType {
+	SizeDelta,
+	AnchorPos,
+	AnchorMin,
+	AnchorMax,
+	Pivot,
+	LocalScale
+}

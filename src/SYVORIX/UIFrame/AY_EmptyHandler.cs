@@ -1,0 +1,4 @@
+namespace AY_Common
+{
+    public delegate void AY_EmptyHandler();
+}

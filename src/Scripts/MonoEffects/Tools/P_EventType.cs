@@ -1,0 +1,8 @@
+public enum P_EventType
+{
+    OnClick,
+    OnDown,
+    OnEnter,
+    OnExit,
+    OnUp
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+// Runs the README's start (the host) on a data folder with typed commands, as a player would, and returns what it printed.
+public static class HostRun
+{
+    public static string NewDataDir()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "wordgame-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static string Run(string dataDir, string serverUrl, params string[] commands)
+    {
+        ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" \"" + dataDir + "\"");
+        psi.WorkingDirectory = AppContext.BaseDirectory;
+        psi.RedirectStandardInput = true;
+        psi.RedirectStandardOutput = true;
+        psi.RedirectStandardError = true;
+        psi.UseShellExecute = false;
+        psi.Environment["GAME_SERVER_URL"] = serverUrl ?? "http://127.0.0.1:9";
+        using (Process p = Process.Start(psi))
+        {
+            p.ErrorDataReceived += (s, e) => { };
+            p.BeginErrorReadLine();
+            foreach (string c in commands)
+            {
+                p.StandardInput.WriteLine(c);
+            }
+            p.StandardInput.WriteLine("quit");
+            p.StandardInput.Close();
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit(120000);
+            return output;
+        }
+    }
+
+    // The part of the output printed after the last command that starts with the given text.
+    public static string After(string output, string command)
+    {
+        int i = output.LastIndexOf("> " + command, StringComparison.Ordinal);
+        return i < 0 ? "" : output.Substring(i);
+    }
+}
