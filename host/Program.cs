@@ -65,7 +65,9 @@ public class Program
         canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
         new GameObject("EventSystem", typeof(EventSystem));
         new GameObject("GameApp", typeof(GameApp));
-        new GameObject("LevelThumbnailCreater", typeof(LevelThumbnailCreater));
+        // The scene's thumbnail maker, with the level grids its editor tool builds.
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Items/LevelThumbnailCreater"))
+            .GetComponent<LevelThumbnailCreater>().CreateLevelGrids();
         new GameObject("ScreenshotCapturer", typeof(ScreenshotCapturer));
         Settle();
     }
@@ -136,6 +138,7 @@ public class Program
             if (view != null && child.gameObject.activeInHierarchy)
             {
                 views.Add(view);
+                views.AddRange(child.GetComponentsInChildren<AY_DialogView>().Where(d => d != view));
             }
         }
         foreach (GameObject root in GameObject.GetRootObjects())
@@ -148,28 +151,35 @@ public class Program
         return views;
     }
 
-    // What a finger can reach: the loading HUD covers all, else the top dialog, else the screen; and the other canvases.
+    // What a finger can reach: the loading HUD covers all, else the top dialog, else the screen (with the dialogs it
+    // holds as sub-views, which don't cover its bars); and the other canvases.
     static List<Component> TopViews()
     {
         List<Component> views = Views();
         List<Component> top = views.Where(v => !(v is AY_View)).ToList();
-        Component front = views.LastOrDefault(v => v is AY_HudView) ?? views.LastOrDefault(v => v is AY_DialogView)
+        Component front = views.LastOrDefault(v => v is AY_HudView) ?? views.LastOrDefault(v => v is AY_DialogView && v.transform.parent == AY_ViewManager.main.transform)
             ?? views.LastOrDefault(v => v is AY_ScreenView);
-        if (front != null) top.Insert(0, front);
+        if (front != null)
+        {
+            top.Insert(0, front);
+            top.InsertRange(0, front.GetComponentsInChildren<AY_DialogView>().Where(d => d != front).Reverse());
+        }
         return top;
     }
 
     static List<Transform> Tappables(Component view)
     {
-        return view.GetComponentsInChildren<Transform>()
+        return view.GetComponentsInChildren<Transform>().Where(t => !(view is AY_View) || t.GetComponentInParent<AY_View>() == view)
             .Where(t => t.GetComponent<IPointerClickHandler>() != null && Interactable(t) && PointerInput.Hittable(t.gameObject)).ToList();
     }
 
+    // NAME, or NAME#K: the K-th of the buttons so named (rows of a list)
     static GameObject FindTappable(string name)
     {
+        string[] p = name.Split('#');
         foreach (Component view in TopViews())
         {
-            Transform t = Tappables(view).FirstOrDefault(x => x.name == name);
+            Transform t = Tappables(view).Where(x => x.name == p[0]).Skip(p.Length > 1 ? int.Parse(p[1]) - 1 : 0).FirstOrDefault();
             if (t != null) return t.gameObject;
         }
         throw new Exception("nothing to tap named " + name);
@@ -217,6 +227,8 @@ public class Program
                     return;
                 }
             }
+            SimpleInput input = view.GetComponentsInChildren<SimpleInput>().FirstOrDefault(i => i.name == name && i.isFocused);
+            if (input != null) { input.text = text; return; }
         }
         throw new Exception("no input named " + name);
     }
@@ -228,8 +240,8 @@ public class Program
         foreach (Component view in Views())
         {
             List<string> texts = view.GetComponentsInChildren<Text>()
-                .Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.name + "=\"" + t.text.Replace("\n", "\\n") + "\"").ToList();
-            List<string> buttons = top.Contains(view) ? Tappables(view).Select(t => t.name).Distinct().ToList() : new List<string>();
+                .Where(t => !string.IsNullOrEmpty(t.text) && (!(view is AY_View) || t.GetComponentInParent<AY_View>() == view)).Select(t => t.name + "=\"" + t.text.Replace("\n", "\\n") + "\"").ToList();
+            List<string> buttons = top.Contains(view) ? Tappables(view).GroupBy(t => t.name).Select(g => g.Count() > 1 ? g.Key + "#1-" + g.Count() : g.Key).ToList() : new List<string>();
             if (!(view is AY_View) && texts.Count + buttons.Count == 0) continue;
             sb.AppendLine("[" + view.GetType().Name + " " + view.name + "]");
             if (texts.Count > 0) sb.AppendLine("  texts: " + string.Join("  ", texts));

@@ -52,7 +52,7 @@ public class PuzzleScreenshotCreater : MonoBehaviour {
 		int maxLen = levelinfo.mapSize;
 		for (int i = 0; i < maxLen; i++) {
 			for (int j = 0; j < maxLen; j++) {
-				CPs[j, i].Set(maxLen, levelinfo.queue[i * maxLen + j].ToString(), bottom, fontSize);
+				CPs[j, i].Set(maxLen, (i == 0 ? levelinfo.queue[j] : LevelInfo.NULL_CHAR).ToString(), bottom, fontSize);
 			}
 		}
 	}

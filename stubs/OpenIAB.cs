@@ -104,11 +104,18 @@ namespace OnePF
         // sku -> store sku, as mapped by the app
         static readonly Dictionary<string, string> mappedSkus = new Dictionary<string, string>();
         static Purchase nextPurchase;
+        static int nextErrorCode;
 
         // Tests only: the next purchase call succeeds with this purchase (receipt checks still apply).
         public static void SucceedNextPurchase(Purchase purchase)
         {
             nextPurchase = purchase;
+        }
+
+        // Tests only: the next purchase that does not succeed fails with this store error code instead of unpaid.
+        public static void FailNextPurchase(int errorCode)
+        {
+            nextErrorCode = errorCode;
         }
 
         public static void enableDebugLogging(bool enabled)
@@ -164,6 +171,12 @@ namespace OnePF
             {
                 Owned.Add(purchase);
                 OpenIABEventManager.Post(() => OpenIABEventManager.purchaseSucceededEvent?.Invoke(purchase));
+            }
+            else if (nextErrorCode != 0)
+            {
+                int code = nextErrorCode;
+                nextErrorCode = 0;
+                OpenIABEventManager.Post(() => OpenIABEventManager.purchaseFailedEvent?.Invoke(code, "Store error " + code + ": " + sku));
             }
             else
             {

@@ -1,10 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 
 // Runs the README's start (the host) on a data folder with typed commands, as a player would, and returns what it printed.
 public static class HostRun
 {
+    // What the last run wrote to stderr (the engine's logs and exceptions).
+    public static string LastErrors { get; private set; }
+
     public static string NewDataDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "wordgame-test-" + Guid.NewGuid().ToString("N"));
@@ -23,7 +27,8 @@ public static class HostRun
         psi.Environment["GAME_SERVER_URL"] = serverUrl ?? "http://127.0.0.1:9";
         using (Process p = Process.Start(psi))
         {
-            p.ErrorDataReceived += (s, e) => { };
+            StringBuilder errors = new StringBuilder();
+            p.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
             p.BeginErrorReadLine();
             foreach (string c in commands)
             {
@@ -32,7 +37,9 @@ public static class HostRun
             p.StandardInput.WriteLine("quit");
             p.StandardInput.Close();
             string output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit(120000);
+            if (p.WaitForExit(120000))
+                p.WaitForExit();
+            LastErrors = errors.ToString();
             return output;
         }
     }

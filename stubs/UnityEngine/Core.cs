@@ -43,7 +43,12 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj) { EngineLoop.DoDestroy(obj); }
 
         // no scene changes happen here, so every object already survives
-        public static void DontDestroyOnLoad(Object target) { }
+        public static void DontDestroyOnLoad(Object target)
+        {
+            Component c = target as Component;
+            GameObject go = c != null ? c.gameObject : target as GameObject;
+            if (go != null) SceneRoots.s_Kept.Add(go.transform.root.gameObject);
+        }
 
         public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null); }
 
@@ -67,6 +72,7 @@ namespace UnityEngine
     internal static class SceneRoots
     {
         internal static List<GameObject> s_Roots = new List<GameObject>();
+        internal static HashSet<GameObject> s_Kept = new HashSet<GameObject>();
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

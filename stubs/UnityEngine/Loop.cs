@@ -136,19 +136,20 @@ namespace UnityEngine
 
         public static void ApplicationQuit() { SendToAll("OnApplicationQuit", null); }
 
+        // Like loading a new scene: every root goes except those kept with DontDestroyOnLoad.
         public static void ResetWorld()
         {
-            foreach (GameObject root in SceneRoots.s_Roots.ToArray()) DoDestroy(root);
-            SceneRoots.s_Roots.Clear();
-            s_Behaviours.Clear();
-            s_Coroutines.Clear();
+            List<GameObject> kept = SceneRoots.s_Roots.FindAll(r => SceneRoots.s_Kept.Contains(r) && !r.m_Dying);
+            foreach (GameObject root in SceneRoots.s_Roots.ToArray()) if (!kept.Contains(root)) DoDestroy(root);
+            SceneRoots.s_Roots = kept;
+            s_Behaviours.RemoveAll(mb => !kept.Contains(mb.transform.root.gameObject));
+            s_Coroutines.RemoveAll(c => !kept.Contains(c.m_Owner.transform.root.gameObject));
             s_PendingDestroy.Clear();
             DG.Tweening.Core.TweenManager.Clear();
             UITweener.s_Live.Clear();
             Resources.s_Cache.Clear();
             Input.Reset();
             EventSystems.PointerInput.s_Pressed = null;
-            Time.frameCount = 0;
         }
 
         static void RunBehaviours(string method)

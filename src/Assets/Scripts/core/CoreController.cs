@@ -1777,7 +1777,7 @@ public class CoreController : MonoBehaviour
                 AnswerInfo answerInfo = new AnswerInfo();
                 if (recordInfo.revealed[i] && (recordInfo.revaealedWords[i] != null))
                 {
-                    answerInfo.value = recordInfo.revaealedWords[i][j].ToString();
+                    answerInfo.value = wordsOrig[i][j].ToString();
                 }
 
                 if (charIndices.IndexOf(j) > -1)
@@ -1789,12 +1789,12 @@ public class CoreController : MonoBehaviour
 
                     if (recordInfo.revealed[i])
                     {
-                        answerInfo.value = recordInfo.revaealedWords[i][j].ToString(); //+++++ for hint horizontal stretch
+                        answerInfo.value = recordInfo.revaealedWords[i][activeIdx].ToString(); //+++++ for hint horizontal stretch
                         answerInfo.revealed = true;
                     }
                     else if (activeIdx < recordInfo.hinted[i])
                     {
-                        answerInfo.value = recordInfo.hintWords[i][j].ToString();//+++++ for hint horizontal stretch
+                        answerInfo.value = recordInfo.hintWords[i][activeIdx].ToString();//+++++ for hint horizontal stretch
                         answerInfo.hinted = true;
                     }
                     #endregion

@@ -1,10 +1,50 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// 盘面求解：字母可任意顺序选取，每格每词只用一次
 /// </summary>
 public static class LevelFactory
 {
+    const int WHEEL_MAX_SIZE = 7;
+
+    /// 自建关卡：转盘放下每个单词要用的字母（每词每个字母只用一次），不足 size 个时补上单词里的字母，打乱；
+    /// 转盘放不下（超过 7 个字母）时返回的关卡没有 queue
+    public static string GenerateMap(int size, string[] words)
+    {
+        SimpleJSON.JSONNode node = SimpleJSON.JSONNode.Parse("{}");
+        List<char> letters = new List<char>();
+        for (int i = 0; i < words.Length; i++)
+        {
+            node["words"][i] = words[i];
+            List<char> rest = new List<char>(letters);
+            for (int k = 0; k < words[i].Length; k++)
+            {
+                if (!rest.Remove(words[i][k]))
+                {
+                    letters.Add(words[i][k]);
+                }
+            }
+        }
+        if (letters.Count > WHEEL_MAX_SIZE)
+        {
+            return node.ToString();
+        }
+        while (letters.Count < size)
+        {
+            letters.Add(letters[Random.Range(0, letters.Count)]);
+        }
+        for (int i = letters.Count - 1; i > 0; i--)
+        {
+            int j = Random.Range(0, i + 1);
+            char c = letters[i];
+            letters[i] = letters[j];
+            letters[j] = c;
+        }
+        node["queue"] = new string(letters.ToArray());
+        return node.ToString();
+    }
+
     /// 剩下的单词都拼不出来时卡住
     public static bool ifMapStuck(char[,] map, int mapSize, List<string> words)
     {

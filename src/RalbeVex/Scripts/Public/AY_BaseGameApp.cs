@@ -8,7 +8,7 @@ namespace RalbeVex.Public
     {
         public static AY_BaseGameApp Instance;
 
-        private static AY_AdBannerBGStyle adBannerBGStyle = new AY_AdBannerBGStyle();
+        private static AY_AdBannerBGStyle adBannerBGStyle = new AY_AdBannerBGStyle { isShow = true };
         private static AY_AdBannerButtonStyle adBannerButtonStyle = new AY_AdBannerButtonStyle();
 
         protected void Awake()

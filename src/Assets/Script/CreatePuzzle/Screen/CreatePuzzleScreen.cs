@@ -280,7 +280,7 @@ public class CreatePuzzleScreen : AY_ScreenView
                 createdLevel.FromJson(outputJson);
                 isCreateLevelExist = true;
                 isLevelChanged = true;
-                setState = 5;
+                setState = createdLevel.isExist ? 5 : 2;
             }
         }
     }
@@ -460,7 +460,7 @@ public class CreatePuzzleScreen : AY_ScreenView
         {
             for (int i = 0; i < size; i++)
             {
-                CPs[i, j].Set(size, levelinfo.queue[j * size + i].ToString(), bottom, fontSize);
+                CPs[i, j].Set(size, (j == 0 ? levelinfo.queue[i] : LevelInfo.NULL_CHAR).ToString(), bottom, fontSize);
             }
         }
     }
@@ -503,7 +503,7 @@ public class CreatePuzzleScreen : AY_ScreenView
         }
         else if (type == 4)
         {
-            RalbeVex.Public.AY_Share.ShareWithSMS(content + " \n " + RalbeVex.Public.AY_Share.GetBaseShareLink("app"));
+            RalbeVex.Public.AY_Share.ShareWithSMS(content + " \n " + RalbeVex.Public.AY_Share.GetBaseShareLink("app"), screenshotPath);
         }
     }
 
@@ -597,11 +597,11 @@ public class CreatePuzzleScreen : AY_ScreenView
     {
         if (errortype == 0)
         {
-            CreateFailedBar.GetComponentInChildren<Text>().text = AY_Localization.GetText("NetUnreachable");
+            CreateFailedBar.GetComponentInChildren<Text>(true).text = AY_Localization.GetText("NetUnreachable");
         }
         else if (errortype == 1)
         {
-            CreateFailedBar.GetComponentInChildren<Text>().text = AY_Localization.GetText("CreatePuzzle10");
+            CreateFailedBar.GetComponentInChildren<Text>(true).text = AY_Localization.GetText("CreatePuzzle10");
         }
 
         if (failedBarCoroutine != null)

@@ -1,0 +1,217 @@
+using System;
+using System.IO;
+using System.Linq;
+using SimpleJSON;
+using Xunit;
+
+// Issue 6: playing a level on PlayGroundScreen and CoreController, through the start.
+public class PlayLevelTests
+{
+    static LevelInfo Level(int n)
+    {
+        JSONNode levels = JSONNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "levels.json")));
+        return new LevelInfo(levels[n.ToString()].ToString(), n);
+    }
+
+    // A data folder whose progress is at the given level.
+    static string Dir(int level)
+    {
+        string dir = HostRun.NewDataDir();
+        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
+        File.WriteAllText(Path.Combine(dir, "ay_data", "apprecorder.json"), "{\"Level\":" + level + "}");
+        File.WriteAllText(Path.Combine(dir, "ay_data", "eventrecorder.json"), "{\"FirstRun\":true}");
+        return dir;
+    }
+
+    static string Saved(string dir, string category)
+    {
+        string file = Path.Combine(dir, "ay_data", category + ".json");
+        return File.Exists(file) ? File.ReadAllText(file) : "";
+    }
+
+    // The finger's path over the wheel of the level for each word.
+    static string[] Swipes(int level, params string[] words)
+    {
+        string queue = Level(level).queue;
+        return words.Select(w =>
+        {
+            int[] used = new int[0];
+            foreach (char c in w) used = used.Append(Enumerable.Range(0, queue.Length).First(i => queue[i] == c && !used.Contains(i))).ToArray();
+            return "swipe " + string.Join(" ", used);
+        }).ToArray();
+    }
+
+    // Home → pack → level, then the commands; the screen after each (0 = the start).
+    static string[] Play(string dir, int pack, int sub, params string[] commands)
+    {
+        string[] open = { "tap btn_MainLevel", "tap Item" + (pack - 1), "tap Item" + (sub - 1) };
+        return HostRun.Run(dir, null, open.Concat(commands).ToArray()).Split("\n> ").Skip(3).ToArray();
+    }
+
+    // The filled answer rows, as the board shows them.
+    static string Rows(params string[] words)
+    {
+        return string.Join("  ", string.Concat(words).Select(c => "Letter=\"" + c + "\""));
+    }
+
+    static string Buttons(string screen)
+    {
+        return string.Join("", screen.Split("\n[").Where(v => !v.StartsWith("RectTransform"))
+            .SelectMany(v => v.Split('\n')).Where(l => l.StartsWith("  buttons:")));
+    }
+
+    [Fact]
+    public void LevelOneGuidesThroughWordsShuffleAndHintThenASolvedTutorialCanBeSkipped()
+    {
+        string dir = Dir(1);
+        string[] s = Play(dir, 1, 1, Swipes(1, "AT", "EAT").Concat(new[] { "tap btn_Shuffle", "tap btn_HintGuid" }).Concat(Swipes(1, "TEA"))
+            .Append("tap btn_AfterWinSub").ToArray());
+        Assert.Contains("TitleText=\"Starter - 1\"", s[0]);
+        Assert.Contains("TutorialBar=\"Swipe A to T to make the word AT\"", s[0]);
+        Assert.Equal("  buttons: btn_Back 00 01 btn_Shuffle btn_HintGuid btn_Help btn_Reload", Buttons(s[0]));
+        Assert.Contains(Rows("AT") + "  Character", s[1]);
+        Assert.Contains(Rows("AT", "EAT") + "  Character", s[2]);
+        Assert.Contains("TutorialBar=\"Tap the hint button to reveal a letter\"", s[3]);
+        Assert.Contains(Rows("AT", "EAT", "T") + "  Character", s[4]);
+        Assert.Contains("TutorialBar=\"Now find the last word\"", s[4]);
+        Assert.Contains("Info=\"You have solved 10% of Starter\"", s[5]);
+        Assert.Contains("TitleText=\"Starter - 2\"", s[6]);
+        Assert.Contains("HintCount=\"3\"", s[6]);
+        Assert.Contains("\"Level\":2", Saved(dir, "apprecorder"));
+        Assert.Contains("\"1\":\"q_0_0_0_0_0_0_0_1\"", Saved(dir, "hintrecorder"));
+
+        s = Play(dir, 1, 1, "tap btn_Skip");
+        Assert.Contains("btn_Skip", Buttons(s[0]));
+        Assert.Contains("Info=\"You solved this level before\"", s[1]);
+    }
+
+    [Fact]
+    public void RightWrongAndRepeatedWordsThenTheWinSavesAndOpensTheNextLevel()
+    {
+        string dir = Dir(2);
+        string[] s = Play(dir, 1, 2, Swipes(2, "ON", "OT", "ON", "ON", "NO", "TO", "NOT", "TON").Append("tap btn_AfterWinSub").ToArray());
+        Assert.Contains("Character=\"O\"  Character=\"T\"  Character=\"N\"", s[0]);
+        Assert.Contains(Rows("ON") + "  Character", s[1]);
+        Assert.Contains(Rows("ON") + "  Character", s[2]);
+        Assert.DoesNotContain("PromptText", s[3]);
+        Assert.Contains("PromptText=\"Already found\"", s[4]);
+        Assert.Contains(Rows("ON", "NO", "TO", "NOT", "TON"), s[8]);
+        Assert.Contains("Grade=", s[8]);
+        Assert.Contains("Info=\"You have solved 20% of Starter\"", s[8]);
+        Assert.Contains("btn_AfterWinSub", Buttons(s[8]));
+        Assert.Contains("TitleText=\"Starter - 3\"", s[9]);
+        Assert.Contains("Character=\"N\"  Character=\"T\"  Character=\"A\"", s[9]);
+        Assert.Contains("\"Level\":3", Saved(dir, "apprecorder"));
+        Assert.Contains("\"2\":\"q_0_0_0_0_0_0_0_0_0_0_0_1\"", Saved(dir, "hintrecorder"));
+    }
+
+    [Fact]
+    public void AHalfDoneLevelComesBackAsItWasLeft()
+    {
+        string dir = Dir(2);
+        Play(dir, 1, 2, Swipes(2, "ON", "NOT").Append("back").ToArray());
+        Assert.Contains("\"2\":\"q_0_0_0_0_0_ON_0_0_NOT_0_0_0\"", Saved(dir, "hintrecorder"));
+        Assert.Contains(Rows("ON", "NOT") + "  Character", Play(dir, 1, 2)[0]);
+    }
+
+    [Fact]
+    public void ASolvedLevelIsPlayedAgainWithoutMovingProgress()
+    {
+        string dir = Dir(3);
+        File.WriteAllText(Path.Combine(dir, "ay_data", "hintrecorder.json"), "{\"2\":\"q_0_0_0_0_0_0_0_0_0_0_0_1\"}");
+        string[] s = Play(dir, 1, 2, Swipes(2, "NO", "ON", "TO", "NOT", "TON").Append("tap btn_AfterWinSub").ToArray());
+        Assert.DoesNotContain("Letter=", s[0]);
+        Assert.Contains("Info=\"You solved this level before\"", s[5]);
+        Assert.Contains("TitleText=\"Starter - 3\"", s[6]);
+        Assert.Contains("\"Level\":3", Saved(dir, "apprecorder"));
+    }
+
+    [Fact]
+    public void AHintRevealsALetterAndUsesAHintUntilOnlyMoreHintsIsLeft()
+    {
+        string dir = Dir(3);
+        string[] s = Play(dir, 1, 3, "tap btn_Hint", "tap btn_Hint", "tap btn_Hint");
+        Assert.Contains("HintCount=\"3\"", s[0]);
+        Assert.Contains(Rows("A") + "  Character", s[1]);
+        Assert.Contains("HintCount=\"2\"", s[1]);
+        Assert.Contains(Rows("AN") + "  Character", s[2]);
+        Assert.Contains(Rows("AN", "A") + "  Character", s[3]);
+        Assert.DoesNotContain("btn_Hint ", Buttons(s[3]) + " ");
+        Assert.Contains("btn_MoreHint", Buttons(s[3]));
+        Assert.Contains("\"hint\":0", Saved(dir, "ay_item_recorder"));
+        Assert.Contains("\"3\":\"q_2_1_0_0_AN_0_0_0_0_0\"", Saved(dir, "hintrecorder"));
+    }
+
+    [Fact]
+    public void ShuffleAndReloadKeepTheBoardPlayable()
+    {
+        string dir = Dir(3);
+        string[] s = Play(dir, 1, 3, Swipes(3, "AN").Concat(new[] { "tap btn_Shuffle" }).Concat(Swipes(3, "AT")).Append("tap btn_Reload").ToArray());
+        Assert.Contains(Rows("AN", "AT") + "  Character=\"N\"  Character=\"T\"  Character=\"A\"", s[3]);
+        Assert.Contains(Rows("AN", "AT") + "  Character=\"N\"  Character=\"T\"  Character=\"A\"", s[4]);
+        Assert.Contains("btn_Shuffle", Buttons(s[4]));
+        Assert.Contains("\"3\":\"q_0_0_0_0_AN_AT_0_0_0_0\"", Saved(dir, "hintrecorder"));
+    }
+
+    [Fact]
+    public void FromLevel21AWordOffTheBoardIsAnExtraWord()
+    {
+        string dir = Dir(21);
+        string[] s = Play(dir, 3, 1, Swipes(21, "ART", "EAR", "HAT", "THE", "RAT").Append("tap btn_CloseDialog").Concat(Swipes(21, "RAT"))
+            .Append("tap btn_ExtraWords").ToArray());
+        Assert.Contains("[AY_DialogView ExtraWord1Dialog]\n  texts: ExtraWord1=", s[5]);
+        Assert.Contains("ExtraCount=\"1\"", s[6]);
+        Assert.Contains("btn_ExtraWords", Buttons(s[6]));
+        Assert.Contains("PromptText=\"Already found\"", s[7]);
+        Assert.Contains("PromptText=\"You found 1 extra word\"", s[8]);
+        Assert.Contains("\"21\":\"RAT\"", Saved(dir, "hiddenwordsrecorder"));
+    }
+
+    [Fact]
+    public void WordsFillAnyOpenRowOfTheirLengthAndTwoLetterWordsComeFromHintWords()
+    {
+        string dir = Dir(15);
+        Play(dir, 2, 5, Swipes(15, "AM", "NA", "MAN", "MEN", "AME"));
+        Assert.Contains("\"15\":\"q_0_0_0_0_0_0_AM_0_MAN_MEN_0_0_0_0\"", Saved(dir, "hintrecorder"));
+        dir = Dir(12);
+        Play(dir, 2, 2, Swipes(12, "ATE", "EAT", "TEA", "LET"));
+        Assert.Contains("\"12\":\"q_0_0_0_0_0_0_0_ATE_EAT_TEA_0_0_0_0\"", Saved(dir, "hintrecorder"));
+        Assert.Equal("", Saved(dir, "hiddenwordsrecorder"));
+    }
+
+    [Fact]
+    public void ASavedRecordShowsItsHintsAndWordsAndALegacyOneMarksAWordFound()
+    {
+        string dir = Dir(3);
+        File.WriteAllText(Path.Combine(dir, "ay_data", "hintrecorder.json"), "{\"3\":\"q_1_0_0_2_0_AT_0_0_0_0\"}");
+        Assert.Contains(Rows("A", "AT", "AN") + "  Character", Play(dir, 1, 3)[0]);
+        File.WriteAllText(Path.Combine(dir, "ay_data", "hintrecorder.json"), "{\"3\":\"q_0_0_0_0_1_0_0_TAN_0_0\"}");
+        Assert.Contains(Rows("AN", "TAN") + "  Character", Play(dir, 1, 3)[0]);
+        dir = Dir(4);
+        File.WriteAllText(Path.Combine(dir, "ay_data", "hintrecorder.json"), "{\"4\":\"q_0_0_0_0_DO_0_0_0_0_0\"}");
+        Assert.Contains(Rows("DO,") + "  Character", Play(dir, 1, 4)[0]);
+    }
+
+    [Fact]
+    public void ThePacksLastLevelShowsThePackClearedScreenAndNextPackGoesOn()
+    {
+        string dir = Dir(10);
+        string[] s = Play(dir, 1, 10, Swipes(10, "NO", "ON", "NOW", "OWN", "WON").Concat(new[] { "wait 2", "tap btn_NextPack" }).ToArray());
+        Assert.Contains("[WinMainLevelScreen WinMainLevelScreen]\n  texts: PackName=\"Starter COMPLETE!\"  Bonus=\"BONUS: +3 HINTS\"", s[6]);
+        Assert.Contains("NextPackName=\"NEXT: EXPLORER\"", s[6]);
+        Assert.Contains("TitleText=\"Explorer - 1\"", s[7]);
+        Assert.Contains("HintCount=\"6\"", s[7]);
+        Assert.Contains("[SizeMentionDialog SizeMentionDialog]", s[7]);
+        Assert.Contains("\"Level\":11", Saved(dir, "apprecorder"));
+    }
+
+    [Fact]
+    public void TheGamesLastLevelShowsTheFinishScreen()
+    {
+        string dir = Dir(25);
+        string[] s = Play(dir, 3, 5, Swipes(25, "BED", "RED", "BAD", "BEAR", "READ", "BREAD").Concat(new[] { "wait 2", "back", "tap btn_AfterFinish" }).ToArray());
+        Assert.Contains("[FinishGameScreen FinishGameScreen]\n  texts: FinishGameTitle=\"CONGRATULATIONS!\"", s[7]);
+        Assert.Contains("btn_AfterFinish", Buttons(s[8]));
+        Assert.Contains("[HomeScreen HomeScreen]", s[9]);
+    }
+}
