@@ -36,8 +36,6 @@ public class Program
             Console.WriteLine("> " + line);
             if (line == "quit")
             {
-                EngineLoop.ApplicationQuit();
-                EngineLoop.Step();
                 break;
             }
             try
@@ -50,6 +48,8 @@ public class Program
             }
             Console.Write(ScreenText());
         }
+        EngineLoop.ApplicationQuit();
+        EngineLoop.Step();
         return 0;
     }
 
@@ -167,10 +167,13 @@ public class Program
         return top;
     }
 
-    static List<Transform> Tappables(Component view)
+    // Buttons (click handlers); with pressable, also what reacts to a press alone (the rate stars), but not text fields.
+    static List<Transform> Tappables(Component view, bool pressable = false)
     {
         return view.GetComponentsInChildren<Transform>().Where(t => !(view is AY_View) || t.GetComponentInParent<AY_View>() == view)
-            .Where(t => t.GetComponent<IPointerClickHandler>() != null && Interactable(t) && PointerInput.Hittable(t.gameObject)).ToList();
+            .Where(t => (t.GetComponent<IPointerClickHandler>() != null
+                || pressable && t.GetComponent<IPointerDownHandler>() != null && t.GetComponent<InputField>() == null)
+                && Interactable(t) && PointerInput.Hittable(t.gameObject)).ToList();
     }
 
     // NAME, or NAME#K: the K-th of the buttons so named (rows of a list)
@@ -179,7 +182,7 @@ public class Program
         string[] p = name.Split('#');
         foreach (Component view in TopViews())
         {
-            Transform t = Tappables(view).Where(x => x.name == p[0]).Skip(p.Length > 1 ? int.Parse(p[1]) - 1 : 0).FirstOrDefault();
+            Transform t = Tappables(view, true).Where(x => x.name == p[0]).Skip(p.Length > 1 ? int.Parse(p[1]) - 1 : 0).FirstOrDefault();
             if (t != null) return t.gameObject;
         }
         throw new Exception("nothing to tap named " + name);
@@ -241,7 +244,7 @@ public class Program
         {
             List<string> texts = view.GetComponentsInChildren<Text>()
                 .Where(t => !string.IsNullOrEmpty(t.text) && (!(view is AY_View) || t.GetComponentInParent<AY_View>() == view)).Select(t => t.name + "=\"" + t.text.Replace("\n", "\\n") + "\"").ToList();
-            List<string> buttons = top.Contains(view) ? Tappables(view).GroupBy(t => t.name).Select(g => g.Count() > 1 ? g.Key + "#1-" + g.Count() : g.Key).ToList() : new List<string>();
+            List<string> buttons = top.Contains(view) ? Tappables(view, true).GroupBy(t => t.name).Select(g => g.Count() > 1 ? g.Key + "#1-" + g.Count() : g.Key).ToList() : new List<string>();
             if (!(view is AY_View) && texts.Count + buttons.Count == 0) continue;
             sb.AppendLine("[" + view.GetType().Name + " " + view.name + "]");
             if (texts.Count > 0) sb.AppendLine("  texts: " + string.Join("  ", texts));

@@ -98,6 +98,7 @@ public static class AppLovin
         if (events == null)
         {
             events = new GameObject("AppLovinStandIn", typeof(AppLovinEvents)).GetComponent<AppLovinEvents>();
+            Object.DontDestroyOnLoad(events);
         }
         float time = Time.time + delay;
         events.pending.Insert(events.pending.FindLastIndex(p => p.Key <= time) + 1, new KeyValuePair<float, string>(time, adsEvent));

@@ -227,6 +227,11 @@ public class OpenIABEventManager : MonoBehaviour
         pending.Enqueue(raise);
     }
 
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+
     void Update()
     {
         for (int n = pending.Count; n > 0; n--)

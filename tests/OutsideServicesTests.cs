@@ -16,6 +16,7 @@ public class OutsideServicesTests
     static void Fresh()
     {
         Application.persistentDataPath = HostRun.NewDataDir();
+        // the SDK's network helper lives as long as the process; a reset world may have destroyed it
         if (AY_Helper.GetInstance() == null)
         {
             new GameObject("AY_Helper", typeof(AY_Helper));
@@ -118,7 +119,7 @@ public class OutsideServicesTests
         Assert.False(AY_AdsUtils.IsRemoveAds());
     }
 
-    // Through the start: in-process, a reset world leaves the ads plugin's listener destroyed under the SDK's statics.
+    // Through the start, in a fresh process: the ads' state (loaded, showing, skipped until) is static and outlives in-process tests.
     [Fact]
     public void InterstitialsWaitOutASkipAndEndWithRemoveAds()
     {

@@ -40,6 +40,29 @@ public class ShopTests : IDisposable
         Assert.DoesNotContain("ShopDialog", home);
     }
 
+    // Level 2 with no hints left; shared on both networks or not.
+    static string OutOfHints(bool shared)
+    {
+        string dir = HostRun.NewDataDir();
+        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
+        File.WriteAllText(Path.Combine(dir, "ay_data", "apprecorder.json"), shared ? "{\"Level\":3,\"FBShare\":true,\"TwitterShare\":true}" : "{\"Level\":3}");
+        File.WriteAllText(Path.Combine(dir, "ay_data", "eventrecorder.json"), "{\"FirstRun\":true}");
+        File.WriteAllText(Path.Combine(dir, "ay_data", "ay_item_recorder.json"), "{\"hint\":0}");
+        return dir;
+    }
+
+    [Fact]
+    public void TheBoardsMoreHintsButtonLeadsToTheShop()
+    {
+        string[] board = { "tap btn_MainLevel", "tap Item0", "tap Item1", "tap btn_MoreHint" };
+        string output = HostRun.Run(OutOfHints(false), null, board.Concat(new[] { "tap btn_Shop", "tap btn_Buy5" }).ToArray()).Replace("\r", "");
+        Assert.Contains("buttons: btn_ShareF btn_ShareT btn_Shop btn_CloseDialog", HostRun.After(output, "tap btn_MoreHint"));
+        Assert.Contains("[ShopDialog ShopDialog]", HostRun.After(output, "tap btn_Shop"));
+        Assert.Contains(Failed, HostRun.After(output, "tap btn_Buy5"));
+        output = HostRun.Run(OutOfHints(true), null, board).Replace("\r", "");
+        Assert.Contains("[ShopDialog ShopDialog]", HostRun.After(output, "tap btn_MoreHint"));
+    }
+
     [Fact]
     public void RemovingAdsFailsUnpaid()
     {
