@@ -17,7 +17,7 @@ namespace RalbeVex.Public
 
         public static IList<string> LastSounds
         {
-            get { return lastSounds.AsReadOnly(); }
+            get { return lastSounds; }
         }
 
         public static bool soundMute
