@@ -60,6 +60,12 @@ public class Program
         Application.temporaryCachePath = Path.Combine(dataDir, "cache");
         Directory.CreateDirectory(Application.temporaryCachePath);
 
+        // The build's choice of settings view (HomeScreen's m_SettingViewType): GAME_SETTINGS_VIEW=Dialog for SettingDialog.
+        if (Environment.GetEnvironmentVariable("GAME_SETTINGS_VIEW") == "Dialog")
+        {
+            Resources.Load<GameObject>("Prefabs/Screens/HomeScreen").GetComponent<HomeScreen>().m_SettingViewType = AY_ViewType.Dialog;
+        }
+
         // What the first scene holds.
         GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(AY_ViewManager));
         canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);

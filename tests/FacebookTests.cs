@@ -87,36 +87,26 @@ public class FacebookTests
             + "  buttons: btn_CloseDialog\n", s[6]);
     }
 
-    // Home opens SettingScreen in this build; SettingDialog (the one with the logout button) is opened here directly.
+    // The settings view with the logout button is the dialog one: the start runs as that build.
     [Fact]
     public void LoggingOutFromTheSettingDialogHidesTheLogoutButton()
     {
-        string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
+        Environment.SetEnvironmentVariable("GAME_SETTINGS_VIEW", "Dialog");
         try
         {
-            Program.Boot(HostRun.NewDataDir());
-            AY_ViewManager.main.PopupDialogByDef("SettingDialog");
-            Program.Execute("wait 1");
-            Assert.DoesNotContain("btn_Logout", Program.ScreenText());
-            Program.Execute("tap btn_Invite");
-            Program.Execute("tap btn_CloseDialog");
-            string connected = Program.ScreenText();
-            Assert.Contains("[SettingDialog SettingDialog]", connected);
-            Assert.Contains("btn_Logout", connected);
-            Program.Execute("tap btn_Logout");
-            Assert.Contains("[LogoutDialog LogoutDialog]\n  buttons: btn_LogoutFB btn_CloseDialog", Program.ScreenText());
-            Program.Execute("tap btn_LogoutFB");
-            string after = Program.ScreenText();
-            Assert.DoesNotContain("LogoutDialog", after);
-            Assert.Contains("[SettingDialog SettingDialog]", after);
-            Assert.DoesNotContain("btn_Logout", after);
-            Assert.False(AY_Facebook.IsConnected());
+            string[] s = HostRun.Run(HostRun.NewDataDir(), null, "tap btn_Setting", "tap btn_Invite", "tap btn_CloseDialog",
+                "tap btn_Logout", "tap btn_LogoutFB").Split("\n> ");
+            Assert.Contains("[SettingDialog SettingDialog]", s[1]);
+            Assert.DoesNotContain("btn_Logout", s[1]);
+            Assert.Contains("btn_Logout", s[3]);
+            Assert.Contains("[LogoutDialog LogoutDialog]\n  buttons: btn_LogoutFB btn_CloseDialog", s[4]);
+            Assert.DoesNotContain("LogoutDialog", s[5]);
+            Assert.Contains("[SettingDialog SettingDialog]", s[5]);
+            Assert.DoesNotContain("btn_Logout", s[5].Substring(s[5].IndexOf('\n')));
         }
         finally
         {
-            EngineLoop.ResetWorld();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+            Environment.SetEnvironmentVariable("GAME_SETTINGS_VIEW", null);
         }
     }
 }

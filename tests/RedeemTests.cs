@@ -173,33 +173,25 @@ public class RedeemTests
         }
     }
 
-    // RedeemDialog opens only from SettingDialog, which Home does not open in this build: open it directly.
+    // RedeemDialog opens only from SettingDialog: the start runs as the build whose Home opens that one.
     [Fact]
     public void TheRedeemDialogRedeemsACode()
     {
         using (Server server = StartServer())
         {
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
+            Environment.SetEnvironmentVariable("GAME_SETTINGS_VIEW", "Dialog");
             try
             {
-                UnityEngine.EngineLoop.ResetWorld();
-                UnityEngine.AndroidDevice.Reset();
-                // the SDK's network helper lives as long as the process; a reset world destroyed it
-                new UnityEngine.GameObject("AY_Helper", typeof(RalbeVex.Private.AY_Helper));
-                Program.Boot(HostRun.NewDataDir());
-                SYVORIX.UIFrame.AY_ViewManager.main.PopupDialog("RedeemDialog");
-                Program.Execute("type CodeInputField hints5");
-                Program.Execute("tap btn_ExcuteRedeem");
-                Assert.Equal("Redeem succeeded: You got 5 hints! (ok = OK)", UnityEngine.AndroidDevice.PendingAlert);
-                Program.Execute("alert ok");
-                Assert.Equal(8, HintMgr.hintCount);
-                Program.Execute("tap btn_CloseDialog");
-                Assert.DoesNotContain("RedeemDialog", Program.ScreenText());
+                string[] s = HostRun.Run(HostRun.NewDataDir(), server.BaseUrl, "tap btn_Setting", "tap btn_Redeem",
+                    "type CodeInputField hints5", "tap btn_ExcuteRedeem", "alert ok", "tap btn_CloseDialog", "tap btn_OutSetting").Split("\n> ");
+                Assert.Contains("[RedeemDialog RedeemDialog]", s[2]);
+                Assert.Contains("alert: Redeem succeeded: You got 5 hints! (ok = OK)", s[4]);
+                Assert.DoesNotContain("RedeemDialog", s[6]);
+                Assert.Contains("HintCount=\"8\"", s[7]);
             }
             finally
             {
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-                UnityEngine.EngineLoop.ResetWorld();
+                Environment.SetEnvironmentVariable("GAME_SETTINGS_VIEW", null);
             }
         }
     }
