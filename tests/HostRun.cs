@@ -9,9 +9,17 @@ public static class HostRun
     // What the last run wrote to stderr (the engine's logs and exceptions).
     public static string LastErrors { get; private set; }
 
+    // The data folders of this test run, removed when it ends.
+    static readonly string Root = Path.Combine(Path.GetTempPath(), "wordgame-tests-" + Environment.ProcessId);
+
+    static HostRun()
+    {
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(Root, true); } catch (IOException) { } };
+    }
+
     public static string NewDataDir()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "wordgame-test-" + Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
     }
