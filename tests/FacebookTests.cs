@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using GameServer;
 using RalbeVex.Public;
 using SYVORIX.UIFrame;
@@ -13,17 +11,6 @@ public class FacebookTests
 {
     static readonly string[] Home = { "tap btn_Back", "tap btn_Back", "tap btn_Back", "tap btn_Home" };
 
-    static Server StartServer()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        Server server = new Server(port);
-        server.Start();
-        return server;
-    }
-
     // The screen printed after each command, by the command's text (the last one so named).
     static string After(string[] screens, string command)
     {
@@ -33,7 +20,7 @@ public class FacebookTests
     [Fact]
     public void TheLeaderBoardConnectsListsFriendsAndYouAndYourRowRisesAfterALevelUp()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string[] s = HostRun.Run(HostRun.NewDataDir(), server.BaseUrl, new[] {
                 "tap btn_MainLevel", "tap Item0", "tap Item0", "swipe 1 0", "swipe 2 1 0", "swipe 0 2 1" }.Concat(Home).Concat(new[] {
@@ -61,7 +48,7 @@ public class FacebookTests
     [Fact]
     public void InvitingFromTheLeaderBoardSendsToTheFriendsTicked()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string[] s = HostRun.Run(HostRun.NewDataDir(), server.BaseUrl, "tap btn_LeaderBoard", "tap btn_Invite",
                 "tap selectToggle#1", "tap selectToggle#3", "tap selectToggle#3", "tap selectToggle#1", "tap selectToggle#2",

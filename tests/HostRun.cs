@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using GameServer;
 using System.Text;
 
 // Runs the README's start (the host) on a data folder with typed commands, as a player would, and returns what it printed.
@@ -22,6 +25,23 @@ public static class HostRun
         string dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
+    }
+
+    public static int FreePort()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    // The game's server stand-in, started on a free port of this machine.
+    public static Server StartServer(string redeemFile = null)
+    {
+        Server server = new Server(FreePort(), redeemFile);
+        server.Start();
+        return server;
     }
 
     public static string Run(string dataDir, string serverUrl, params string[] commands)

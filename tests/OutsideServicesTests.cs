@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using GameServer;
 using OnePF;
 using RalbeVex.Private;
@@ -27,13 +25,8 @@ public class OutsideServicesTests
     // The server stand-in on a free port, with the game's hosts pointed at it.
     static void WithServer(Action<Server> test)
     {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        using (Server server = new Server(port))
+        using (Server server = HostRun.StartServer())
         {
-            server.Start();
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.BaseUrl);
             try
             {

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using GameServer;
 using Xunit;
@@ -11,17 +9,6 @@ using Xunit;
 public class PuzzleTests
 {
     static readonly string[] Create = { "tap btn_CreatePuzzle", "type CreateInputField tea eat ate", "tap btn_CreatePuzzleSend" };
-
-    static Server StartServer()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        Server server = new Server(port);
-        server.Start();
-        return server;
-    }
 
     // The screen printed at the start (0) and after each command (1..n).
     static string[] Play(string dataDir, Server server, params string[] commands)
@@ -37,7 +24,7 @@ public class PuzzleTests
     [Fact]
     public void TypedWordsArePreviewedOnTheWheelAndSendingShowsThePuzzleID()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string[] s = Play(HostRun.NewDataDir(), server, Create);
             Assert.Contains("InputText=\"TEA EAT ATE\"", s[2]);
@@ -62,7 +49,7 @@ public class PuzzleTests
     [Fact]
     public void AFetchedPuzzleIsPlayedToTheWinAndLeadsToCreatingOne()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string created = Play(HostRun.NewDataDir(), server, Create)[3];
             string id = Regex.Match(created, "PUZZLE ID: (\\w+)").Groups[1].Value;
@@ -83,7 +70,7 @@ public class PuzzleTests
     [Fact]
     public void FetchingAnUnknownIDShowsItsMessage()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string[] s = Play(HostRun.NewDataDir(), server, "tap btn_FetchPuzzle", "type PuzzleIDInputField ZZZZ", "tap btn_FetchPuzzleGo");
             Assert.Contains("[FetchPuzzleDialog FetchPuzzleDialog]", s[3]);
@@ -95,7 +82,7 @@ public class PuzzleTests
     [Fact]
     public void TheCreatedPuzzleIsSharedByEmailThroughTheShareSheet()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string dir = HostRun.NewDataDir();
             string[] s = Play(dir, server, Create.Concat(new[] { "tap btn_Email", "share ok" }).ToArray());

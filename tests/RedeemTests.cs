@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using GameServer;
@@ -11,22 +10,6 @@ using Xunit;
 public class RedeemTests
 {
     const string NetAlert = "alert: Redeem failed: Could not reach the server. Please check your network and try again.";
-
-    static int FreePort()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
-    static Server StartServer(string redeemFile = null)
-    {
-        Server server = new Server(FreePort(), redeemFile);
-        server.Start();
-        return server;
-    }
 
     static string ServerLog(Server server)
     {
@@ -57,7 +40,7 @@ public class RedeemTests
     [Fact]
     public void AHintsCodeRaisesTheHintCount()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string output = Redeem(HostRun.NewDataDir(), server.BaseUrl, new[] { "hi-nts5!" });
             Assert.Contains("HintCount=\"3\"", output.Substring(0, output.IndexOf("> tap btn_Setting")));
@@ -71,7 +54,7 @@ public class RedeemTests
     [Fact]
     public void ARemoveAdsCodeRemovesTheAds()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string dir = HostRun.NewDataDir();
             string output = Redeem(dir, server.BaseUrl, new[] { "NOADS" });
@@ -83,7 +66,7 @@ public class RedeemTests
     [Fact]
     public void ARestoreLevelCodeMovesTheProgress()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string dir = HostRun.NewDataDir();
             string before = HostRun.Run(dir, server.BaseUrl, "tap btn_MainLevel");
@@ -99,7 +82,7 @@ public class RedeemTests
     [Fact]
     public void AnEmptyCodeAsksNothing()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string output = HostRun.Run(HostRun.NewDataDir(), server.BaseUrl, "tap btn_Setting", "tap btn_Redeem", "tap btn_ExcuteRedeem");
             string after = HostRun.After(output, "tap btn_ExcuteRedeem");
@@ -112,7 +95,7 @@ public class RedeemTests
     [Fact]
     public void AnUnknownCodeIsRefusedAndTheRunIsTracked()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             string output = Redeem(HostRun.NewDataDir(), server.BaseUrl, new[] { "WRONG1" }, "wait 30", "pause");
             Assert.Contains("alert: Redeem failed: Invalid code", HostRun.After(output, "tap btn_ExcuteRedeem"));
@@ -129,7 +112,7 @@ public class RedeemTests
     [Fact]
     public void AFailedAnswerWithoutMessageOrNoServerShowsTheNetworkAlert()
     {
-        int port = FreePort();
+        int port = HostRun.FreePort();
         List<string> asked = new List<string>();
         using (HttpListener listener = new HttpListener())
         {
@@ -162,7 +145,7 @@ public class RedeemTests
         string file = Path.Combine(HostRun.NewDataDir(), "redeem.json");
         File.WriteAllText(file, "{\"SUPER\":{\"complete_msg\":\"Super!\",\"actions\":[{\"action\":\"super\"}]},"
             + "\"ODD\":{\"complete_msg\":\"\",\"actions\":[{\"action\":\"dance\",\"value\":3},{\"action\":\"restore_level\",\"value\":12}]}}");
-        using (Server server = StartServer(file))
+        using (Server server = HostRun.StartServer(file))
         {
             string dir = HostRun.NewDataDir();
             string output = Redeem(dir, server.BaseUrl, new[] { "ODD", "SUPER" });
@@ -177,7 +160,7 @@ public class RedeemTests
     [Fact]
     public void TheRedeemDialogRedeemsACode()
     {
-        using (Server server = StartServer())
+        using (Server server = HostRun.StartServer())
         {
             Environment.SetEnvironmentVariable("GAME_SETTINGS_VIEW", "Dialog");
             try

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using GameServer;
 using OnePF;
 using RalbeVex.Private;
@@ -92,13 +90,8 @@ public class ShopTests : IDisposable
     [Fact]
     public void ARedeemedRemoveAdsLeavesTheBoardWithoutBanner()
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        using (Server server = new Server(port))
+        using (Server server = HostRun.StartServer())
         {
-            server.Start();
             string output = HostRun.Run(HostRun.NewDataDir(), server.BaseUrl, new[] { "tap btn_Setting", "tap btn_Redeem", "type CodeInputField NOADS",
                 "tap btn_ExcuteRedeem", "alert ok", "tap btn_Back", "tap btn_OutSetting" }.Concat(ToTheBoard).ToArray());
             Assert.Contains("alert: Redeem succeeded: Ads are removed.", output);
