@@ -27,6 +27,26 @@ public static class HostRun
         return dir;
     }
 
+    // A data folder as the game leaves it after its first run, with the given saved categories (name, JSON, ...).
+    public static string DataDir(params string[] categoryAndJson)
+    {
+        string dir = NewDataDir();
+        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
+        File.WriteAllText(Path.Combine(dir, "ay_data", "eventrecorder.json"), "{\"FirstRun\":true}");
+        for (int i = 0; i < categoryAndJson.Length; i += 2)
+        {
+            File.WriteAllText(Path.Combine(dir, "ay_data", categoryAndJson[i] + ".json"), categoryAndJson[i + 1]);
+        }
+        return dir;
+    }
+
+    // What the game saved in a category ("" when nothing).
+    public static string Saved(string dir, string category)
+    {
+        string file = Path.Combine(dir, "ay_data", category + ".json");
+        return File.Exists(file) ? File.ReadAllText(file) : "";
+    }
+
     public static int FreePort()
     {
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);

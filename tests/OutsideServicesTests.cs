@@ -118,10 +118,7 @@ public class OutsideServicesTests
     {
         WithServer(server =>
         {
-            string dir = HostRun.NewDataDir(), data = Path.Combine(dir, "ay_data");
-            Directory.CreateDirectory(data);
-            File.WriteAllText(Path.Combine(data, "apprecorder.json"), "{\"Level\":5}");
-            File.WriteAllText(Path.Combine(data, "eventrecorder.json"), "{\"FirstRun\":true}");
+            string dir = HostRun.DataDir("apprecorder", "{\"Level\":5}"), data = Path.Combine(dir, "ay_data");
             // the failed purchase holds interstitials back for 60 s: none after level 5, one after level 6
             string played = HostRun.Run(dir, server.BaseUrl, "tap btn_MainLevel", "tap Item0", "tap Item4", "tap btn_ADBanner", "tap btn_Buy1",
                 "tap btn_CloseDialog", "tap btn_CloseDialog", "swipe 1 0", "swipe 1 2", "swipe 2 1 0", "tap btn_AfterWinSub", "wait 61",

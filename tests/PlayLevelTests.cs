@@ -16,17 +16,7 @@ public class PlayLevelTests
     // A data folder whose progress is at the given level.
     static string Dir(int level)
     {
-        string dir = HostRun.NewDataDir();
-        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
-        File.WriteAllText(Path.Combine(dir, "ay_data", "apprecorder.json"), "{\"Level\":" + level + "}");
-        File.WriteAllText(Path.Combine(dir, "ay_data", "eventrecorder.json"), "{\"FirstRun\":true}");
-        return dir;
-    }
-
-    static string Saved(string dir, string category)
-    {
-        string file = Path.Combine(dir, "ay_data", category + ".json");
-        return File.Exists(file) ? File.ReadAllText(file) : "";
+        return HostRun.DataDir("apprecorder", "{\"Level\":" + level + "}");
     }
 
     // The finger's path over the wheel of the level for each word.
@@ -77,8 +67,8 @@ public class PlayLevelTests
         Assert.Contains("Info=\"You have solved 10% of Starter\"", s[5]);
         Assert.Contains("TitleText=\"Starter - 2\"", s[6]);
         Assert.Contains("HintCount=\"3\"", s[6]);
-        Assert.Contains("\"Level\":2", Saved(dir, "apprecorder"));
-        Assert.Contains("\"1\":\"q_0_0_0_0_0_0_0_1\"", Saved(dir, "hintrecorder"));
+        Assert.Contains("\"Level\":2", HostRun.Saved(dir, "apprecorder"));
+        Assert.Contains("\"1\":\"q_0_0_0_0_0_0_0_1\"", HostRun.Saved(dir, "hintrecorder"));
 
         s = Play(dir, 1, 1, "tap btn_Skip");
         Assert.Contains("btn_Skip", Buttons(s[0]));
@@ -101,8 +91,8 @@ public class PlayLevelTests
         Assert.Contains("btn_AfterWinSub", Buttons(s[8]));
         Assert.Contains("TitleText=\"Starter - 3\"", s[9]);
         Assert.Contains("Character=\"N\"  Character=\"T\"  Character=\"A\"", s[9]);
-        Assert.Contains("\"Level\":3", Saved(dir, "apprecorder"));
-        Assert.Contains("\"2\":\"q_0_0_0_0_0_0_0_0_0_0_0_1\"", Saved(dir, "hintrecorder"));
+        Assert.Contains("\"Level\":3", HostRun.Saved(dir, "apprecorder"));
+        Assert.Contains("\"2\":\"q_0_0_0_0_0_0_0_0_0_0_0_1\"", HostRun.Saved(dir, "hintrecorder"));
     }
 
     [Fact]
@@ -110,7 +100,7 @@ public class PlayLevelTests
     {
         string dir = Dir(2);
         Play(dir, 1, 2, Swipes(2, "ON", "NOT").Append("back").ToArray());
-        Assert.Contains("\"2\":\"q_0_0_0_0_0_ON_0_0_NOT_0_0_0\"", Saved(dir, "hintrecorder"));
+        Assert.Contains("\"2\":\"q_0_0_0_0_0_ON_0_0_NOT_0_0_0\"", HostRun.Saved(dir, "hintrecorder"));
         Assert.Contains(Rows("ON", "NOT") + "  Character", Play(dir, 1, 2)[0]);
     }
 
@@ -123,7 +113,7 @@ public class PlayLevelTests
         Assert.DoesNotContain("Letter=", s[0]);
         Assert.Contains("Info=\"You solved this level before\"", s[5]);
         Assert.Contains("TitleText=\"Starter - 3\"", s[6]);
-        Assert.Contains("\"Level\":3", Saved(dir, "apprecorder"));
+        Assert.Contains("\"Level\":3", HostRun.Saved(dir, "apprecorder"));
     }
 
     [Fact]
@@ -138,8 +128,8 @@ public class PlayLevelTests
         Assert.Contains(Rows("AN", "A") + "  Character", s[3]);
         Assert.DoesNotContain("btn_Hint ", Buttons(s[3]) + " ");
         Assert.Contains("btn_MoreHint", Buttons(s[3]));
-        Assert.Contains("\"hint\":0", Saved(dir, "ay_item_recorder"));
-        Assert.Contains("\"3\":\"q_2_1_0_0_AN_0_0_0_0_0\"", Saved(dir, "hintrecorder"));
+        Assert.Contains("\"hint\":0", HostRun.Saved(dir, "ay_item_recorder"));
+        Assert.Contains("\"3\":\"q_2_1_0_0_AN_0_0_0_0_0\"", HostRun.Saved(dir, "hintrecorder"));
     }
 
     [Fact]
@@ -150,7 +140,7 @@ public class PlayLevelTests
         Assert.Contains(Rows("AN", "AT") + "  Character=\"N\"  Character=\"T\"  Character=\"A\"", s[3]);
         Assert.Contains(Rows("AN", "AT") + "  Character=\"N\"  Character=\"T\"  Character=\"A\"", s[4]);
         Assert.Contains("btn_Shuffle", Buttons(s[4]));
-        Assert.Contains("\"3\":\"q_0_0_0_0_AN_AT_0_0_0_0\"", Saved(dir, "hintrecorder"));
+        Assert.Contains("\"3\":\"q_0_0_0_0_AN_AT_0_0_0_0\"", HostRun.Saved(dir, "hintrecorder"));
     }
 
     [Fact]
@@ -164,7 +154,7 @@ public class PlayLevelTests
         Assert.Contains("btn_ExtraWords", Buttons(s[6]));
         Assert.Contains("PromptText=\"Already found\"", s[7]);
         Assert.Contains("PromptText=\"You found 1 extra word\"", s[8]);
-        Assert.Contains("\"21\":\"RAT\"", Saved(dir, "hiddenwordsrecorder"));
+        Assert.Contains("\"21\":\"RAT\"", HostRun.Saved(dir, "hiddenwordsrecorder"));
     }
 
     [Fact]
@@ -172,11 +162,11 @@ public class PlayLevelTests
     {
         string dir = Dir(15);
         Play(dir, 2, 5, Swipes(15, "AM", "NA", "MAN", "MEN", "AME"));
-        Assert.Contains("\"15\":\"q_0_0_0_0_0_0_AM_0_MAN_MEN_0_0_0_0\"", Saved(dir, "hintrecorder"));
+        Assert.Contains("\"15\":\"q_0_0_0_0_0_0_AM_0_MAN_MEN_0_0_0_0\"", HostRun.Saved(dir, "hintrecorder"));
         dir = Dir(12);
         Play(dir, 2, 2, Swipes(12, "ATE", "EAT", "TEA", "LET"));
-        Assert.Contains("\"12\":\"q_0_0_0_0_0_0_0_ATE_EAT_TEA_0_0_0_0\"", Saved(dir, "hintrecorder"));
-        Assert.Equal("", Saved(dir, "hiddenwordsrecorder"));
+        Assert.Contains("\"12\":\"q_0_0_0_0_0_0_0_ATE_EAT_TEA_0_0_0_0\"", HostRun.Saved(dir, "hintrecorder"));
+        Assert.Equal("", HostRun.Saved(dir, "hiddenwordsrecorder"));
     }
 
     [Fact]
@@ -202,7 +192,7 @@ public class PlayLevelTests
         Assert.Contains("TitleText=\"Explorer - 1\"", s[7]);
         Assert.Contains("HintCount=\"6\"", s[7]);
         Assert.Contains("[SizeMentionDialog SizeMentionDialog]", s[7]);
-        Assert.Contains("\"Level\":11", Saved(dir, "apprecorder"));
+        Assert.Contains("\"Level\":11", HostRun.Saved(dir, "apprecorder"));
     }
 
     [Fact]

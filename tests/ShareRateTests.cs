@@ -16,18 +16,9 @@ public class ShareRateTests : IDisposable
     // A data folder at the given level, with the given apprecorder entries and hint count.
     static string Dir(int level, string recorder = "", int hints = -1)
     {
-        string dir = HostRun.NewDataDir();
-        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
-        File.WriteAllText(Path.Combine(dir, "ay_data", "apprecorder.json"), "{\"Level\":" + level + recorder + "}");
-        File.WriteAllText(Path.Combine(dir, "ay_data", "eventrecorder.json"), "{\"FirstRun\":true}");
-        if (hints >= 0) File.WriteAllText(Path.Combine(dir, "ay_data", "ay_item_recorder.json"), "{\"hint\":" + hints + "}");
-        return dir;
-    }
-
-    static string Saved(string dir, string category)
-    {
-        string file = Path.Combine(dir, "ay_data", category + ".json");
-        return File.Exists(file) ? File.ReadAllText(file) : "";
+        string apprecorder = "{\"Level\":" + level + recorder + "}";
+        return hints < 0 ? HostRun.DataDir("apprecorder", apprecorder)
+            : HostRun.DataDir("apprecorder", apprecorder, "ay_item_recorder", "{\"hint\":" + hints + "}");
     }
 
     // Home → the level (a pack's last level is won with all its words), then the commands; the screen after each (0 = the level).
@@ -65,8 +56,8 @@ public class ShareRateTests : IDisposable
         Assert.Contains("btn_ShareT", Buttons(s[5]));
         Assert.Contains("HintCount=\"20\"", s[7]);
         Assert.Equal("  buttons: btn_Shop btn_CloseDialog", Buttons(s[7]));
-        Assert.Contains("\"FBShare\":true,\"TwitterShare\":true", Saved(dir, "apprecorder"));
-        Assert.Contains("\"hint\":20", Saved(dir, "ay_item_recorder"));
+        Assert.Contains("\"FBShare\":true,\"TwitterShare\":true", HostRun.Saved(dir, "apprecorder"));
+        Assert.Contains("\"hint\":20", HostRun.Saved(dir, "ay_item_recorder"));
     }
 
     [Fact]
@@ -85,8 +76,8 @@ public class ShareRateTests : IDisposable
         Assert.Equal("  buttons: RateBtn btn_CloseDialog", Buttons(s[7]));
         Assert.Contains(Store, s[8]);
         Assert.Equal("  buttons: btn_MainShareF btn_MainShareT btn_NextPack", Buttons(s[8]));
-        Assert.Contains("\"QuCmpl\":true,\"HaveClickRate\":true", Saved(dir, "apprecorder"));
-        Assert.Contains("\"hint\":16", Saved(dir, "ay_item_recorder"));
+        Assert.Contains("\"QuCmpl\":true,\"HaveClickRate\":true", HostRun.Saved(dir, "apprecorder"));
+        Assert.Contains("\"hint\":16", HostRun.Saved(dir, "ay_item_recorder"));
     }
 
     [Fact]
@@ -100,7 +91,7 @@ public class ShareRateTests : IDisposable
         Assert.Contains("device: shared: ShareWithFacebook", s[2]);
         Assert.Contains("device: shared: ShareWithTwitter", s[5]);
         Assert.Contains("btn_NextPack", Buttons(s[6]));
-        Assert.Contains("\"hint\":9", Saved(dir, "ay_item_recorder"));
+        Assert.Contains("\"hint\":9", HostRun.Saved(dir, "ay_item_recorder"));
     }
 
     [Fact]
@@ -114,7 +105,7 @@ public class ShareRateTests : IDisposable
         Assert.Contains("device: shared: ShareWithTwitter", s[4]);
         Assert.Contains("[RateAppDialog RateAppDialog]\n  texts: RateApp1=\"Thank you! Would you rate us in the store?\"", s[5]);
         Assert.Contains(Store, s[6]);
-        Assert.Equal("", Saved(dir, "ay_item_recorder"));
+        Assert.Equal("", HostRun.Saved(dir, "ay_item_recorder"));
     }
 
     [Fact]
@@ -125,7 +116,7 @@ public class ShareRateTests : IDisposable
         Assert.Contains("[RateDialog RateDialog]\n  texts: Rate1=\"Do you like the game? Tap the stars to rate it!\"", s[0]);
         Assert.Contains("[RateAppDialog RateAppDialog]", s[1]);
         Assert.Contains(Store, s[2]);
-        Assert.Contains("\"RateBPopTime\":1,\"HaveClickRate\":true", Saved(dir, "apprecorder"));
+        Assert.Contains("\"RateBPopTime\":1,\"HaveClickRate\":true", HostRun.Saved(dir, "apprecorder"));
     }
 
     [Fact]
@@ -136,7 +127,7 @@ public class ShareRateTests : IDisposable
         Assert.Contains("[RateDialog RateDialog]", s[0]);
         Assert.Contains("[SendEmailDialog SendEmailDialog]\n  texts: SendEmail1=", s[2]);
         Assert.Contains(Support, s[3]);
-        Assert.Contains("\"HaveClickEmailWithRate\":true", Saved(dir, "apprecorder"));
+        Assert.Contains("\"HaveClickEmailWithRate\":true", HostRun.Saved(dir, "apprecorder"));
     }
 
     [Fact]
@@ -146,7 +137,7 @@ public class ShareRateTests : IDisposable
         string[] s = HostRun.Run(dir, null, "tap btn_Setting", "tap btn_Support", "tap btn_ToAppConfig").Split("\n> ");
         Assert.Contains(Support, s[2]);
         Assert.Contains(Store, s[3]);
-        Assert.Contains("\"HaveClickRate\":true", Saved(dir, "apprecorder"));
+        Assert.Contains("\"HaveClickRate\":true", HostRun.Saved(dir, "apprecorder"));
     }
 
     public void Dispose()

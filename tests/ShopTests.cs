@@ -41,12 +41,8 @@ public class ShopTests : IDisposable
     // Level 2 with no hints left; shared on both networks or not.
     static string OutOfHints(bool shared)
     {
-        string dir = HostRun.NewDataDir();
-        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
-        File.WriteAllText(Path.Combine(dir, "ay_data", "apprecorder.json"), shared ? "{\"Level\":3,\"FBShare\":true,\"TwitterShare\":true}" : "{\"Level\":3}");
-        File.WriteAllText(Path.Combine(dir, "ay_data", "eventrecorder.json"), "{\"FirstRun\":true}");
-        File.WriteAllText(Path.Combine(dir, "ay_data", "ay_item_recorder.json"), "{\"hint\":0}");
-        return dir;
+        return HostRun.DataDir("apprecorder", shared ? "{\"Level\":3,\"FBShare\":true,\"TwitterShare\":true}" : "{\"Level\":3}",
+            "ay_item_recorder", "{\"hint\":0}");
     }
 
     [Fact]

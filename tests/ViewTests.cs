@@ -17,19 +17,6 @@ public class ViewTests
         return Regex.Match(screen, "buttons: (.*)").Groups[1].Value.Trim().Split(' ');
     }
 
-    // A data dir as the game leaves it after its first run, with the given saved categories.
-    static string Saved(params string[] categoryAndJson)
-    {
-        string dir = HostRun.NewDataDir();
-        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
-        File.WriteAllText(Path.Combine(dir, "ay_data", "eventrecorder.json"), "{\"FirstRun\":true}");
-        for (int i = 0; i < categoryAndJson.Length; i += 2)
-        {
-            File.WriteAllText(Path.Combine(dir, "ay_data", categoryAndJson[i] + ".json"), categoryAndJson[i + 1]);
-        }
-        return dir;
-    }
-
     [Fact]
     public void TheGameStartsOnHomeWithTheSavedHintCountAndTheDailyButton()
     {
@@ -39,12 +26,12 @@ public class ViewTests
         Assert.Contains("DailyExercise=\"Daily Puzzle\"", fresh);
         Assert.Contains("btn_DailyLevel", Buttons(fresh));
 
-        string doneToday = Play(Saved("ay_item_recorder", "{\"hint\":17}", "apprecorder", "{\"Level\":1,\"DailyTopFinishedLevel\":100000}"))[0];
+        string doneToday = Play(HostRun.DataDir("ay_item_recorder", "{\"hint\":17}", "apprecorder", "{\"Level\":1,\"DailyTopFinishedLevel\":100000}"))[0];
         Assert.Contains("HintCount=\"17\"", doneToday);
         Assert.DoesNotContain("DailyExercise", doneToday);
         Assert.Contains("btn_DailyLevel", Buttons(doneToday));
 
-        string noDaily = Play(Saved("gameparams", "{\"dp_begin\":\"2000-01-01\"}"))[0];
+        string noDaily = Play(HostRun.DataDir("gameparams", "{\"dp_begin\":\"2000-01-01\"}"))[0];
         Assert.DoesNotContain("btn_DailyLevel", Buttons(noDaily));
     }
 
@@ -58,7 +45,7 @@ public class ViewTests
         Assert.Equal(new[] { "btn_Home", "Item0", "Item3" }, Buttons(s[1]));
         Assert.Contains("! nothing to tap named Item1", s[2]);
 
-        s = Play(Saved("apprecorder", "{\"Level\":12}"), "tap btn_MainLevel");
+        s = Play(HostRun.DataDir("apprecorder", "{\"Level\":12}"), "tap btn_MainLevel");
         Assert.Contains("m_CaptionText=\"Explorer\"  m_DescText=\"4 letters - 200 points\"  m_ProgressText=\"2/10\"", s[1]);
         Assert.Equal(new[] { "btn_Home", "Item0", "Item1", "Item3" }, Buttons(s[1]));
     }
@@ -73,7 +60,7 @@ public class ViewTests
         Assert.Equal(new[] { "btn_Back", "Item0", "Item1" }, Buttons(list));
 
         // Records as the board saves them (q_<hinted per word>_<revealed per word>_<solutioned>_<solved>).
-        string dir = Saved("apprecorder", "{\"Level\":4}",
+        string dir = HostRun.DataDir("apprecorder", "{\"Level\":4}",
             "hintrecorder", "{\"1\":\"q_0_0_0_0_0_0_0_1\",\"2\":\"q_1_0_0_0_0_0_0_0_0_0_0_1\",\"3\":\"q_0_2_0_0_0_0_0_0_0_1\"}");
         list = Play(dir, "tap btn_MainLevel", "tap Item0")[2];
         Assert.Contains("m_CaptionText=\"LEVEL 1\"  m_DescText=\"SOLVED\"  m_CaptionText=\"LEVEL 2\"  m_DescText=\"SOLVED   1 hint used\""
