@@ -54,19 +54,25 @@ public class PlayLevelTests
     public void LevelOneGuidesThroughWordsShuffleAndHintThenASolvedTutorialCanBeSkipped()
     {
         string dir = Dir(1);
-        string[] s = Play(dir, 1, 1, Swipes(1, "AT", "EAT").Concat(new[] { "tap btn_Shuffle", "tap btn_HintGuid" }).Concat(Swipes(1, "TEA"))
+        // TEA, asked for last, is refused while the tutorial asks for EAT and taken at the end
+        string[] s = Play(dir, 1, 1, Swipes(1, "AT", "TEA", "EAT").Concat(new[] { "tap btn_Shuffle", "tap btn_HintGuid" }).Concat(Swipes(1, "TEA"))
             .Append("tap btn_AfterWinSub").ToArray());
         Assert.Contains("TitleText=\"Starter - 1\"", s[0]);
         Assert.Contains("TutorialBar=\"Swipe A to T to make the word AT\"", s[0]);
         Assert.Equal("  buttons: btn_Back 00 01 btn_Shuffle btn_HintGuid btn_Help btn_Reload", Buttons(s[0]));
         Assert.Contains(Rows("AT") + "  Character", s[1]);
-        Assert.Contains(Rows("AT", "EAT") + "  Character", s[2]);
-        Assert.Contains("TutorialBar=\"Tap the hint button to reveal a letter\"", s[3]);
-        Assert.Contains(Rows("AT", "EAT", "T") + "  Character", s[4]);
-        Assert.Contains("TutorialBar=\"Now find the last word\"", s[4]);
-        Assert.Contains("Info=\"You have solved 10% of Starter\"", s[5]);
-        Assert.Contains("TitleText=\"Starter - 2\"", s[6]);
-        Assert.Contains("HintCount=\"3\"", s[6]);
+        Assert.Contains("TutorialBar=\"Great! Now find the word EAT\"", s[1]);
+        Assert.Contains(Rows("AT") + "  Character", s[2]);
+        Assert.Contains("sounds: OnClickCB/1 OnClickCB/1 OnClickCB/1 Error", s[2]);
+        Assert.Contains(Rows("AT", "EAT") + "  Character", s[3]);
+        Assert.Contains("TutorialBar=\"Tap the shuffle button to mix the letters\"", s[3]);
+        Assert.Contains("TutorialBar=\"Tap the hint button to reveal a letter\"", s[4]);
+        Assert.Contains(Rows("AT", "EAT", "T") + "  Character", s[5]);
+        Assert.Contains("TutorialBar=\"Now find the last word\"", s[5]);
+        Assert.Contains(Rows("AT", "EAT", "TEA") + "  Character", s[6]);
+        Assert.Contains("Info=\"You have solved 10% of Starter\"", s[6]);
+        Assert.Contains("TitleText=\"Starter - 2\"", s[7]);
+        Assert.Contains("HintCount=\"3\"", s[7]);
         Assert.Contains("\"Level\":2", HostRun.Saved(dir, "apprecorder"));
         Assert.Contains("\"1\":\"q_0_0_0_0_0_0_0_1\"", HostRun.Saved(dir, "hintrecorder"));
 

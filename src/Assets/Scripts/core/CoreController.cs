@@ -952,7 +952,7 @@ public class CoreController : MonoBehaviour
             // 提示第一步至第五步， 只可输入已经成功的，和下一个可显示的。  
             for (int i = 0; i < levelInfo.words.Length; i++)
             {
-                if ((word.Length == levelInfo.words[i].Length) && (word.Equals(recordInfo.revaealedWords[i])))
+                if ((word.Length == levelInfo.words[i].Length) && recordInfo.revealed[i] && (word.Equals(recordInfo.revaealedWords[i])))
                 {
                     answerStyle = 1;
                     return i;
