@@ -51,18 +51,20 @@ public class PuzzleTests
     {
         using (Server server = HostRun.StartServer())
         {
-            string created = Play(HostRun.NewDataDir(), server, Create)[3];
+            // CAT and ACT are words of the game's dictionary; TCA is not
+            string created = Play(HostRun.NewDataDir(), server, "tap btn_CreatePuzzle", "type CreateInputField cat act tea", "tap btn_CreatePuzzleSend")[3];
             string id = Regex.Match(created, "PUZZLE ID: (\\w+)").Groups[1].Value;
             string wheel = Texts(created, "characterText");
-            string[] swipes = new[] { "TEA", "EAT", "ATE" }.Select(w => "swipe " + string.Join(" ", w.Select(c => wheel.IndexOf(c)))).ToArray();
+            string[] swipes = new[] { "CAT", "ACT", "TCA", "TEA" }.Select(w => "swipe " + string.Join(" ", w.Select(c => wheel.IndexOf(c)))).ToArray();
 
             string[] s = Play(HostRun.NewDataDir(), server, new[] { "tap btn_FetchPuzzle", "type PuzzleIDInputField " + id.ToLower(), "tap btn_FetchPuzzleGo" }
                 .Concat(swipes).Concat(new[] { "tap btn_CreateYourOwn" }).ToArray());
             Assert.Contains("[PlayGroundScreen PlayGroundScreen]", s[3]);
             Assert.Contains("TitleText=\"Friend's Puzzle\"", s[3]);
             Assert.Equal(wheel, Texts(s[3], "Character"));
-            Assert.Contains("FinishCreatePuzzle1=\"You solved your friend's puzzle!\"", s[6]);
-            Assert.StartsWith("tap btn_CreateYourOwn\n[CreatePuzzleScreen CreatePuzzleScreen]", s[7]);
+            Assert.Contains("sounds: OnClickCB/1 OnClickCB/1 OnClickCB/1 Error", s[6]);
+            Assert.Contains("FinishCreatePuzzle1=\"You solved your friend's puzzle!\"", s[7]);
+            Assert.StartsWith("tap btn_CreateYourOwn\n[CreatePuzzleScreen CreatePuzzleScreen]", s[8]);
             Assert.Contains("passpuzzle " + id + " passes: 1", server.Log);
         }
     }
