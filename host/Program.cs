@@ -256,8 +256,8 @@ public class Program
             if (texts.Count > 0) sb.AppendLine("  texts: " + string.Join("  ", texts));
             if (buttons.Count > 0) sb.AppendLine("  buttons: " + string.Join(" ", buttons));
         }
-        if (RalbeVex.Public.AY_AudioMgr.LastSounds.Count > 0) sb.AppendLine("sounds: " + string.Join(" ", RalbeVex.Public.AY_AudioMgr.LastSounds));
-        RalbeVex.Public.AY_AudioMgr.LastSounds.Clear();
+        if (AudioSource.Played.Count > 0) sb.AppendLine("sounds: " + string.Join(" ", AudioSource.Played));
+        AudioSource.Played.Clear();
         if (AndroidDevice.PendingAlert != null) sb.AppendLine("alert: " + AndroidDevice.PendingAlert);
         if (AndroidDevice.PendingShare != null) sb.AppendLine("share sheet: " + AndroidDevice.PendingShare);
         foreach (string n in AndroidDevice.Notifications) sb.AppendLine("notification: " + n);

@@ -49,6 +49,7 @@ namespace UnityEngine
         static readonly List<Share> s_Shares = new List<Share>();
         static readonly SortedDictionary<int, string> s_Notifications = new SortedDictionary<int, string>();
         static int s_NextId;
+        static readonly List<string> s_Sounds = new List<string>();
 
         public static readonly List<string> Events = new List<string>();
         public static readonly HashSet<string> InstalledPackages = new HashSet<string>();
@@ -167,8 +168,8 @@ namespace UnityEngine
                 case "com.unity.notification.UnityNotification.AreNotificationsEnabled": return true;
                 case "com.unity.notification.UnityNotification.OpenSettings":
                 case "com.unity.notification.UnityNotification.OpenNotificationSettings": Events.Add("opened notification settings"); return null;
-                case "com.selberix.nativeaudio.NativeAudio.LoadSound": return ++s_NextId;
-                case "com.selberix.nativeaudio.NativeAudio.PlaySound": return null;
+                case "com.selberix.nativeaudio.NativeAudio.LoadSound": return LoadSound((string)args[0]);
+                case "com.selberix.nativeaudio.NativeAudio.PlaySound": AudioSource.Played.Add(s_Sounds[(int)args[0] - 1]); return null;
                 case "com.unity.nativeinfo.NativeInfo.GetAndroidID": return "5f2b7c9e1a3d4086";
                 case "com.unity.nativeinfo.NativeInfo.GetGoogleAdvertiseID": return "38400000-8cf0-11bd-b23e-10b96e40000d";
                 case "com.unity.nativeinfo.NativeInfo.StartAddGoogleAccountIntent": Events.Add("opened add Google account"); return null;
@@ -181,6 +182,16 @@ namespace UnityEngine
                 return null;
             }
             throw new InvalidOperationException("Android device stand-in: no answer for " + cls + "." + method);
+        }
+
+        // NativeAudio: "Resources/NAME.mp3" is loaded and, as the first PlaySound of a name only loads it, played once loaded;
+        // its id is its place in the loaded sounds, from 1
+        static int LoadSound(string asset)
+        {
+            string name = asset.Substring("Resources/".Length, asset.Length - "Resources/".Length - ".mp3".Length);
+            s_Sounds.Add(name);
+            AudioSource.Played.Add(name);
+            return s_Sounds.Count;
         }
 
         // (title, message, [ok, [cancel, [neutral]]], receiver); one label = the single button, answered as ok

@@ -1,4 +1,4 @@
-// Stand-in for Unity's platform side: Application, Screen, SystemInfo, Input, Debug, attributes, assets (Texture, Sprite, TextAsset), GUI bits.
+// Stand-in for Unity's platform side: Application, Screen, SystemInfo, Input, Debug, attributes, assets (Texture, Sprite, TextAsset, AudioClip), AudioSource, GUI bits.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -272,6 +272,31 @@ namespace UnityEngine
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
+    }
+
+    // a blank sound: it knows the Resources path it was loaded from, and nothing more
+    public sealed class AudioClip : Object
+    {
+        internal string m_Path;
+    }
+
+    // plays a clip on the machine's speaker, which here only notes it
+    public class AudioSource : Behaviour
+    {
+        // stand-in: what the speaker played, the engine's clips and the device's native audio, by Resources path, oldest first
+        public static readonly List<string> Played = new List<string>();
+
+        public AudioClip clip { get; set; }
+
+        public void Play()
+        {
+            if (clip != null) Played.Add(clip.m_Path);
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+            if (clip != null) Played.Add(clip.m_Path);
+        }
     }
 
     public class TextAsset : Object

@@ -48,6 +48,7 @@ namespace UnityEngine
                 Texture2D tex = new Texture2D(100, 100) { name = Path.GetFileName(path.TrimEnd('/')) };
                 return type == typeof(Sprite) ? Sprite.Create(tex, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f)) : (Object)tex;
             }
+            if (type == typeof(AudioClip)) return new AudioClip { name = Path.GetFileName(path), m_Path = path };
             bool any = type == typeof(Object);
             if ((any || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && File.Exists(full + ".prefab"))
             {

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// 把 UI 物件截成贴图（没有绘制，得到的是该尺寸的空白贴图）
+/// 把 UI 物件截成贴图: after the frame is drawn, reads the object's screen rectangle into a texture of the given size
 /// </summary>
 public class ScreenshotCapturer : MonoBehaviour
 {
@@ -28,8 +28,13 @@ public class ScreenshotCapturer : MonoBehaviour
     {
         yield return new WaitForEndOfFrame();
 
+        // 物件在屏幕上的矩形 (Screen Space - Overlay: world corners are screen pixels)
+        Vector3[] corners = new Vector3[4];
+        go.GetComponent<RectTransform>().GetWorldCorners(corners);
         Texture2D tex = new Texture2D(Mathf.RoundToInt(size.x), Mathf.RoundToInt(size.y), format, mipmap);
         tex.name = go.name;
+        tex.ReadPixels(new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y), 0, 0);
+        tex.Apply();
         if (callback != null)
         {
             callback(tex);

@@ -1,24 +1,19 @@
 using System.Collections.Generic;
 using RalbeVex.Private;
+using UnityEngine;
 
 namespace RalbeVex.Public
 {
     /// <summary>
-    /// Sound effects by name. Short sounds go to the device's native audio; the sounds played are kept in
-    /// LastSounds (newest last), since nothing else can hear them.
+    /// Sound effects by name. Short sounds go to the device's native audio; the others play through the engine,
+    /// on an AudioSource of a kept object, the clip from Resources by its name (where the device reads Resources/name.mp3).
     /// </summary>
     public static class AY_AudioMgr
     {
         private const string KEY_SOUND_MUTE = "sound_mute";
-        private const int lastSoundsLimit = 10;
 
         private static HashSet<string> muteSources = new HashSet<string>();
-        private static List<string> lastSounds = new List<string>();
-
-        public static IList<string> LastSounds
-        {
-            get { return lastSounds; }
-        }
+        private static AudioSource audioSource;
 
         public static bool soundMute
         {
@@ -43,7 +38,7 @@ namespace RalbeVex.Public
 
         public static void PlaySound(string name)
         {
-            if (Record(name))
+            if (CanPlay())
             {
                 AY_Android.PlaySound(name);
             }
@@ -51,26 +46,38 @@ namespace RalbeVex.Public
 
         public static void PlaySoundByUnity(string name)
         {
-            Record(name);
+            if (CanPlay())
+            {
+                Source.PlayOneShot(Resources.Load<AudioClip>(name));
+            }
         }
 
         public static void PlayLongSound(string name)
         {
-            Record(name);
+            if (CanPlay())
+            {
+                Source.clip = Resources.Load<AudioClip>(name);
+                Source.Play();
+            }
         }
 
-        private static bool Record(string name)
+        private static bool CanPlay()
         {
-            if (soundMute || muteSources.Count > 0)
+            return !soundMute && muteSources.Count == 0;
+        }
+
+        private static AudioSource Source
+        {
+            get
             {
-                return false;
+                if (audioSource == null)
+                {
+                    GameObject go = new GameObject("AY_AudioMgr");
+                    Object.DontDestroyOnLoad(go);
+                    audioSource = go.AddComponent<AudioSource>();
+                }
+                return audioSource;
             }
-            lastSounds.Add(name);
-            if (lastSounds.Count > lastSoundsLimit)
-            {
-                lastSounds.RemoveAt(0);
-            }
-            return true;
         }
     }
 }
