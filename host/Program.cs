@@ -263,6 +263,8 @@ public class Program
         foreach (string n in AndroidDevice.Notifications) sb.AppendLine("notification: " + n);
         foreach (string e in AndroidDevice.Events) sb.AppendLine("device: " + e);
         AndroidDevice.Events.Clear();
+        foreach (Facebook.Unity.FBAppRequest r in Facebook.Unity.FB.SentRequests) sb.AppendLine("facebook: sent \"" + r.Title + "\" to " + string.Join(" ", r.To));
+        Facebook.Unity.FB.SentRequests.Clear();
         return sb.ToString();
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using RalbeVex.Public;
@@ -15,10 +14,10 @@ public class DailyTests
         return JSONNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", name + ".json")));
     }
 
-    // Today's key in levels_daily: whole days since gameparams dp_begin.
-    static int TodaysKey()
+    // A data folder whose saved gameparams dp_begin is a few days ago, with the given saved categories; today's key in levels_daily is that many days.
+    static string Dir(params string[] categoryAndJson)
     {
-        return (DateTime.Today - DateTime.ParseExact(Data("gameparams")["dp_begin"].Value, "yyyy-MM-dd", CultureInfo.InvariantCulture)).Days;
+        return HostRun.DataDir(new[] { "gameparams", HostRun.DailyBegun }.Concat(categoryAndJson).ToArray());
     }
 
     // How the start shows reminder 99 set for afterDays at dp_nt_t (a daily reminder whose hour has passed rings the next day).
@@ -37,7 +36,7 @@ public class DailyTests
     // Swipes for every word of today's puzzle, by the wheel's letter indices.
     static string[] SwipesForToday()
     {
-        LevelInfo level = new LevelInfo(Data("levels_daily")[TodaysKey().ToString()].ToString(), TodaysKey());
+        LevelInfo level = new LevelInfo(Data("levels_daily")[HostRun.DaysSinceDailyBegin.ToString()].ToString(), HostRun.DaysSinceDailyBegin);
         return level.words.Select(w =>
         {
             int[] used = new int[0];
@@ -55,7 +54,7 @@ public class DailyTests
     [Fact]
     public void SolvingTodaysPuzzleRewardsHintsRemovesTheLogoAndMovesTheReminderToTomorrow()
     {
-        string[] s = SolveToday(HostRun.NewDataDir());
+        string[] s = SolveToday(Dir());
         int reward = Data("appparams")["dp_reward_hint"].AsInt;
         Assert.Contains("HintCount=\"3\"  DailyExercise=\"Daily Puzzle\"", s[0]);
         Assert.Contains("[PlayGroundScreen PlayGroundScreen]\n  texts: TitleText=\"Daily Puzzle\"", s[1]);
@@ -70,7 +69,7 @@ public class DailyTests
     [Fact]
     public void TodaysPuzzleAgainTheSameDayShowsWhyItCannotBePlayed()
     {
-        string dir = HostRun.NewDataDir();
+        string dir = Dir();
         SolveToday(dir);
         string[] s = Play(dir, "tap btn_DailyLevel", "tap btn_CloseDialog");
         Assert.Contains("[DailyFailedDialog DailyFailedDialog]\n  texts: DailyExercise=\"Daily Puzzle\"  Info=\"You have solved today's puzzle.", s[1]);
@@ -81,7 +80,7 @@ public class DailyTests
     [Fact]
     public void TheStartSchedulesTheDailyReminder()
     {
-        string start = Play(HostRun.NewDataDir())[0];
+        string start = Play(Dir())[0];
         JSONNode messages = JSONNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Language", "en.json")))["NotifacationMessages"];
         string line = start.Split('\n').Single(l => l.StartsWith("notification: #99"));
         Assert.StartsWith(Reminder(0), line);
@@ -91,9 +90,7 @@ public class DailyTests
     [Fact]
     public void AnUpdatedAppShowsTheNewVersionDialogOnceAndItsGoOpensTodaysPuzzle()
     {
-        string dir = HostRun.NewDataDir();
-        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
-        File.WriteAllText(Path.Combine(dir, "ay_data", "sys.json"), "{\"ay_app_ver\":90}");
+        string dir = Dir("sys", "{\"ay_app_ver\":90}");
         string[] s = Play(dir, "tap btn_Go");
         Assert.Contains("[NewVersionDialog NewVersionDialog]\n  texts: NewVersion1=\"WHAT'S NEW\"  Info=\"SOME OPTIMIZATIONS\\nDONE.\"\n  buttons: btn_Go", s[0]);
         Assert.Contains("[PlayGroundScreen PlayGroundScreen]\n  texts: TitleText=\"Daily Puzzle\"", s[1]);

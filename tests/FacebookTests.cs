@@ -61,6 +61,8 @@ public class FacebookTests
             Assert.Contains("buttons: selectToggle#1-3 btn_DoInvite btn_CloseDialog", s[8]);
             Assert.StartsWith("tap btn_DoInvite\n[LeaderBoardScreen LeaderBoardScreen]", s[9]);
             Assert.Contains("[HintMessage Hint]\n  texts: Message=\"Invitation sent!\"", s[9]);
+            // ticked at the end: Farid Haddad and Grace O'Neill
+            Assert.EndsWith("\" to 20002 20003", s[9]);
             Assert.DoesNotContain("InviteDialog", s[9]);
         }
     }

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using GameServer;
 using System.Text;
+using System.Threading.Tasks;
 
 // Runs the README's start (the host) on a data folder with typed commands, as a player would, and returns what it printed.
 public static class HostRun
@@ -38,6 +39,14 @@ public static class HostRun
             File.WriteAllText(Path.Combine(dir, "ay_data", categoryAndJson[i] + ".json"), categoryAndJson[i + 1]);
         }
         return dir;
+    }
+
+    // Days since the daily puzzles began in a saved gameparams DailyBegun: today has a puzzle on any date.
+    public const int DaysSinceDailyBegin = 3;
+
+    public static string DailyBegun
+    {
+        get { return "{\"dp_begin\":\"" + DateTime.Today.AddDays(-DaysSinceDailyBegin).ToString("yyyy-MM-dd") + "\"}"; }
     }
 
     // What the game saved in a category ("" when nothing).
@@ -78,17 +87,21 @@ public static class HostRun
             StringBuilder errors = new StringBuilder();
             p.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
             p.BeginErrorReadLine();
+            Task<string> output = p.StandardOutput.ReadToEndAsync();
             foreach (string c in commands)
             {
                 p.StandardInput.WriteLine(c);
             }
             p.StandardInput.WriteLine("quit");
             p.StandardInput.Close();
-            string output = p.StandardOutput.ReadToEnd();
-            if (p.WaitForExit(120000))
-                p.WaitForExit();
+            if (!p.WaitForExit(120000))
+            {
+                p.Kill(true);
+                throw new TimeoutException("the host did not end within 120 s");
+            }
+            p.WaitForExit();
             LastErrors = errors.ToString();
-            return output;
+            return output.Result;
         }
     }
 

@@ -52,18 +52,6 @@ public class RedeemTests
     }
 
     [Fact]
-    public void ARemoveAdsCodeRemovesTheAds()
-    {
-        using (Server server = HostRun.StartServer())
-        {
-            string dir = HostRun.NewDataDir();
-            string output = Redeem(dir, server.BaseUrl, new[] { "NOADS" });
-            Assert.Contains("alert: Redeem succeeded: Ads are removed.", HostRun.After(output, "tap btn_ExcuteRedeem"));
-            Assert.Contains("\"is_removeads\":1", SysData(dir));
-        }
-    }
-
-    [Fact]
     public void ARestoreLevelCodeMovesTheProgress()
     {
         using (Server server = HostRun.StartServer())

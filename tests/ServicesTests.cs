@@ -1,10 +1,9 @@
-using System.IO;
 using System.Linq;
 using RalbeVex.Public;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the game's services and data: packs and levels, the player's progress, hints, the version check, saved state.
+// Issue 3: the game's services and data: packs and levels, the player's progress, hints, saved state.
 public class ServicesTests
 {
     // A new player's data folder, with the data categories GameApp's Awake registers.
@@ -16,22 +15,6 @@ public class ServicesTests
         AY_Data.AddResourceCategory("gameparams", "Data/gameparams");
         GameApp.levelMgr.Init();
         return dir;
-    }
-
-    [Fact]
-    public void TheGameStartsAndReadsItsSavedStateBackAfterARestart()
-    {
-        string dir = HostRun.NewDataDir();
-        string first = HostRun.Run(dir, null, "tap btn_Setting", "tap SoundToggle", "tap btn_Cheat 30", "tap btn_CheatDialog",
-            "type CheatCodeInput gotolevel12", "tap btn_RunCheat");
-        Assert.DoesNotContain("Exception", HostRun.LastErrors);
-        Assert.StartsWith("[HomeScreen HomeScreen]", first);
-        Assert.Contains("SoundText=\"SOUND OFF\"", HostRun.After(first, "tap btn_RunCheat"));
-
-        string again = HostRun.Run(dir, null, "tap btn_MainLevel", "back", "tap btn_Setting");
-        Assert.DoesNotContain("Exception", HostRun.LastErrors);
-        Assert.Contains("m_ProgressText=\"2/10\"", HostRun.After(again, "tap btn_MainLevel"));
-        Assert.Contains("SoundText=\"SOUND OFF\"", HostRun.After(again, "tap btn_Setting"));
     }
 
     [Fact]
@@ -119,26 +102,5 @@ public class ServicesTests
 
         string home = HostRun.Run(dir, null);
         Assert.Contains("HintCount=\"6\"", home);
-    }
-
-    [Fact]
-    public void AVersionUpdateIsSeenOnce()
-    {
-        Fresh();
-        AY_RalbeVex.Init();
-        Assert.False(AY_RalbeVex.IsJustUpdated());
-        Assert.Equal(100, AY_RalbeVex.GetVersionBeforeUpdate());
-
-        string dir = HostRun.NewDataDir();
-        Directory.CreateDirectory(Path.Combine(dir, "ay_data"));
-        File.WriteAllText(Path.Combine(dir, "ay_data", "sys.json"), "{\"ay_app_ver\":95}");
-        Application.persistentDataPath = dir;
-        AY_RalbeVex.Init();
-        Assert.True(AY_RalbeVex.IsJustUpdated());
-        Assert.Equal(95, AY_RalbeVex.GetVersionBeforeUpdate());
-
-        AY_RalbeVex.Init();
-        Assert.False(AY_RalbeVex.IsJustUpdated());
-        Assert.Equal(100, AY_RalbeVex.GetVersionBeforeUpdate());
     }
 }

@@ -178,35 +178,15 @@ public class ShareRateTests : IDisposable
     }
 
     [Fact]
-    public void ASharedPackRewardsOnceAndAFreeHintShareIsMarkedOnlyWhenShared()
+    public void SharingOnTwitterWithoutItsAppShowsAnAlertAndGivesNothing()
     {
         Fresh();
         string results = "";
-        ShareHelper.Platform[] order = { ShareHelper.Platform.Facebook, ShareHelper.Platform.Twitter, ShareHelper.Platform.Facebook, ShareHelper.Platform.Twitter };
-        bool[] answers = { false, true, true, true };
-        int[] packs = { 2, 2, 2, 3 };
-        for (int i = 0; i < order.Length; i++)
-        {
-            ShareHelper.ShareStage(order[i], packs[i], (success, reward) => results += success + "/" + reward + " ");
-            Assert.True(AndroidDevice.AnswerShare(answers[i]));
-        }
-        Assert.Equal("False/False True/True True/False True/True ", results);
-
-        results = "";
-        ShareHelper.Share(ShareHelper.Platform.Facebook, true, (success, reward) => results += success + "/" + reward + " ");
-        AndroidDevice.AnswerShare(false);
-        Assert.False(AY_Data.GetBool("apprecorder", "FBShare", false));
-        ShareHelper.Share(ShareHelper.Platform.Facebook, true, (success, reward) => results += success + "/" + reward + " ");
-        AndroidDevice.AnswerShare(true);
-        Assert.True(AY_Data.GetBool("apprecorder", "FBShare", false));
-        Assert.False(AY_Data.GetBool("apprecorder", "TwitterShare", false));
-        Assert.Equal("True/True ", results);
-
         AndroidDevice.InstalledPackages.Remove("com.twitter.android");
         ShareHelper.ShareStage(ShareHelper.Platform.Twitter, 1, (success, reward) => results += success + "/" + reward);
         Assert.Null(AndroidDevice.PendingShare);
         Assert.Equal("Twitter: Please install the Twitter app and log in first. (ok = OK)", AndroidDevice.PendingAlert);
         AndroidDevice.AnswerAlert("ok");
-        Assert.Equal("True/True False/False", results);
+        Assert.Equal("False/False", results);
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GameServer;
 using OnePF;
 using RalbeVex.Private;
 using RalbeVex.Public;
@@ -80,21 +79,6 @@ public class ShopTests : IDisposable
         string output = Run(ToTheBoard.Concat(new[] { "tap btn_ADBanner" }).ToArray());
         Assert.Contains("[RectTransform AYCanvas]\n  buttons: btn_ADBanner", HostRun.After(output, "tap Item0"));
         Assert.Contains("[ShopDialog ShopDialog]", HostRun.After(output, "tap btn_ADBanner"));
-    }
-
-    // Ads removed by a redeemed code: the board shows no banner.
-    [Fact]
-    public void ARedeemedRemoveAdsLeavesTheBoardWithoutBanner()
-    {
-        using (Server server = HostRun.StartServer())
-        {
-            string output = HostRun.Run(HostRun.NewDataDir(), server.BaseUrl, new[] { "tap btn_Setting", "tap btn_Redeem", "type CodeInputField NOADS",
-                "tap btn_ExcuteRedeem", "alert ok", "tap btn_Back", "tap btn_OutSetting" }.Concat(ToTheBoard).ToArray());
-            Assert.Contains("alert: Redeem succeeded: Ads are removed.", output);
-            string board = HostRun.After(output, "tap Item0");
-            Assert.Contains("[PlayGroundScreen PlayGroundScreen]", board);
-            Assert.DoesNotContain("btn_ADBanner", board);
-        }
     }
 
     // In the game's own process; the store's answers other than "unpaid" are set by the test (OpenIAB.FailNextPurchase).

@@ -20,13 +20,14 @@ public class ViewTests
     [Fact]
     public void TheGameStartsOnHomeWithTheSavedHintCountAndTheDailyButton()
     {
-        string fresh = Play(HostRun.NewDataDir())[0];
+        string fresh = Play(HostRun.DataDir("gameparams", HostRun.DailyBegun))[0];
         Assert.StartsWith("[HomeScreen HomeScreen]", fresh);
         Assert.Contains("HintCount=\"3\"", fresh);
         Assert.Contains("DailyExercise=\"Daily Puzzle\"", fresh);
         Assert.Contains("btn_DailyLevel", Buttons(fresh));
 
-        string doneToday = Play(HostRun.DataDir("ay_item_recorder", "{\"hint\":17}", "apprecorder", "{\"Level\":1,\"DailyTopFinishedLevel\":100000}"))[0];
+        string doneToday = Play(HostRun.DataDir("gameparams", HostRun.DailyBegun, "ay_item_recorder", "{\"hint\":17}",
+            "apprecorder", "{\"Level\":1,\"DailyTopFinishedLevel\":100000}"))[0];
         Assert.Contains("HintCount=\"17\"", doneToday);
         Assert.DoesNotContain("DailyExercise", doneToday);
         Assert.Contains("btn_DailyLevel", Buttons(doneToday));
@@ -92,6 +93,15 @@ public class ViewTests
         s = Play(dir, "tap btn_Setting", "tap SoundToggle");
         Assert.Contains("SoundText=\"SOUND OFF\"", s[1]);
         Assert.Contains("SoundText=\"SOUND ON\"", s[2]);
+    }
+
+    [Fact]
+    public void HowToPlayInTheSettingsAndHelpOnTheBoardOpenTheirDialogs()
+    {
+        string[] s = Play(HostRun.NewDataDir(), "tap btn_Setting", "tap btn_HTPSetting", "tap btn_CloseDialog", "tap btn_OutSetting",
+            "tap btn_MainLevel", "tap Item0", "tap Item0", "tap btn_Help");
+        Assert.Contains("[AY_DialogView HowToPlayDialog]\n  texts: Title=\"HOW TO PLAY\"", s[2]);
+        Assert.Contains("[AY_DialogView HelpDialog]\n  texts: Title=\"STUCK?\"", s[8]);
     }
 
     [Fact]
