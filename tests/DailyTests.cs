@@ -14,12 +14,6 @@ public class DailyTests
         return JSONNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", name + ".json")));
     }
 
-    // A data folder whose saved gameparams dp_begin is a few days ago, with the given saved categories; today's key in levels_daily is that many days.
-    static string Dir(params string[] categoryAndJson)
-    {
-        return HostRun.DataDir(new[] { "gameparams", HostRun.DailyBegun }.Concat(categoryAndJson).ToArray());
-    }
-
     // How the start shows reminder 99 set for afterDays at dp_nt_t (a daily reminder whose hour has passed rings the next day).
     static string Reminder(int afterDays)
     {
@@ -54,7 +48,7 @@ public class DailyTests
     [Fact]
     public void SolvingTodaysPuzzleRewardsHintsRemovesTheLogoAndMovesTheReminderToTomorrow()
     {
-        string[] s = SolveToday(Dir());
+        string[] s = SolveToday(HostRun.DailyDataDir());
         int reward = Data("appparams")["dp_reward_hint"].AsInt;
         Assert.Contains("HintCount=\"3\"  DailyExercise=\"Daily Puzzle\"", s[0]);
         Assert.Contains("[PlayGroundScreen PlayGroundScreen]\n  texts: TitleText=\"Daily Puzzle\"", s[1]);
@@ -69,7 +63,7 @@ public class DailyTests
     [Fact]
     public void TodaysPuzzleAgainTheSameDayShowsWhyItCannotBePlayed()
     {
-        string dir = Dir();
+        string dir = HostRun.DailyDataDir();
         SolveToday(dir);
         string[] s = Play(dir, "tap btn_DailyLevel", "tap btn_CloseDialog");
         Assert.Contains("[DailyFailedDialog DailyFailedDialog]\n  texts: DailyExercise=\"Daily Puzzle\"  Info=\"You have solved today's puzzle.", s[1]);
@@ -80,7 +74,7 @@ public class DailyTests
     [Fact]
     public void TheStartSchedulesTheDailyReminder()
     {
-        string start = Play(Dir())[0];
+        string start = Play(HostRun.DailyDataDir())[0];
         JSONNode messages = JSONNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Language", "en.json")))["NotifacationMessages"];
         string line = start.Split('\n').Single(l => l.StartsWith("notification: #99"));
         Assert.StartsWith(Reminder(0), line);
@@ -90,7 +84,7 @@ public class DailyTests
     [Fact]
     public void AnUpdatedAppShowsTheNewVersionDialogOnceAndItsGoOpensTodaysPuzzle()
     {
-        string dir = Dir("sys", "{\"ay_app_ver\":90}");
+        string dir = HostRun.DailyDataDir("sys", "{\"ay_app_ver\":90}");
         string[] s = Play(dir, "tap btn_Go");
         Assert.Contains("[NewVersionDialog NewVersionDialog]\n  texts: NewVersion1=\"WHAT'S NEW\"  Info=\"SOME OPTIMIZATIONS\\nDONE.\"\n  buttons: btn_Go", s[0]);
         Assert.Contains("[PlayGroundScreen PlayGroundScreen]\n  texts: TitleText=\"Daily Puzzle\"", s[1]);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using GameServer;
@@ -41,12 +42,14 @@ public static class HostRun
         return dir;
     }
 
-    // Days since the daily puzzles began in a saved gameparams DailyBegun: today has a puzzle on any date.
+    // Days since the daily puzzles began in a DailyDataDir's saved gameparams: today has a puzzle on any date.
     public const int DaysSinceDailyBegin = 3;
 
-    public static string DailyBegun
+    // A DataDir whose saved gameparams dp_begin is DaysSinceDailyBegin days ago, with the given saved categories.
+    public static string DailyDataDir(params string[] categoryAndJson)
     {
-        get { return "{\"dp_begin\":\"" + DateTime.Today.AddDays(-DaysSinceDailyBegin).ToString("yyyy-MM-dd") + "\"}"; }
+        string begun = "{\"dp_begin\":\"" + DateTime.Today.AddDays(-DaysSinceDailyBegin).ToString("yyyy-MM-dd") + "\"}";
+        return DataDir(new[] { "gameparams", begun }.Concat(categoryAndJson).ToArray());
     }
 
     // What the game saved in a category ("" when nothing).

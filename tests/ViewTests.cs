@@ -20,13 +20,13 @@ public class ViewTests
     [Fact]
     public void TheGameStartsOnHomeWithTheSavedHintCountAndTheDailyButton()
     {
-        string fresh = Play(HostRun.DataDir("gameparams", HostRun.DailyBegun))[0];
+        string fresh = Play(HostRun.DailyDataDir())[0];
         Assert.StartsWith("[HomeScreen HomeScreen]", fresh);
         Assert.Contains("HintCount=\"3\"", fresh);
         Assert.Contains("DailyExercise=\"Daily Puzzle\"", fresh);
         Assert.Contains("btn_DailyLevel", Buttons(fresh));
 
-        string doneToday = Play(HostRun.DataDir("gameparams", HostRun.DailyBegun, "ay_item_recorder", "{\"hint\":17}",
+        string doneToday = Play(HostRun.DailyDataDir("ay_item_recorder", "{\"hint\":17}",
             "apprecorder", "{\"Level\":1,\"DailyTopFinishedLevel\":100000}"))[0];
         Assert.Contains("HintCount=\"17\"", doneToday);
         Assert.DoesNotContain("DailyExercise", doneToday);
