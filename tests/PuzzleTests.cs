@@ -70,6 +70,21 @@ public class PuzzleTests
     }
 
     [Fact]
+    public void AFetchedOneWordPuzzleFillsItsRowWhenSolved()
+    {
+        using (Server server = HostRun.StartServer())
+        {
+            string created = Play(HostRun.NewDataDir(), server, "tap btn_CreatePuzzle", "type CreateInputField cat", "tap btn_CreatePuzzleSend")[3];
+            string id = Regex.Match(created, "PUZZLE ID: (\\w+)").Groups[1].Value;
+            string wheel = Texts(created, "characterText");
+            string[] s = Play(HostRun.NewDataDir(), server, "tap btn_FetchPuzzle", "type PuzzleIDInputField " + id, "tap btn_FetchPuzzleGo",
+                "swipe " + string.Join(" ", "CAT".Select(c => wheel.IndexOf(c))));
+            Assert.Contains("Letter=\"C\"  Letter=\"A\"  Letter=\"T\"", s[4]);
+            Assert.Contains("sounds: OnClickCB/1 OnClickCB/1 OnClickCB/1 OnCBToHP/1", s[4]);
+        }
+    }
+
+    [Fact]
     public void FetchingAnUnknownIDShowsItsMessage()
     {
         using (Server server = HostRun.StartServer())

@@ -813,7 +813,7 @@ public class CoreController : MonoBehaviour
     {
         List<AnswerBox> selectedBoxes = new List<AnswerBox>(answerBoxes[answerIdx]);
 
-        AudioOnRightAnswer();
+        AudioOnRightAnswer(answerIdx);
 
         bool isHinted = false;
         for (int i = 0; i < levelInfo.words[answerIdx].Length; i++)
