@@ -127,6 +127,7 @@ public class CoreController : MonoBehaviour
 
     [SerializeField]
     private float m_AnswerSizeXCoe = 0.5f;
+    private float answerSizeXCoe;
 
     public TweenParam tweenParam { get { return m_TweenParam; } }
 
@@ -301,7 +302,7 @@ public class CoreController : MonoBehaviour
                     allCount += levelInfo.words[levelInfo.words.Length - 1].Length;
             }
 
-            float allAuswerLenth = (allCount + (allCount - answerColumnCount) * m_AnswerSpaceXCoe + (answerColumnCount - 1) * m_AnswerSizeXCoe)* m_AnswerLayoutParams[answerParamIndex].answerSize.x;
+            float allAuswerLenth = (allCount + (allCount - answerColumnCount) * m_AnswerSpaceXCoe + (answerColumnCount - 1) * answerSizeXCoe)* m_AnswerLayoutParams[answerParamIndex].answerSize.x;
             float coefficient = m_MaxAnswerBoxLength / (allAuswerLenth);
 
             float canUseHeight = m_AnswerLayoutParams[answerParamIndex].answerSize.y * answerLineCount * coefficient
@@ -323,6 +324,8 @@ public class CoreController : MonoBehaviour
                 scalecoefficient = m_twoScale;
             else if (answerLineCount == 3 && !isTutorialLevel)
                 scalecoefficient = m_threeScale;
+            else
+                scalecoefficient = 1F;
         }
 
 
@@ -1523,7 +1526,7 @@ public class CoreController : MonoBehaviour
         }
 
         HorizontalLayoutGroup container = m_AnswerContainer.GetComponent<HorizontalLayoutGroup>();
-        container.spacing = m_AnswerLayoutParams[answerParamIndex].answerSize.x * scalecoefficient * m_AnswerSizeXCoe;
+        container.spacing = m_AnswerLayoutParams[answerParamIndex].answerSize.x * scalecoefficient * answerSizeXCoe;
         if (isTutorialLevel)
             container.padding.top = Mathf.CeilToInt(lineSpace + 35);
         else
@@ -1573,9 +1576,10 @@ public class CoreController : MonoBehaviour
             answerLineCount = Mathf.CeilToInt(wordsCount * (float)1 / (float)3);
         }
             
+        answerSizeXCoe = m_AnswerSizeXCoe;
         if(wordsCount >= 11 && wordsCount <= 14)//这些关卡 无法将所有图案布满整个底盘  因此  把缝隙调整至一个图案的大小
         {
-            m_AnswerSizeXCoe = 1;
+            answerSizeXCoe = 1;
         }
 
         AnswerLayoutParamIndex();
