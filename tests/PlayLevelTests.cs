@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SimpleJSON;
@@ -99,6 +100,19 @@ public class PlayLevelTests
         Assert.Contains("Character=\"N\"  Character=\"T\"  Character=\"A\"", s[9]);
         Assert.Contains("\"Level\":3", HostRun.Saved(dir, "apprecorder"));
         Assert.Contains("\"2\":\"q_0_0_0_0_0_0_0_0_0_0_0_1\"", HostRun.Saved(dir, "hintrecorder"));
+    }
+
+    [Fact]
+    public void TheSwipeLinesDotsKeepTheirSpacingPastAStretchShorterThanIt()
+    {
+        // the finger's line over 0, 90, 95 and 200 on a row: a dot each 20 along it
+        BezierPath path = new BezierPath();
+        path.Init(1000, 0.8f);
+        foreach (float x in new[] { 0f, 90f, 95f, 200f }) path.AddVertex(new UnityEngine.Vector2(x, 0));
+        path.Update();
+        var track = Enumerable.Range(0, path.curveCount).Select(i => new List<UnityEngine.Vector2>()).ToList();
+        path.CalculateTrack(ref track, 20);
+        Assert.All(track.SelectMany(l => l).Select((p, i) => p.x - 20 * i), d => Assert.InRange(d, -1f, 1f));
     }
 
     [Fact]

@@ -88,7 +88,7 @@ public class BezierPath {
     for (int i = 0; i < segment.lengths.Length; i++) {
       temp += segment.lengths[i];
       if (temp >= dist) {
-        t = (float)i / segment.lengths.Length;
+        t = (float)(i + 1) / segment.lengths.Length;
         break;
       }
     }
@@ -107,7 +107,7 @@ public class BezierPath {
     float curLength = m_Curves[0].length;
     for (int i = 0; i < segCount; i++) {
       float globalDist = dist * i;
-      if (globalDist >= curLength) {
+      while (globalDist >= curLength) {
         preLength += m_Curves[curveIndex].length;
         curveIndex++;
         curLength += m_Curves[curveIndex].length;
