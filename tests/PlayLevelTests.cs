@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SimpleJSON;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-// Issue 6: playing a level on PlayGroundScreen and CoreController, through the start.
+// Issue 6: playing a level on PlayGroundScreen and CoreController, through the start (the swipe line's dots in process).
 public class PlayLevelTests
 {
     static LevelInfo Level(int n)
@@ -108,11 +110,38 @@ public class PlayLevelTests
         // the finger's line over 0, 90, 95 and 200 on a row: a dot each 20 along it
         BezierPath path = new BezierPath();
         path.Init(1000, 0.8f);
-        foreach (float x in new[] { 0f, 90f, 95f, 200f }) path.AddVertex(new UnityEngine.Vector2(x, 0));
+        foreach (float x in new[] { 0f, 90f, 95f, 200f }) path.AddVertex(new Vector2(x, 0));
         path.Update();
-        var track = Enumerable.Range(0, path.curveCount).Select(i => new List<UnityEngine.Vector2>()).ToList();
+        var track = Enumerable.Range(0, path.curveCount).Select(i => new List<Vector2>()).ToList();
         path.CalculateTrack(ref track, 20);
         Assert.All(track.SelectMany(l => l).Select((p, i) => p.x - 20 * i), d => Assert.InRange(d, -1f, 1f));
+    }
+
+    [Fact]
+    public void ASwipeOverTheGuidesLineOrRightAfterTheLastSwipeShowsItsOwnDots()
+    {
+        EngineLoop.ResetWorld();
+        Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
+        GameObject pointLine = Resources.Load<GameObject>("Prefabs/Screens/PlayGroundScreen").transform.Find("Board/m_PointLine").gameObject;
+        BezierPathGraphic line = UnityEngine.Object.Instantiate(pointLine, canvas).GetComponent<BezierPathGraphic>();
+        Transform dots = line.transform.Find("m_TrackContainer");
+        Action<float, float> letter = (x, y) => { line.OnBtnClick(new Vector3(x, y, 0)); EngineLoop.Step(); };
+        EngineLoop.Step();
+        // the guide's line is drawn while the player swipes
+        line.AddTutorialLine(new Vector3(0, 100, 0), new GameObject("GuideHand"));
+        letter(0, 0);
+        letter(0, 200);
+        Assert.NotEmpty(dots.GetComponentsInChildren<Image>());
+        // released, and the next swipe begun within the dots' fade
+        line.OnBtnOut();
+        EngineLoop.Step();
+        letter(100, 100);
+        letter(200, 100);
+        EngineLoop.RunSeconds(0.1f);
+        Assert.All(dots.GetComponentsInChildren<Image>(), i => Assert.True(i.color.a > 0.2f));
+        EngineLoop.RunSeconds(0.5f);
+        letter(300, 100);
+        Assert.Contains(dots.GetComponentsInChildren<Image>(), i => (i.transform.localPosition - new Vector3(150, 100, 0)).magnitude < 15);
     }
 
     [Fact]

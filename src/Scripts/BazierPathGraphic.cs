@@ -39,6 +39,13 @@ public class BezierPathGraphic : MonoBehaviour {
     path.Init(1000, 0.8f);
   }
   public void OnBtnClick(Vector3 btnPos) {
+    if (!isShowLine) {
+      StopAllCoroutines();
+      for (int i = 0; i < lineImage.Count; i++) {
+        lineImage[i].DOKill();
+      }
+      path.RemoveVertexAll();
+    }
     curBtnPos = btnPos;
     isShowLine = true;
     path.AddVertex(btnPos);
@@ -102,7 +109,7 @@ public class BezierPathGraphic : MonoBehaviour {
       }
 
       for (int i = 0; i < lineImage.Count; i++) {
-        float alpha = m_PointAlphaMin + (float)i / (float)(lineImage.Count - 1) * (1f - m_PointAlphaMin);
+        float alpha = m_PointAlphaMin + (float)i / (float)Mathf.Max(1, lineImage.Count - 1) * (1f - m_PointAlphaMin);
         if (alpha < 0) alpha = 0f;
         lineImage[i].color = new Color(1f, 1f, 1f, alpha);
       }
@@ -148,11 +155,11 @@ public class BezierPathGraphic : MonoBehaviour {
     lineImage.Clear();
   }
 
-  void AddTestPoint(Vector2 v, int type = 3) {
+  void AddTestPoint(Vector2 v, int type = 3, bool isTutorial = false) {
     if (v.magnitude <= m_PointdDistanceMax) {
       GameObject obj = new GameObject("pt");
 
-      if (isTutorialLine) {
+      if (isTutorial) {
         obj.transform.parent = m_TutorialContainer;
       } else {
 
@@ -178,7 +185,7 @@ public class BezierPathGraphic : MonoBehaviour {
       img.raycastTarget = false;
       img.SetNativeSize();
       img.color = new Color(1f, 1f, 1f, 1f);
-      if (isTutorialLine) {
+      if (isTutorial) {
         lineTutoImage.Add(img);
       } else {
         lineImage.Add(img);
@@ -231,7 +238,7 @@ public class BezierPathGraphic : MonoBehaviour {
       foreach (var shapePoint in trackTutoList) {
         foreach (var point in shapePoint) {
           if (num >= lineTutoImage.Count) {
-            AddTestPoint(point, 3);
+            AddTestPoint(point, 3, true);
           } else {
             lineTutoImage[num].transform.localPosition = point;
             if (point.magnitude <= m_PointdDistanceMax) {
@@ -251,7 +258,7 @@ public class BezierPathGraphic : MonoBehaviour {
       }
 
       for (int i = 0; i < lineTutoImage.Count; i++) {
-        float alpha = m_PointAlphaMin + (float)i / (float)(lineTutoImage.Count - 1) * (1f - m_PointAlphaMin);
+        float alpha = m_PointAlphaMin + (float)i / (float)Mathf.Max(1, lineTutoImage.Count - 1) * (1f - m_PointAlphaMin);
         if (alpha < 0) alpha = 0f;
         lineTutoImage[i].color = new Color(1f, 1f, 1f, alpha);
       }
