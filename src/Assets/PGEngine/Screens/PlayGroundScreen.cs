@@ -960,7 +960,7 @@ public class PlayGroundScreen : AY_ScreenView
 
     void AudioOnWordRight(int index, bool ifLast = false)
     {
-        string sound = "OnCBToHP/" + m_WordRightAudioCount;
+        string sound = "OnCBToHP/" + (index % m_WordRightAudioCount + 1);
         AY_AudioMgr.PlaySoundByUnity(sound);
     }
 
@@ -1393,7 +1393,7 @@ public class PlayGroundScreen : AY_ScreenView
         float bottom = Mathf.Min(worldPos[0].y, worldPos[1].y);
         float top = Mathf.Max(worldPos[0].y, worldPos[1].y);
 
-        return new Vector2((right - left) / 2f, (top - bottom) / 2f);
+        return new Vector2((right + left) / 2f, (top + bottom) / 2f);
     }
 
     IEnumerator HandleLetterRevealed(int wordIdx, int letterIdx)

@@ -167,6 +167,8 @@ public class WinMainLevelScreen : AY_ScreenView
 			AY_ViewManager.main.SetDisable(3.0f);
 
 			ShareHelper.ShareStage(ShareHelper.Platform.Twitter, GameApp.player.SelectedMainLevel, (bool success, bool hasReward)=>{
+				AY_ViewManager.main.SetEnable();
+
 				if(success && hasReward)
 				{
 					GameUtils.WaitForSecondsDo(1f,()=>{	

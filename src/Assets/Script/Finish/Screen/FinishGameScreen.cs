@@ -31,7 +31,7 @@ public class FinishGameScreen : AY_ScreenView
     {
         base.OnEnterBegin();
         if (
-            (RateHelper.RequireShowQuestionnaire(winInfo.SelectedMainLevel, true) || RateHelper.RequireShowRate(winInfo.SelectedMainLevel, true))
+            (RateHelper.RequireShowQuestionnaire(winInfo.SelectedMainLevel, false) || RateHelper.RequireShowRate(winInfo.SelectedMainLevel, false))
             && winInfo.IsNewLevel)
         {
             mADBannerMode = RalbeVex.Public.ADBannerMode.hide;
@@ -84,13 +84,13 @@ public class FinishGameScreen : AY_ScreenView
         yield return new UnityEngine.WaitForSeconds(delay);
 
         bool isShowRate = false;
-        if (RateHelper.RequireShowQuestionnaire(GameApp.levelMgr.packCount, true))
+        if (RateHelper.RequireShowQuestionnaire(winInfo.SelectedMainLevel, true))
         {
             isShowRate = true;
 
             PopupQuDialog();
         }
-        else if (RateHelper.RequireShowRate(GameApp.levelMgr.packCount, true))
+        else if (RateHelper.RequireShowRate(winInfo.SelectedMainLevel, true))
         {
             isShowRate = true;
 
