@@ -33,11 +33,15 @@ public class PromptBar : MonoBehaviour {
 
 	void OnOpenComplete() {
 		if (m_AutoClose && coroutine == null) {
-			StartCoroutine(CloseBar(m_AutoCloseDelay));
+			coroutine = StartCoroutine(CloseBar(m_AutoCloseDelay));
 		}
 	}
 
 	public bool Open() {
+		if (coroutine != null) {
+			StopCoroutine(coroutine);
+			coroutine = null;
+		}
 		isAnimComplete = false;
 		gameObject.SetActive(true);
 		origPos = starPos;
@@ -61,6 +65,9 @@ public class PromptBar : MonoBehaviour {
 
 	public void Close() {
 		if (gameObject.activeSelf == true) {
+			if (coroutine != null) {
+				StopCoroutine(coroutine);
+			}
 			coroutine = StartCoroutine(CloseBar(0));
 		}
 
@@ -69,6 +76,7 @@ public class PromptBar : MonoBehaviour {
 	public void CloseNow() {
 		if (coroutine != null) {
 			StopCoroutine(coroutine);
+			coroutine = null;
 		}
 		transform.localPosition = origPos;
 		gameObject.SetActive(false);
@@ -83,7 +91,7 @@ public class PromptBar : MonoBehaviour {
 				AY_Tween.UGUIFadeTo(gameObject, AY_Tween.Hash("alpha", 0, "time", m_CloseDuration, "easetype", AY_Tween.EaseType.easeInSine));
 
 			} else if (m_AnimType == AnimType.Position) {
-				AY_Tween.MoveTo(gameObject, AY_Tween.Hash("x", origPos.x + m_MoveFrom.x, "y", origPos.y + m_MoveFrom.y, "time", m_OpenDuration,"islocal",true, "easetype", AY_Tween.EaseType.easeOutSine));
+				AY_Tween.MoveTo(gameObject, AY_Tween.Hash("x", origPos.x + m_MoveFrom.x, "y", origPos.y + m_MoveFrom.y, "time", m_CloseDuration,"islocal",true, "easetype", AY_Tween.EaseType.easeOutSine));
 
 			}
 
