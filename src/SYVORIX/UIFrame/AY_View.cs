@@ -276,7 +276,7 @@ namespace SYVORIX.UIFrame
                     GameObject go = new GameObject("SubViewContainer");
                     _subViewContainer = go.AddComponent<RectTransform>();
                     _subViewContainer.SetParent(transform);
-                    _subViewContainer.localScale = Vector2.one;
+                    _subViewContainer.localScale = Vector3.one;
 
                     AY_ViewUtil.TransformFullParent(_subViewContainer);
                 }
@@ -448,6 +448,8 @@ namespace SYVORIX.UIFrame
 
                 subView.onLoadUpdated.AddListener(OnLoadUpdated);
             } else {
+                subView.alpha = 1;
+                (subView as AY_UIView).OnEnterBegin();
                 OnEffectComplete(null);
             }
             

@@ -284,7 +284,7 @@ namespace SYVORIX.UIFrame
             else
             {
                 view.transform.SetAsLastSibling();
-                if (viewType == AY_ViewType.Dialog)
+                if (viewType == AY_ViewType.Dialog || viewType == AY_ViewType.Hud)
                 {
                     if (m_LoadingHud != null)
                     {
