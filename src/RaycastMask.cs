@@ -24,10 +24,11 @@ public class RaycastMask : MonoBehaviour, ICanvasRaycastFilter {
 		switch (clickType) {
 		case ClickAreaType.Hexa:
 			if (validAreaPercent > 0)
-				uv /= validAreaPercent;
+				uv = (uv - new Vector2(0.5f, 0.5f)) / validAreaPercent + new Vector2(0.5f, 0.5f);
 			else
 				return false;
-			if (uv.x < 0.25f && uv.y > 2 * uv.x + 0.5f ||
+			if (uv.y > 1 || uv.y < 0 ||
+				uv.x < 0.25f && uv.y > 2 * uv.x + 0.5f ||
 				uv.y < -2 * uv.x + 0.5f ||
 				uv.x > 0.75f && uv.y > -2 * uv.x + 2.5f ||
 				uv.y < 2 * uv.x - 1.5f

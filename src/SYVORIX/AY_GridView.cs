@@ -231,6 +231,10 @@ namespace SYVORIX
                 rt.anchoredPosition = new Vector2(padding.left + column * step, -y);
             }
             m_ContentHeight = y + rowHeight + padding.bottom;
+            if (m_Content != transform)
+            {
+                m_Content.sizeDelta = new Vector2(m_Content.sizeDelta.x, m_ContentHeight);
+            }
         }
 
         public void ScrollTo(int index, bool animated = true, float duration = 0)

@@ -55,6 +55,8 @@ public class PaintAnim : MonoBehaviour, IAY_AnimClip
     {
         if (animName == "enter")
         {
+            upImag.ForEach(Destroy);
+            downImag.ForEach(Destroy);
             upImag.Clear();
             downImag.Clear();
             // 分多少列
