@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 6: playing a level on PlayGroundScreen and CoreController, through the start (the swipe line's dots in process).
+// Issue 6: playing a level on PlayGroundScreen and CoreController, through the start (the swipe line's dots and a prompt in process).
 public class PlayLevelTests
 {
     static LevelInfo Level(int n)
@@ -163,6 +163,26 @@ public class PlayLevelTests
         Assert.Contains("Info=\"You solved this level before\"", s[5]);
         Assert.Contains("TitleText=\"Starter - 3\"", s[6]);
         Assert.Contains("\"Level\":3", HostRun.Saved(dir, "apprecorder"));
+    }
+
+    // In the game's own process: the board's prompt, closed and reopened at once as the screen does when prompts take turns.
+    [Fact]
+    public void APromptReopenedWhileClosingStaysOpenThenClosesItself()
+    {
+        EngineLoop.ResetWorld();
+        Program.Boot(Dir(2));
+        foreach (string c in new[] { "tap btn_MainLevel", "tap Item0", "tap Item1" }) Program.Execute(c);
+        PromptBar bar = UnityEngine.Object.FindObjectOfType<PlayGroundScreen>().GetComponentsInChildren<PromptBar>(true).First(b => b.name == "Prompt0");
+        bar.Open();
+        EngineLoop.RunSeconds(1);
+        bar.Close();
+        EngineLoop.RunSeconds(0.1f);
+        bar.Open();
+        EngineLoop.RunSeconds(1);
+        Assert.True(bar.gameObject.activeSelf);
+        EngineLoop.RunSeconds(3);
+        Assert.False(bar.gameObject.activeSelf);
+        EngineLoop.ResetWorld();
     }
 
     [Fact]
