@@ -98,7 +98,7 @@ public class RedeemTests
     }
 
     [Fact]
-    public void AFailedAnswerWithoutMessageOrNoServerShowsTheNetworkAlert()
+    public void AFailedAnswerWithoutMessageAnEmptyAnswerOrNoServerShowTheNetworkAlert()
     {
         int port = HostRun.FreePort();
         List<string> asked = new List<string>();
@@ -112,13 +112,15 @@ public class RedeemTests
                 {
                     HttpListenerContext ctx = listener.GetContext();
                     lock (asked) asked.Add(ctx.Request.Url.AbsolutePath);
-                    byte[] answer = Encoding.UTF8.GetBytes("{\"result\":0}");
+                    string asks = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    byte[] answer = Encoding.UTF8.GetBytes(asks.Contains("EMPTY") ? "" : "{\"result\":0}");
                     ctx.Response.OutputStream.Write(answer, 0, answer.Length);
                     ctx.Response.Close();
                 }
             });
-            string output = Redeem(HostRun.NewDataDir(), "http://127.0.0.1:" + port, new[] { "HINTS5" });
+            string output = Redeem(HostRun.NewDataDir(), "http://127.0.0.1:" + port, new[] { "HINTS5", "EMPTY" });
             Assert.Contains(NetAlert, HostRun.After(output, "tap btn_ExcuteRedeem"));
+            Assert.Contains(NetAlert, output.Substring(0, output.IndexOf("> type CodeInputField EMPTY")));
             Assert.Contains("HintCount=\"3\"", HostRun.After(output, "tap btn_OutSetting"));
             lock (asked) Assert.Contains("/r/", asked);
         }

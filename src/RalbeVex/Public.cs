@@ -138,8 +138,8 @@ namespace RalbeVex.Public {
 												if (callback != null) {
 														callback(true);
 												}
+												AY_GTA.TrackeventPuzzleEnd(puzzleId, 1);
 										}
-										AY_GTA.TrackeventPuzzleEnd(puzzleId, 1);
 								}
 
 								if (!ret) {
@@ -199,7 +199,7 @@ namespace RalbeVex.Public {
 										AY_DebugForAY.Log(logTag,"FetchRedeem: " + www.text);
 										if (string.IsNullOrEmpty(www.error)) {
 												JSONNode json = JSONNode.Parse(www.text);
-												if (json["result"] != null && json["result"].AsInt == 1) {
+												if (json != null && json["result"] != null && json["result"].AsInt == 1) {
 														ret = 0;
 														alertTitle = AY_LocalizationForAY.GetText("redeem_success_title", string.Empty);
 														alertMessage =  AY_LocalizationForAY.GetText("redeem_success_msg", string.Empty);
@@ -227,7 +227,7 @@ namespace RalbeVex.Public {
 
 												} else {
 														ret = 4;
-														if (json["error_msg"] != null && !string.IsNullOrEmpty(json["error_msg"].Value)) {
+														if (json != null && json["error_msg"] != null && !string.IsNullOrEmpty(json["error_msg"].Value)) {
 																alertMessage = json["error_msg"].Value;
 														}
 												}
