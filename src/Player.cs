@@ -544,6 +544,7 @@ public class Player
 		else
 		{
 			GetLocalRecoder();
+			if(callback != null) callback(true);
 		}
 	}
 

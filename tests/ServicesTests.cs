@@ -53,11 +53,23 @@ public class ServicesTests
     }
 
     [Fact]
+    public void ASavedValueHidesOnlyItsOwnKeyInTheWholeCategory()
+    {
+        Fresh();
+        AY_Data.SetInt("appparams", "qu_reward", 20);
+        SimpleJSON.JSONNode all = AY_Data.GetJsonNode("appparams");
+        Assert.Equal(20, all["qu_reward"].AsInt);
+        Assert.Equal("18:00", all["dp_nt_t"].Value);
+    }
+
+    [Fact]
     public void FinishingAPacksLastLevelFirstTimeRewardsHints()
     {
         Fresh();
         Player player = new Player();
-        player.InitData();
+        bool? inited = null;
+        player.InitData(false, ok => inited = ok);
+        Assert.True(inited);
         AY_Data.SetInt("apprecorder", "Level", 10);
         player.GetLocalRecoder();
         int hints = HintMgr.hintCount;

@@ -43,6 +43,19 @@ namespace RalbeVex.Public
             {
                 return resource;
             }
+            if (resourceCategories.TryGetValue(category, out resource))
+            {
+                JSONNode node = new JSONClass();
+                foreach (string key in resource.Keys)
+                {
+                    node[key] = resource[key];
+                }
+                foreach (string key in saved.Keys)
+                {
+                    node[key] = saved[key];
+                }
+                return node;
+            }
             return saved;
         }
 
