@@ -184,13 +184,11 @@ namespace UnityEngine
             throw new InvalidOperationException("Android device stand-in: no answer for " + cls + "." + method);
         }
 
-        // NativeAudio: "Resources/NAME.mp3" is loaded and, as the first PlaySound of a name only loads it, played once loaded;
-        // its id is its place in the loaded sounds, from 1
+        // NativeAudio: "Resources/NAME.mp3" is loaded; its id is its place in the loaded sounds, from 1
         static int LoadSound(string asset)
         {
             string name = asset.Substring("Resources/".Length, asset.Length - "Resources/".Length - ".mp3".Length);
             s_Sounds.Add(name);
-            AudioSource.Played.Add(name);
             return s_Sounds.Count;
         }
 

@@ -54,8 +54,10 @@ public class ViewTests
     [Fact]
     public void APackShowsItsLevelsSolvedCurrentAndLocked()
     {
-        string list = Play(HostRun.NewDataDir(), "tap btn_MainLevel", "tap Item0", "tap Item0",
-            "swipe 1 0", "swipe 2 1 0", "swipe 0 2 1", "back", "back")[8];
+        string[] s = Play(HostRun.NewDataDir(), "tap btn_MainLevel", "tap Item0", "tap Item0",
+            "swipe 1 0", "swipe 2 1 0", "swipe 0 2 1", "back", "back");
+        Assert.Contains("sounds: OnButtonClick\n", s[2]);
+        string list = s[8];
         Assert.Contains("[SubLevelScreen SubLevelScreen]\n  texts: Title=\"Starter\"  m_CaptionText=\"LEVEL 1\"  m_DescText=\"SOLVED\""
             + "  m_CaptionText=\"LEVEL 2\"  m_DescText=\"UNSOLVED\"", list);
         Assert.Equal(new[] { "btn_Back", "Item0", "Item1" }, Buttons(list));

@@ -130,7 +130,8 @@ namespace RalbeVex.Private
 					if (soundId != -1) {
 						soundsDic.Add(soundName, soundId);
 					}
-				} else {
+				}
+				if (soundsDic.ContainsKey(soundName)) {
 					nativeAudioObject.Call("PlaySound", soundsDic[soundName]);
 				}
 			}
