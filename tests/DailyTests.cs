@@ -150,4 +150,14 @@ public class DailyTests
         NotificationMgr.Init();
         Assert.StartsWith(Reminder(2), Scheduled());
     }
+
+    [Fact]
+    public void TheNotificationSettingsReplyReachesItsListenerAfterASceneLoad()
+    {
+        int setting = -1;
+        RalbeVex.Private.AY_NotificationHelper.SetListener(s => setting = s);
+        EngineLoop.ResetWorld();
+        GameObject.Find(RalbeVex.Private.AY_NotificationHelper.unityReceiver).SendMessage("OnRegisterUserNotificationSettings", "7");
+        Assert.Equal(7, setting);
+    }
 }

@@ -24,6 +24,7 @@ namespace RalbeVex.Private
             if (instance == null)
             {
                 instance = new GameObject(unityReceiver, typeof(AY_NotificationHelper)).GetComponent<AY_NotificationHelper>();
+                DontDestroyOnLoad(instance.gameObject);
             }
         }
         #endregion
