@@ -189,4 +189,16 @@ public class ShareRateTests : IDisposable
         AndroidDevice.AnswerAlert("ok");
         Assert.Equal("False/False", results);
     }
+
+    [Fact]
+    public void SharingATextureOrAStreamingAssetsImageSharesTheImageWithTheText()
+    {
+        Fresh();
+        AY_Share.ShareWithTexture("Word game", "Play with me", "http://share.example/", new Texture2D(4, 4));
+        Assert.Matches("^ShareAllContentFromExternal: Word game \\| Play with me\nhttp://share.example/ \\| .*share_image_\\d+\\.png \\| ", AndroidDevice.PendingShare);
+        AndroidDevice.AnswerShare(true);
+        AY_Share.ShareWithStreamingAssets("Word game", "Play with me", "http://share.example/", "share.png");
+        Assert.EndsWith(" | " + Path.Combine(Application.streamingAssetsPath, "share.png") + " | Choose to share...", AndroidDevice.PendingShare);
+        AndroidDevice.AnswerShare(true);
+    }
 }

@@ -345,7 +345,7 @@ namespace RalbeVex.Public {
   {
 		AY_GTA.TrackeventShare("classics", message, string.Empty);
     callback =  CreateCallback("classsic",callback);
-    ShareAllContentAndroid(title,message+"\n"+url,null,null,callback);
+    ShareAllContent(title,message+"\n"+url,null,texture,callback);
     return;
   }
 
@@ -354,7 +354,7 @@ namespace RalbeVex.Public {
 	AY_GTA.TrackeventShare("classics", message, string.Empty);
     callback = CreateCallback("classsic",callback);
 
-    ShareAllContentAndroid(title,message+"\n"+url,null,null,callback);
+    ShareAllContentAndroid(title,message+"\n"+url,null,Path.Combine(Application.streamingAssetsPath, imageName),callback);
     return;
   }
 
