@@ -47,8 +47,10 @@ public class U_InvitePrefab:MonoBehaviour
         WWW picWWW = new WWW(temp.aFriend.picUrl);
         while (!picWWW.isDone)
         { yield return new WaitForSeconds(1); }
-        Rect textureRect = new Rect(0, 0, picWWW.texture.width, picWWW.texture.width);
-        temp.pic.sprite = Sprite.Create(picWWW.texture, textureRect, new Vector2(0.5f, 0.5f));
+        Texture2D picTexture = picWWW.texture;
+        Rect textureRect = new Rect(0, 0, picTexture.width, picTexture.height);
+        temp.pic.sprite = Sprite.Create(picTexture, textureRect, new Vector2(0.5f, 0.5f));
+        picWWW.Dispose();
     }
 
     public bool isSelected

@@ -68,10 +68,12 @@ public class U_LBPrefab : MonoBehaviour
         WWW picWWW = new WWW(temp.aFriend.picUrl);
         while (!picWWW.isDone)
         { yield return new WaitForSeconds(1); }
-        Rect textureRect = new Rect(0, 0, picWWW.texture.width, picWWW.texture.width);
-        temp.pic.sprite = Sprite.Create(picWWW.texture, textureRect, new Vector2(0.5f, 0.5f));
+        Texture2D picTexture = picWWW.texture;
+        Rect textureRect = new Rect(0, 0, picTexture.width, picTexture.height);
+        temp.pic.sprite = Sprite.Create(picTexture, textureRect, new Vector2(0.5f, 0.5f));
         if (!string.IsNullOrEmpty(picWWW.error))
         { temp.pic.sprite = temp.unknowperson; }
+        picWWW.Dispose();
     }
 
     internal static void SetActive(U_LBPrefab temp, bool ifActive)
