@@ -208,6 +208,10 @@ namespace UnityEngine
 
         public void ReadPixels(Rect source, int destX, int destY) { }
 
+        public Color GetPixelBilinear(float u, float v) { return Color.white; }
+
+        public void SetPixels(Color[] colors) { }
+
         public void Apply() { }
 
         public byte[] EncodeToPNG()

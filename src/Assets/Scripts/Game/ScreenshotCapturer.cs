@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// 把 UI 物件截成贴图: after the frame is drawn, reads the object's screen rectangle into a texture of the given size
+/// 把 UI 物件截成贴图: after the frame is drawn, reads the object's screen rectangle and scales it into a texture of the given size
 /// </summary>
 public class ScreenshotCapturer : MonoBehaviour
 {
@@ -31,9 +31,18 @@ public class ScreenshotCapturer : MonoBehaviour
         // 物件在屏幕上的矩形 (Screen Space - Overlay: world corners are screen pixels)
         Vector3[] corners = new Vector3[4];
         go.GetComponent<RectTransform>().GetWorldCorners(corners);
+        Rect screenRect = new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y);
+        Texture2D shot = new Texture2D(Mathf.RoundToInt(screenRect.width), Mathf.RoundToInt(screenRect.height), format, false);
+        shot.ReadPixels(screenRect, 0, 0);
         Texture2D tex = new Texture2D(Mathf.RoundToInt(size.x), Mathf.RoundToInt(size.y), format, mipmap);
         tex.name = go.name;
-        tex.ReadPixels(new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y), 0, 0);
+        Color[] pixels = new Color[tex.width * tex.height];
+        for (int i = 0; i < pixels.Length; i++)
+        {
+            pixels[i] = shot.GetPixelBilinear((i % tex.width + 0.5f) / tex.width, (i / tex.width + 0.5f) / tex.height);
+        }
+        Destroy(shot);
+        tex.SetPixels(pixels);
         tex.Apply();
         if (callback != null)
         {
