@@ -332,7 +332,14 @@ namespace RalbeVex.Public {
         
         public static void ConsumeItem(string itemId, int count, Action<bool> callback, string levelStatus = "", string itemUseTag = "")
         {
-            if (count <= 0) return;
+            if (count <= 0)
+            {
+                if (callback != null)
+                {
+                    callback(false);
+                }
+                return;
+            }
 
             int itemCount = GetItemCount(itemId);
             if (itemCount < count)
@@ -356,7 +363,14 @@ namespace RalbeVex.Public {
         public static void ReceiveItem(string itemId, int count, Action<bool> callback, int source = GET_ITEM_SOURCE_GIVEN)
         {
             AY_DebugForAY.Log("iap", string.Format("AY_ItemMgr ReceiveItem itemId:{0} count{1}", itemId, count));
-            if (count <= 0) return;
+            if (count <= 0)
+            {
+                if (callback != null)
+                {
+                    callback(false);
+                }
+                return;
+            }
 
             SetItemCount(itemId, GetItemCount(itemId) + count);
             AY_GTA.TrackeventItemGot(itemId, count, source);

@@ -99,9 +99,14 @@ namespace RalbeVex.Public
         internal static void OpenUrl(string url)
         {
             AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
-            AndroidJavaObject uri = new AndroidJavaClass("android.net.Uri").CallStatic<AndroidJavaObject>("parse", url);
+            AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
+            AndroidJavaObject uri = uriClass.CallStatic<AndroidJavaObject>("parse", url);
             AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", intentClass.GetStatic<string>("ACTION_VIEW"), uri);
             AY_Android.GetCurrentActivity().Call("startActivity", intent);
+            intent.Dispose();
+            uri.Dispose();
+            uriClass.Dispose();
+            intentClass.Dispose();
         }
     }
 }

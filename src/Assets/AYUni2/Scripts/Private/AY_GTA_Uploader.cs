@@ -195,7 +195,7 @@ namespace RalbeVex.Private
             // Verify fields value has been init
             foreach (JSONNode node in baseParams.Childs)
             {
-                if (node == null || node.Value == null || node.Value == string.Empty || node.AsInt == 0) // as NULL
+                if (node == null || node.Value == null || node.Value == string.Empty || node.Value == "0") // as NULL
                 {
                     return false;
                 }

@@ -391,6 +391,10 @@ namespace RalbeVex.Private
                 {
                     callback(www);
                 }
+                if (!www.isDone)
+                {
+                    www.Dispose();
+                }
             }
             else
             {
@@ -467,6 +471,10 @@ namespace RalbeVex.Private
                 if(callback != null)
                 {
                     callback(www);
+                }
+                if (!www.isDone)
+                {
+                    www.Dispose();
                 }
             }
             else

@@ -32,7 +32,7 @@ namespace RalbeVex.Private
 
 		public static void InvokeAction(string actionId, int actionRet)
 		{
-			if (actionsDic[actionId] != null) 
+			if (actionsDic.ContainsKey(actionId) && actionsDic[actionId] != null) 
 			{
 				actionsDic[actionId](actionRet);
 			}

@@ -62,7 +62,10 @@ namespace RalbeVex.Public
 
                 if (adBannerBGStyle.sprite == null)
                 {
-                    instance.ADBannerBGImage.sprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, 1, 1), Vector2.zero);
+                    if (instance.ADBannerBGImage.sprite == null || instance.ADBannerBGImage.sprite.texture != Texture2D.whiteTexture)
+                    {
+                        instance.ADBannerBGImage.sprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, 1, 1), Vector2.zero);
+                    }
                     instance.ADBannerBGImage.type = Image.Type.Simple;
                 }
                 else 
