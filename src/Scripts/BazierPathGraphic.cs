@@ -202,7 +202,6 @@ public class BezierPathGraphic : MonoBehaviour {
       tutorialPath = new BezierPath();
       tutorialPath.Init(1000, 0.8f);
     }
-    isTutorialLine = true;
     tutorialHand = tutoHand;
     tutoCurPos = position;
     isShowTutoLine = true;
@@ -212,7 +211,6 @@ public class BezierPathGraphic : MonoBehaviour {
   }
 
   public void RemoveTutorialLine() {
-    isTutorialLine = false;
     isShowTutoLine = false;
     tutoCurPos = Vector3.zero;
     for (int j = 0; j < lineTutoImage.Count; j++) {
@@ -225,7 +223,6 @@ public class BezierPathGraphic : MonoBehaviour {
 
   List<List<Vector2>> trackTutoList = new List<List<Vector2>>();
   List<Image> lineTutoImage = new List<Image>();
-  private bool isTutorialLine;
 
   void UpdateTutorialTrack() {
     trackTutoList.Clear();
