@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class SelfRotation1 : MonoBehaviour
+public class SelfRotation : MonoBehaviour
 {
     public int Speed;
     // Update is called once per frame

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class SelfRotation2 : MonoBehaviour {
+public class SelfStepRotation : MonoBehaviour {
     private float mTime;
     public float angle;
     public float Interval;
