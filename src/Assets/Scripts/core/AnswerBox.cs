@@ -137,7 +137,7 @@ public class AnswerBox : MonoBehaviour
 
     private IEnumerator RepeatFlash()
     {
-        m_Bg.sprite = m_Style.repeatGroud;
+        m_Bg.sprite = m_Style.repeatBackground;
         m_CharText.color = m_Style.repeatTextColor;
         yield return new WaitForSeconds(REPEAT_TIME);
         m_RepeatCoroutine = null;

@@ -263,7 +263,7 @@ public class CoreController : MonoBehaviour
         m_AnswerCharStyle.background = m_AnswerLayoutParams[answerParamIndex].answerBg;
         m_AnswerCharStyle.hintedBackground = m_AnswerLayoutParams[answerParamIndex].answerHinted;
         m_AnswerCharStyle.revealedBackground = m_AnswerLayoutParams[answerParamIndex].answerRevealed;
-        m_AnswerCharStyle.repeatGroud = m_AnswerLayoutParams[answerParamIndex].answerReapeat;
+        m_AnswerCharStyle.repeatBackground = m_AnswerLayoutParams[answerParamIndex].answerReapeat;
     }
 
     ///初始化，构建所有字体
@@ -302,8 +302,8 @@ public class CoreController : MonoBehaviour
                     allCount += levelInfo.words[levelInfo.words.Length - 1].Length;
             }
 
-            float allAuswerLenth = (allCount + (allCount - answerColumnCount) * m_AnswerSpaceXCoe + (answerColumnCount - 1) * answerSizeXCoe)* m_AnswerLayoutParams[answerParamIndex].answerSize.x;
-            float coefficient = m_MaxAnswerBoxLength / (allAuswerLenth);
+            float allAnswerLength = (allCount + (allCount - answerColumnCount) * m_AnswerSpaceXCoe + (answerColumnCount - 1) * answerSizeXCoe)* m_AnswerLayoutParams[answerParamIndex].answerSize.x;
+            float coefficient = m_MaxAnswerBoxLength / (allAnswerLength);
 
             float canUseHeight = m_AnswerLayoutParams[answerParamIndex].answerSize.y * answerLineCount * coefficient
                 + m_AnswerLayoutParams[answerParamIndex].spacing.y * (answerLineCount + 1);
@@ -398,7 +398,7 @@ public class CoreController : MonoBehaviour
         for (int i = 0; i < allCharButtons.Length; i++)
         {
             showCharButtons[shuffleIndex[i]] = allCharButtons[i];
-            allCharButtons[i].transform.DOLocalMove(new Vector3(allCharPotion[shuffleIndex[i]].x, allCharPotion[shuffleIndex[i]].y, 0F), time).SetEase(Ease.OutQuint);
+            allCharButtons[i].transform.DOLocalMove(new Vector3(allCharPositions[shuffleIndex[i]].x, allCharPositions[shuffleIndex[i]].y, 0F), time).SetEase(Ease.OutQuint);
         }
 
         StartCoroutine(ShuffleCanClick(time, showCharButtons));
@@ -421,13 +421,13 @@ public class CoreController : MonoBehaviour
     private CharVector2 currPressedButtonPos = new CharVector2(-1, -1);
     private CharVector2 lastPressedButtonPos = new CharVector2(-1, -1);
 
-    private List<Vector3> allCharPotion = new List<Vector3>();
+    private List<Vector3> allCharPositions = new List<Vector3>();
 
     private int lastMapSize = -1;
 
     //开始滑动
     private int clickCount = 0;
-    private int pressLenghtCount = 0;
+    private int pressLengthCount = 0;
 
     public void OnCharBtnClick(string pos)
     {
@@ -449,11 +449,11 @@ public class CoreController : MonoBehaviour
             int y = int.Parse(pos[1].ToString());
             CharVector2.Set(currPressedButtonPos, x, y);
 
-            var chartBtn = FindCharBtn(x, y);
+            var charBtn = FindCharBtn(x, y);
 
-            PauseSimulatePlay(chartBtn.sortIndex);
+            PauseSimulatePlay(charBtn.sortIndex);
 
-            m_PointLine.OnBtnClick(chartBtn.transform.localPosition);
+            m_PointLine.OnBtnClick(charBtn.transform.localPosition);
             pressedButtons.Add(new CharVector2(int.Parse(pos[0].ToString()), int.Parse(pos[1].ToString())));
             DisplayPressedText();
         }
@@ -600,7 +600,7 @@ public class CoreController : MonoBehaviour
     {
         if (answerStyle == 2)
         {
-            pressLenghtCount = 0;
+            pressLengthCount = 0;
         }
         else if (answerStyle == 1 || answerStyle == 0)
         {
@@ -617,17 +617,17 @@ public class CoreController : MonoBehaviour
                 }
                 if (flag)
                 {
-                    pressLenghtCount++;
+                    pressLengthCount++;
                 }
                 else
                 {
-                    pressLenghtCount = 0;
+                    pressLengthCount = 0;
                 }
             }
         }
-        if (pressLenghtCount >= 3 && pressedString.Length != 1 && answerStyle != 3 && !isTutorialLevel)
+        if (pressLengthCount >= 3 && pressedString.Length != 1 && answerStyle != 3 && !isTutorialLevel)
         {
-            pressLenghtCount = 0;
+            pressLengthCount = 0;
             for (int i = 0; i < levelInfo.words.Length; i++)
                 if (!recordInfo.revealed[i])
                 {
@@ -1093,7 +1093,7 @@ public class CoreController : MonoBehaviour
                 charBtn.SetActive(true);
                 charBtn.transform.SetParent(m_CharContainer.transform, true);
                 charBtn.transform.localScale = Vector3.one;
-                charBtn.transform.localPosition = allCharPotion[i];
+                charBtn.transform.localPosition = allCharPositions[i];
                 allCharButtons[i] = charBtn.GetComponent<CharButton>();
                 allCharButtons[i].sortIndex = i;
             }
@@ -1124,7 +1124,7 @@ public class CoreController : MonoBehaviour
                 allCharButtons[i].gameObject.SetActive(true);
                 allCharButtons[i].transform.SetParent(m_CharContainer.transform, true);
                 allCharButtons[i].transform.localScale = Vector3.one;
-                allCharButtons[i].transform.localPosition = allCharPotion[i];
+                allCharButtons[i].transform.localPosition = allCharPositions[i];
             }
         }
     }
@@ -1150,12 +1150,12 @@ public class CoreController : MonoBehaviour
     //根据地图大小设置字体位置
     private void SetCharPosition(int mapSize, int distance)
     {
-        allCharPotion.Clear();
+        allCharPositions.Clear();
         for (int i = 0; i < mapSize; i++)
         {
             double rate = 360d / levelInfo.mapSize;
             Vector3 move = GetNewPoint(rate * i, Vector3.zero, Vector3.up) * distance;
-            allCharPotion.Add(move);
+            allCharPositions.Add(move);
         }
     }
     //获取旋转后的坐标
@@ -2089,19 +2089,19 @@ public class CoreController : MonoBehaviour
     {
         if (gameMode == GameMode.Easy)//普通提示样式存档
         {
-            AY_Data.SetString("hintrecorder", _level.ToString(), FromatRecordInfo(isLevelUp), true);
+            AY_Data.SetString("hintrecorder", _level.ToString(), FormatRecordInfo(isLevelUp), true);
         }
         else if (gameMode == GameMode.Daily)//每日礼物存档
         {
-            AY_Data.SetString("dailyrecorder", _level.ToString(), FromatRecordInfo(isLevelUp), true);
+            AY_Data.SetString("dailyrecorder", _level.ToString(), FormatRecordInfo(isLevelUp), true);
         }
         else if (gameMode == GameMode.Fetched)//抓取关卡存档
         {
-            AY_Data.SetString("create_puzzle_recorder", GameApp.player.fetchedPuzzleID, FromatRecordInfo(isLevelUp), true);
+            AY_Data.SetString("create_puzzle_recorder", GameApp.player.fetchedPuzzleID, FormatRecordInfo(isLevelUp), true);
         }
     }
 
-    private string FromatRecordInfo(bool isLevelUp = false)
+    private string FormatRecordInfo(bool isLevelUp = false)
     {
         if (!recordInfo.isSolved)
         {
@@ -2924,7 +2924,7 @@ public class CoreController : MonoBehaviour
         [NonSerialized]
         public Sprite revealedBackground;
         [NonSerialized]
-        public Sprite repeatGroud;
+        public Sprite repeatBackground;
         public Color textColor = Color.black;
         public Color hintedTextColor = new Color(255 / 255F, 189F / 255F, 104F / 255F);
         public Color revealedTextColor = Color.white;
