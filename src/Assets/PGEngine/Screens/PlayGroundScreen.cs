@@ -291,7 +291,7 @@ public class PlayGroundScreen : AY_ScreenView
         
     }
 
-    private void OnPressLenghtError()
+    private void OnPressLengthError()
     {
 
         if(isTutorialLevel)
@@ -502,12 +502,12 @@ public class PlayGroundScreen : AY_ScreenView
             forwardHidePromptindex = (forwardHidePromptindex + 1) % m_HideWordsPrompt.Count;
         }
         
-        int anwerWordsCount = AnswerWordsMgr.LoadAnswerWordsCount;
-        if (anwerWordsCount <= 1)
+        int answerWordsCount = AnswerWordsMgr.LoadAnswerWordsCount;
+        if (answerWordsCount <= 1)
         {
-            m_HideWordsPromptText[forwardHidePromptindex].text = string.Format(AY_Localization.GetText ("HideWordBar_Single"), anwerWordsCount);
+            m_HideWordsPromptText[forwardHidePromptindex].text = string.Format(AY_Localization.GetText ("HideWordBar_Single"), answerWordsCount);
         }else{
-            m_HideWordsPromptText[forwardHidePromptindex].text = string.Format(AY_Localization.GetText ("HideWordBar_Plural"), anwerWordsCount);
+            m_HideWordsPromptText[forwardHidePromptindex].text = string.Format(AY_Localization.GetText ("HideWordBar_Plural"), answerWordsCount);
         }
 
         m_HideWordsPromptText[forwardHidePromptindex].fontSize = 55;
@@ -622,7 +622,7 @@ public class PlayGroundScreen : AY_ScreenView
         m_CoreController.onWordRight.AddListener(OnWordRight);
         m_CoreController.onStuck.AddListener(OnCoreStuck);
         m_CoreController.onCharClickOver.AddListener (OnCoreCharClickOver);
-        m_CoreController.onPressLengthError.AddListener (OnPressLenghtError);
+        m_CoreController.onPressLengthError.AddListener (OnPressLengthError);
         m_CoreController.onLetterRevealed.AddListener(OnLetterRevealed);
         m_CoreController.onPressedStrChanged.AddListener(OnPressedStrChanged);
         m_CoreController.onPressedStrDisAble.AddListener(onPressedStrDisAble);
@@ -641,7 +641,7 @@ public class PlayGroundScreen : AY_ScreenView
         m_CoreController.onWordRight.RemoveListener(OnWordRight);
         m_CoreController.onStuck.RemoveListener(OnCoreStuck);
         m_CoreController.onCharClickOver.RemoveListener (OnCoreCharClickOver);
-        m_CoreController.onPressLengthError.RemoveListener (OnPressLenghtError);
+        m_CoreController.onPressLengthError.RemoveListener (OnPressLengthError);
         m_CoreController.onLetterRevealed.RemoveListener(OnLetterRevealed);
         m_CoreController.onPressedStrChanged.RemoveListener(OnPressedStrChanged);
         m_CoreController.onPressedStrDisAble.RemoveListener(onPressedStrDisAble);
