@@ -43,7 +43,7 @@ public class LevelThumbnailCreater : MonoBehaviour {
 	}
 
 	List<ThumbnailItem> thumbnailQueue = new List<ThumbnailItem>();
-	ThumbnailItem GetThumnailItem(string queue) {
+	ThumbnailItem GetThumbnailItem(string queue) {
 		ThumbnailItem item = null;
 		for (int i = 0; i < thumbnailQueue.Count; i++) {
 			if (thumbnailQueue[i].queue == queue) {
@@ -92,7 +92,7 @@ public class LevelThumbnailCreater : MonoBehaviour {
 				if (callback != null)
 					callback(cachedDict[queue]);
 			} else
-				GetThumnailItem(queue).callback += callback;
+				GetThumbnailItem(queue).callback += callback;
 			return;
 		}
 		ThumbnailItem item = new ThumbnailItem(queue, mapSize, cache);

@@ -24,11 +24,11 @@ public class PromptBar : MonoBehaviour {
 
 	private Coroutine coroutine = null;
 	private Vector2 origPos;
-	private Vector2 starPos;
+	private Vector2 startPos;
 	public bool isAnimComplete = true; 
 
 	void Awake() {
-		starPos = transform.localPosition;
+		startPos = transform.localPosition;
 	}
 
 	void OnOpenComplete() {
@@ -44,7 +44,7 @@ public class PromptBar : MonoBehaviour {
 		}
 		isAnimComplete = false;
 		gameObject.SetActive(true);
-		origPos = starPos;
+		origPos = startPos;
 		transform.localPosition = new Vector2(origPos.x + m_MoveFrom.x, origPos.y + m_MoveFrom.y);
 		if (m_AnimType == AnimType.Origin) {
 			AY_Tween.MoveTo(gameObject, AY_Tween.Hash("x", origPos.x, "y", origPos.y, "time", m_OpenDuration,"islocal",true, "easetype", AY_Tween.EaseType.easeOutSine));
