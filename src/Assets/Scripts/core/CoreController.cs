@@ -272,17 +272,16 @@ public class CoreController : MonoBehaviour
         P_PoolHelper.InitPool(m_CharButtonPool, 7);
         for (int i = 0; i < m_CharButtonPool.Count; i++)
         {
-            CharButton temp = m_CharButtonPool.Pool[i].GetComponent<CharButton>();
+            CharButton charBtn = m_CharButtonPool.Pool[i].GetComponent<CharButton>();
 
             string name = "0" + i.ToString();
-            temp.name = name;
-            temp.HoverArea.name = name;
-            temp.ClickArea.name = name;
+            charBtn.name = name;
+            charBtn.HoverArea.name = name;
+            charBtn.ClickArea.name = name;
 
-            CharButton charBtn = m_CharButtonPool.Pool[i].GetComponent<CharButton>();
-            charBtn.ClickArea.Add<string>(OnCharBtnClick, temp.name, P_EventType.OnDown);
-            charBtn.HoverArea.Add<string>(OnCharBtnClick, temp.name, P_EventType.OnDown);
-            charBtn.HoverArea.Add<string>(OnCharBtnPointerEnter, temp.name, P_EventType.OnEnter);
+            charBtn.ClickArea.Add<string>(OnCharBtnClick, charBtn.name, P_EventType.OnDown);
+            charBtn.HoverArea.Add<string>(OnCharBtnClick, charBtn.name, P_EventType.OnDown);
+            charBtn.HoverArea.Add<string>(OnCharBtnPointerEnter, charBtn.name, P_EventType.OnEnter);
         }
 	}
     
@@ -477,17 +476,16 @@ public class CoreController : MonoBehaviour
                 int x = int.Parse(pos[0].ToString());
                 int y = int.Parse(pos[1].ToString());
 
-                bool f = true;
-                f = !IsPressed(x, y);
+                bool notPressed = !IsPressed(x, y);
 
-                if (f)
+                if (notPressed)
                 {
                     AudioOnCBClicks(pressedButtons.Count);
                     CharVector2.Set(lastPressedButtonPos, currPressedButtonPos);
                     CharVector2.Set(currPressedButtonPos, x, y);
                     pressedButtons.Add(new CharVector2(int.Parse(pos[0].ToString()), int.Parse(pos[1].ToString())));
-                    var aa = FindCharBtn(x, y);
-                    m_PointLine.OnBtnClick(aa.transform.localPosition);
+                    var charBtn = FindCharBtn(x, y);
+                    m_PointLine.OnBtnClick(charBtn.transform.localPosition);
                     btn.OnEffectivePress();
                     DisplayPressedText();
                 }
@@ -1226,13 +1224,13 @@ public class CoreController : MonoBehaviour
             tutorialSln = new List<List<CharVector2>>();
             LevelFactory.GetSimpleLevelSolutionEntrance(ref tutorialSln, levelInfo.words, map, levelInfo.mapSize);
 
-            List<CharVector2> tempInt = tutorialSln[0];
+            List<CharVector2> wordPath = tutorialSln[0];
             for (int i = 0; i < levelInfo.mapSize; i++)
             {
                 bool find = false;
-                for (int j = 0; j < tempInt.Count; j++)
+                for (int j = 0; j < wordPath.Count; j++)
                 {
-                    if (i == tempInt[j].y)
+                    if (i == wordPath[j].y)
                     {
                         find = true;
                         break;
@@ -2594,17 +2592,17 @@ public class CoreController : MonoBehaviour
 
     public void StartSimulatePlay()
     {
-        GameObject tempLand = GameObject.Instantiate(m_GuideHandPrefab);
-        tempLand.name = "GuideHand";
-        guideHand = tempLand.GetComponent<RectTransform>();
-        handImage = tempLand.transform.GetChild(0);
-        Canvas tempcvs = tempLand.AddComponent<Canvas>();
+        GameObject guideHandObj = GameObject.Instantiate(m_GuideHandPrefab);
+        guideHandObj.name = "GuideHand";
+        guideHand = guideHandObj.GetComponent<RectTransform>();
+        handImage = guideHandObj.transform.GetChild(0);
+        Canvas tempcvs = guideHandObj.AddComponent<Canvas>();
         guideHand.SetParent(m_AnimLayer.transform);
         guideHand.localScale = Vector3.one;
         tempcvs.overrideSorting = true;
         tempcvs.sortingLayerName = "Mask";
         tempcvs.sortingOrder = 2;
-        tempLand.AddComponent<CanvasGroup>().alpha = 0f;
+        guideHandObj.AddComponent<CanvasGroup>().alpha = 0f;
 
 
         SetTutorialText(true, 0);
@@ -2657,13 +2655,13 @@ public class CoreController : MonoBehaviour
 
                 disableButtonChar.Clear();
 
-                List<CharVector2> tempInt = tutorialSln[1];
+                List<CharVector2> wordPath = tutorialSln[1];
                 for (int i = 0; i < levelInfo.mapSize; i++)
                 {
                     bool find = false;
-                    for (int j = 0; j < tempInt.Count; j++)
+                    for (int j = 0; j < wordPath.Count; j++)
                     {
-                        if (i == tempInt[j].y)
+                        if (i == wordPath[j].y)
                         {
                             find = true;
                             break;
@@ -2805,12 +2803,12 @@ public class CoreController : MonoBehaviour
 
     public void IsUseHintLevelUp() // 使用提示过关
     {
-        int macWordCount = 0;
+        int allCharCount = 0;
         for (int i = 0; i < levelInfo.words.Length; i++) {
-            macWordCount += levelInfo.words[i].Length;
+            allCharCount += levelInfo.words[i].Length;
         }
 
-        if (openWordsCount >= macWordCount) {
+        if (openWordsCount >= allCharCount) {
             SkipCourseLevel();
         }
     }
