@@ -147,7 +147,7 @@ public class LevelThumbnailCreater : MonoBehaviour {
 
 			int mapSize = mapSizes[i];
 			for (int j = 0; j < mapSize; j++) {
-				GameObject goChar = GameObject.Instantiate(m_CharItemPrefab) as GameObject;
+				GameObject goChar = GameObject.Instantiate(m_CharItemPrefab);
 				goChar.name = "Char";
 				goChar.transform.SetParent(goCharContainer.transform);
 				goChar.transform.localScale = Vector3.one;
@@ -179,7 +179,6 @@ public class LevelThumbnailCreater : MonoBehaviour {
 		a = (Rate + 90) / 180 * Mathf.PI;
 		x = Mathf.Cos((float)a);
 		y = Mathf.Sin((float)a);
-		Vector3 pos = new Vector3((float)(x), (float)(y)).normalized;
-		return pos;
+		return new Vector3((float)(x), (float)(y)).normalized;
 	}
 }

@@ -28,8 +28,8 @@ public class PuzzleScreenshotCreater : MonoBehaviour {
 		CPs = new U_CreatePuzzle[maxSize, maxSize];
 
 		for (int i = 0; i < maxSize * maxSize; i++) {
-			GameObject ga = (GameObject)Instantiate(CharItemPrefab);
-			U_CreatePuzzle cp = ga.GetComponent<U_CreatePuzzle>();
+			GameObject go = Instantiate(CharItemPrefab);
+			U_CreatePuzzle cp = go.GetComponent<U_CreatePuzzle>();
 			cp.transform.SetParent(PuzzleGird.transform);
 			cp.transform.localScale = Vector3.one;
 			cp.position = new CharVector2(i / maxSize, i % maxSize);
@@ -69,8 +69,7 @@ public class PuzzleScreenshotCreater : MonoBehaviour {
 			TextureFormat.RGB24,
 			false,
 			(Texture2D texture) => {
-			var bytes = texture.EncodeToPNG();
-			File.WriteAllBytes(path, bytes);
+			File.WriteAllBytes(path, texture.EncodeToPNG());
 		});
 	}
 

@@ -108,7 +108,7 @@ public class PlayGroundScreen : AY_ScreenView
         HintMgr.onHintIncrease.AddListener(OnHintCountChanged);
         HintMgr.onHintDecrease.AddListener(OnHintCountChanged);
 
-        viewManager.AddListener((object)"adinterstitial_hide", (AY_EmptyHandler)this.OnADMouseUp);
+        viewManager.AddListener("adinterstitial_hide", this.OnADMouseUp);
 
         m_CoreController.Init();
         GetHideCanvas();
@@ -185,7 +185,7 @@ public class PlayGroundScreen : AY_ScreenView
         m_CoreController.StopSimulatePlay();
         m_CoreController.PlayCharExitAnim();
 
-        viewManager.RemoveListener((object)"adinterstitial_hide", (AY_EmptyHandler)this.OnADMouseUp);
+        viewManager.RemoveListener("adinterstitial_hide", this.OnADMouseUp);
     }
     protected override void InitButton()
     {
@@ -1403,7 +1403,7 @@ public class PlayGroundScreen : AY_ScreenView
 
         if (m_RevealLetterParticle != null)
         {
-            List<AnswerBox> boxes = m_CoreController.GetAnswerBoxes(wordIdx); GameObject newParticle = (GameObject)Instantiate(m_RevealLetterParticle);
+            List<AnswerBox> boxes = m_CoreController.GetAnswerBoxes(wordIdx); GameObject newParticle = Instantiate(m_RevealLetterParticle);
             newParticle.transform.SetParent(transform);
             newParticle.transform.position = new Vector3(boxes[letterIdx].transform.position.x, boxes[letterIdx].transform.position.y, -1 );
             newParticle.transform.localScale = Vector3.one;

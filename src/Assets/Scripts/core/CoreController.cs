@@ -1160,8 +1160,7 @@ public class CoreController : MonoBehaviour
     private Vector3 GetNewPoint(double Rate, Vector3 CirPoint, Vector3 MovePoint)
     {
         double angle = (Rate + 90) / 180 * Mathf.PI;
-        Vector3 movePoint = new Vector3(Mathf.Cos((float)angle), Mathf.Sin((float)angle)).normalized;
-        return movePoint;
+        return new Vector3(Mathf.Cos((float)angle), Mathf.Sin((float)angle)).normalized;
     }
 
     private IEnumerator AutoEnable(float delay)
@@ -1321,8 +1320,7 @@ public class CoreController : MonoBehaviour
     /// </summary>
     private bool isLoadAnswerRight(string word)
     {
-        char[] queLocal = new char[levelInfo.queue.Length];
-        queLocal = levelInfo.queue.ToCharArray();
+        char[] queLocal = levelInfo.queue.ToCharArray();
 
         int count = 0;
         for (int i = 0; i < word.Length; i++)
