@@ -36,10 +36,10 @@ public class ButtonEffect : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
       }
       else if (m_Type == ButtonEffectType.ChangePic)
       {
-        Image mtarget = m_Target.transform.GetComponent<Image>();
-        if (mtarget != null)
+        Image targetImage = m_Target.transform.GetComponent<Image>();
+        if (targetImage != null)
         {
-          mtarget.sprite = m_pressSprite;
+          targetImage.sprite = m_pressSprite;
         }
 
         for (int i = 0; i < m_Target.transform.childCount; i++)
@@ -65,10 +65,10 @@ public class ButtonEffect : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
       }
       else if (m_Type == ButtonEffectType.ChangePic)
       {
-        Image mtarget = m_Target.transform.GetComponent<Image>();
-        if (mtarget != null)
+        Image targetImage = m_Target.transform.GetComponent<Image>();
+        if (targetImage != null)
         {
-          mtarget.sprite = m_normalSprite;
+          targetImage.sprite = m_normalSprite;
         }
 
         for (int i = 0; i < m_Target.transform.childCount; i++)

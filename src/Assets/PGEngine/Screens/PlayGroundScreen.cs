@@ -1199,15 +1199,15 @@ public class PlayGroundScreen : AY_ScreenView
 
         if (m_ShuffleButton != null)
         {
-            GraphicRaycaster m_Gray = m_ShuffleButton.GetComponent<GraphicRaycaster>();
-            if (m_Gray != null)
+            GraphicRaycaster raycaster = m_ShuffleButton.GetComponent<GraphicRaycaster>();
+            if (raycaster != null)
             {
-                Destroy (m_Gray);
+                Destroy (raycaster);
             }
-            Canvas m_Canvas = m_ShuffleButton.GetComponent<Canvas>();
-            if(m_Canvas != null)
+            Canvas canvas = m_ShuffleButton.GetComponent<Canvas>();
+            if(canvas != null)
             {
-                Destroy (m_Canvas);
+                Destroy (canvas);
             }
         }
 
