@@ -84,10 +84,10 @@ public class BezierPath {
       return 0;
     }
     float t = 0;
-    float temp = 0;
+    float lengthSum = 0;
     for (int i = 0; i < segment.lengths.Length; i++) {
-      temp += segment.lengths[i];
-      if (temp >= dist) {
+      lengthSum += segment.lengths[i];
+      if (lengthSum >= dist) {
         t = (float)(i + 1) / segment.lengths.Length;
         break;
       }

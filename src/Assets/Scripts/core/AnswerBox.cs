@@ -40,7 +40,7 @@ public class AnswerBox : MonoBehaviour
         ShowState();
     }
 
-    public void ToOpen(bool useAnim, bool flag, string value)
+    public void ToOpen(bool useAnim, bool hintedFirst, string value)
     {
         if (value != null)
         {
@@ -49,8 +49,8 @@ public class AnswerBox : MonoBehaviour
         state = 2;
         ShowState();
 
-        // flag: 先把已提示的字母翻开，其余字母落入时再弹一下
-        if (useAnim && !flag && gameObject.activeInHierarchy)
+        // hintedFirst: 先把已提示的字母翻开，其余字母落入时再弹一下
+        if (useAnim && !hintedFirst && gameObject.activeInHierarchy)
         {
             StartCoroutine(Pop());
         }
