@@ -953,7 +953,7 @@ public class CoreController : MonoBehaviour
             // 提示第一步至第五步， 只可输入已经成功的，和下一个可显示的。  
             for (int i = 0; i < levelInfo.words.Length; i++)
             {
-                if ((word.Length == levelInfo.words[i].Length) && recordInfo.revealed[i] && (word.Equals(recordInfo.revaealedWords[i])))
+                if ((word.Length == levelInfo.words[i].Length) && recordInfo.revealed[i] && (word.Equals(recordInfo.revealedWords[i])))
                 {
                     answerStyle = 1;
                     return i;
@@ -965,7 +965,7 @@ public class CoreController : MonoBehaviour
                 if (word == levelInfo.words[i])
                 {
                     //成功
-                    recordInfo.revaealedWords[i] = word;
+                    recordInfo.revealedWords[i] = word;
                     for (int j = 0; j < word.Length; j++)
                     {
                         answerInfos[i][j].value = word[j].ToString();
@@ -1000,7 +1000,7 @@ public class CoreController : MonoBehaviour
             // 选择的答案正好是曾经选对的答案
             for (int i = 0; i < levelInfo.words.Length; i++)
             {
-                if ((word.Length == levelInfo.words[i].Length) && (word.Equals(recordInfo.revaealedWords[i])))
+                if ((word.Length == levelInfo.words[i].Length) && (word.Equals(recordInfo.revealedWords[i])))
                 {
                     answerStyle = 1;
                     return i;
@@ -1019,7 +1019,7 @@ public class CoreController : MonoBehaviour
                     answerIndex = i;
                     for (int j = 0; j < word.Length; j++)
                     {
-                        recordInfo.revaealedWords[answerIndex] = word;
+                        recordInfo.revealedWords[answerIndex] = word;
                         answerInfos[answerIndex][j].value = word[j].ToString();
                         allAnswerInfos[answerIndex][j].value = word[j].ToString();
                     }
@@ -1036,7 +1036,7 @@ public class CoreController : MonoBehaviour
                     answerIndex = i;
                     for (int j = 0; j < word.Length; j++)
                     {
-                        recordInfo.revaealedWords[answerIndex] = word;
+                        recordInfo.revealedWords[answerIndex] = word;
                         answerInfos[answerIndex][j].value = word[j].ToString();
                         allAnswerInfos[answerIndex][j].value = word[j].ToString();
                     }
@@ -1265,12 +1265,12 @@ public class CoreController : MonoBehaviour
 
                     if (answerInfos[i][0].revealed)
                     {
-                        if (recordInfo.revaealedWords[i] == null)
+                        if (recordInfo.revealedWords[i] == null)
                         {
-                            recordInfo.revaealedWords[i] = levelInfo.words[i];
+                            recordInfo.revealedWords[i] = levelInfo.words[i];
                         }
 
-                        RevealAnswerBox(answerBoxes[i][j], recordInfo.revaealedWords[i][j].ToString());
+                        RevealAnswerBox(answerBoxes[i][j], recordInfo.revealedWords[i][j].ToString());
                         openWordsCount++;
 
                     }
@@ -1299,7 +1299,7 @@ public class CoreController : MonoBehaviour
                 bool flag = true;
                 for (int j = 0; j < levelInfo.words.Length; j++)
                 {
-                    if (levelInfo.words[i].Equals(recordInfo.revaealedWords[j]))
+                    if (levelInfo.words[i].Equals(recordInfo.revealedWords[j]))
                     {
                         flag = false;
                         break;
@@ -1736,7 +1736,7 @@ public class CoreController : MonoBehaviour
         public string[] hintWords;
 
         //存储展示的单词
-        public string[] revaealedWords;
+        public string[] revealedWords;
     }
 
     //主要为了对局面初始化
@@ -1775,7 +1775,7 @@ public class CoreController : MonoBehaviour
             for (int j = 0; j < wordsOrig[i].Length; j++)
             {
                 AnswerInfo answerInfo = new AnswerInfo();
-                if (recordInfo.revealed[i] && (recordInfo.revaealedWords[i] != null))
+                if (recordInfo.revealed[i] && (recordInfo.revealedWords[i] != null))
                 {
                     answerInfo.value = wordsOrig[i][j].ToString();
                 }
@@ -1789,7 +1789,7 @@ public class CoreController : MonoBehaviour
 
                     if (recordInfo.revealed[i])
                     {
-                        answerInfo.value = recordInfo.revaealedWords[i][activeIdx].ToString(); //+++++ for hint horizontal stretch
+                        answerInfo.value = recordInfo.revealedWords[i][activeIdx].ToString(); //+++++ for hint horizontal stretch
                         answerInfo.revealed = true;
                     }
                     else if (activeIdx < recordInfo.hinted[i])
@@ -2024,7 +2024,7 @@ public class CoreController : MonoBehaviour
                 {
                     interactable = false;
 
-                    recordInfo.revaealedWords[wordIndex] = t;
+                    recordInfo.revealedWords[wordIndex] = t;
 
                     answerInfos[wordIndex][j].value = t[t.Length - 1].ToString();
 
@@ -2055,9 +2055,9 @@ public class CoreController : MonoBehaviour
         string revealedWordStr = string.Empty;
         for (int i = 0; i < levelInfo.words.Length; i++)
         {
-            if (recordInfo.revealed[i] && recordInfo.revaealedWords[i].Length >= 2)
+            if (recordInfo.revealed[i] && recordInfo.revealedWords[i].Length >= 2)
             {
-                revealedWordStr += "," + recordInfo.revaealedWords[i];
+                revealedWordStr += "," + recordInfo.revealedWords[i];
             }
         }
         if (revealedWordStr.Length > 1)
@@ -2113,7 +2113,7 @@ public class CoreController : MonoBehaviour
                 //level up 要重置
                 recordInfo.hinted[i] = 0;
                 recordInfo.revealed[i] = false;
-                recordInfo.revaealedWords[i] = "0";
+                recordInfo.revealedWords[i] = "0";
                 recordInfo.hintWords[i] = "0";
             }
             else
@@ -2151,7 +2151,7 @@ public class CoreController : MonoBehaviour
 
             for (int i = 0; i < recordInfo.revealed.Length; i++)
             {
-                record += "_" + (recordInfo.revealed[i] ? recordInfo.revaealedWords[i] : "0");
+                record += "_" + (recordInfo.revealed[i] ? recordInfo.revealedWords[i] : "0");
             }
         }
         else
@@ -2350,7 +2350,7 @@ public class CoreController : MonoBehaviour
     private void ParseRevealedInfo(List<string> splittedInfo)
     {
         recordInfo.revealed = new bool[levelInfo.words.Length];
-        recordInfo.revaealedWords = new string[levelInfo.words.Length];
+        recordInfo.revealedWords = new string[levelInfo.words.Length];
         for (int i = 0; i < levelInfo.words.Length; i++)
         {
             if (splittedInfo.Count > i)
@@ -2361,7 +2361,7 @@ public class CoreController : MonoBehaviour
                     {
                         if (isLoadAnswerRight(splittedInfo[i]))
                         {
-                            recordInfo.revaealedWords[i] = splittedInfo[i];
+                            recordInfo.revealedWords[i] = splittedInfo[i];
 
                             recordInfo.revealed[i] = true;
                         }
@@ -2381,7 +2381,7 @@ public class CoreController : MonoBehaviour
                 {
                     if (splittedInfo[i] == "1")
                     {
-                        recordInfo.revaealedWords[i] = levelInfo.words[i];
+                        recordInfo.revealedWords[i] = levelInfo.words[i];
                         recordInfo.revealed[i] = true;
                     }
                     else if (splittedInfo[i] == "0")
