@@ -34,7 +34,7 @@ public class LevelItemView : AY_GridItemViewBase
     [SerializeField]
     private bool m_PlayThumbnailAnim;
 
-    private void CreateThumbailCallback(Sprite sprite)
+    private void CreateThumbnailCallback(Sprite sprite)
     {
         if (m_ThumbnailImage != null)
         {
@@ -82,7 +82,7 @@ public class LevelItemView : AY_GridItemViewBase
                 levelInfo.queue,
                 levelInfo.mapSize,
                 true,
-                CreateThumbailCallback);
+                CreateThumbnailCallback);
         }
 
         m_CaptionText.text = item.caption;

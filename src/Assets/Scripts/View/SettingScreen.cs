@@ -82,7 +82,7 @@ public class SettingScreen : AY_ScreenView {
 
 		BtnActions.Add("btn_Redeem", BtnRedeem);
 
-		BtnActions.Add("btn_Restore", BtnResotre);
+		BtnActions.Add("btn_Restore", BtnRestore);
 
 		BtnActions.Add("btn_CheatDialog", BtnCheatDialog);
 
@@ -203,7 +203,7 @@ public class SettingScreen : AY_ScreenView {
 		AY_RalbeVex.SendSupportMail ();
 	}
 
-	private void BtnResotre()
+	private void BtnRestore()
 	{
 		viewManager.PopupDialogByDef("ResotrelDialog");
 

@@ -37,10 +37,10 @@ public class P_ScrollCenterOnItem : ScrollRect,IPointerDownHandler, IPointerUpHa
         pageIconW = Icons.PageIconOn;
 
         GetCenterInfo();
-        SrollReset();
+        ScrollReset();
     }
 
-    public void SrollReset()
+    public void ScrollReset()
     {
         content.localPosition = new Vector3(CenterPosition[0], content.localPosition.y);
         CurIndex = 0;

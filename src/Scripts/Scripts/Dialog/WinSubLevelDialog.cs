@@ -155,8 +155,8 @@ public class WinSubLevelDialog : SYVORIX.UIFrame.AY_DialogView
         {
             var levelCount = levelMgr.packs[mainLevel - 1].levelCount;
             var percent = (float)subLevel / levelCount * 100;
-            var speach = AY_Localization.GetText("WinSubLevelA1", string.Empty);
-            m_InfoText.text = string.IsNullOrEmpty(speach) ? string.Empty : string.Format(speach, percent.ToString("0"), mainLevelName);
+            var speech = AY_Localization.GetText("WinSubLevelA1", string.Empty);
+            m_InfoText.text = string.IsNullOrEmpty(speech) ? string.Empty : string.Format(speech, percent.ToString("0"), mainLevelName);
 
             levelMgr.ScoreGetByLevel(mainLevel, subLevel, out scoreFrom, out scoreTo);
             SetDistanceText(scoreFrom);

@@ -44,11 +44,11 @@ public class TitleAnim : ITitleAnim, IAY_AnimClip
 
     public override void AnimWithSize()
     {
-        var fromWidht = m_Box.sizeDelta.x;
+        var fromWidth = m_Box.sizeDelta.x;
         var toWidth = m_ContentText.preferredWidth + m_Padding.left + m_Padding.right;
         toWidth = Mathf.Max(toWidth, miniWidth);
 
-        if (toWidth - fromWidht > miniWidth)
+        if (toWidth - fromWidth > miniWidth)
         {
             var cg = m_ContentText.GetComponent<CanvasGroup>();
             if (cg == null)
@@ -59,6 +59,6 @@ public class TitleAnim : ITitleAnim, IAY_AnimClip
             AY_Tween.UGUIFadeTo(m_ContentText.gameObject, AY_Tween.Hash("time", 0.1f, "alpha", 1));
         }
 
-        AY_Tween.ValueTo(gameObject, AY_Tween.Hash("time", 0.3f, "from", fromWidht, "to", toWidth, "easetype", AY_Tween.EaseType.easeOutBack, "onupdate", "OnValueUpdate"));
+        AY_Tween.ValueTo(gameObject, AY_Tween.Hash("time", 0.3f, "from", fromWidth, "to", toWidth, "easetype", AY_Tween.EaseType.easeOutBack, "onupdate", "OnValueUpdate"));
     }
 }
