@@ -388,7 +388,7 @@ public class CreatePuzzleScreen : AY_ScreenView
 
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            OpenFetchFailedBar(0);
+            OpenCreateFailedBar(0);
         }
         else
         {
@@ -409,7 +409,7 @@ public class CreatePuzzleScreen : AY_ScreenView
                     else
                     {
                         procedure = 0;
-                        OpenFetchFailedBar(1);
+                        OpenCreateFailedBar(1);
                     }
                 }
             });
@@ -593,7 +593,7 @@ public class CreatePuzzleScreen : AY_ScreenView
 
     Coroutine failedBarCoroutine;
 
-    private void OpenFetchFailedBar(int errortype)
+    private void OpenCreateFailedBar(int errortype)
     {
         if (errortype == 0)
         {
