@@ -40,7 +40,7 @@ public class CreatePuzzleScreen : AY_ScreenView
 
     int _state = -1;
 
-    private int setState
+    private int state
     {
         get
         {
@@ -80,7 +80,7 @@ public class CreatePuzzleScreen : AY_ScreenView
     {
         base.OnLoad(args);
         procedure = 0;
-        setState = 0;
+        state = 0;
     }
 
     public override void OnEnterEnd()
@@ -244,15 +244,15 @@ public class CreatePuzzleScreen : AY_ScreenView
 
         if (charCount == 0)
         {
-            setState = 0;
+            state = 0;
         }
         else if (charCount < 1)
         {
-            setState = 1;
+            state = 1;
         }
         else if (charCount > 49)
         {
-            setState = 2;
+            state = 2;
         }
         else
         {
@@ -262,11 +262,11 @@ public class CreatePuzzleScreen : AY_ScreenView
             GetWords(result, out words);
             if (!CheckWords(words, true, 10))
             {
-                setState = 3;
+                state = 3;
             }
             else if (!CheckWords(words, false, 2))
             {
-                setState = 4;
+                state = 4;
                 createdLevel = new LevelInfo();
                 string outputJson = LevelFactory.GenerateMap(size, words);
                 createdLevel.FromJson(outputJson);
@@ -280,7 +280,7 @@ public class CreatePuzzleScreen : AY_ScreenView
                 createdLevel.FromJson(outputJson);
                 isCreateLevelExist = true;
                 isLevelChanged = true;
-                setState = createdLevel.isExist ? 5 : 2;
+                state = createdLevel.isExist ? 5 : 2;
             }
         }
     }
