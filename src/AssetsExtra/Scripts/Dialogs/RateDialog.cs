@@ -67,14 +67,14 @@ public class RateDialog : AY_DialogView
 		SetStarLevel(starLevel);
 	}
 	
-	void OnStarDown(string arg0)
+	void OnStarDown(string name)
 	{
 		m_isClicked = true;
-		int starLevel = int.Parse(arg0.Substring(arg0.Length - 1, 1));
+		int starLevel = int.Parse(name.Substring(name.Length - 1, 1));
 		SetStarLevel(starLevel);
 	}
 	
-	void OnStarUp(string arg0)
+	void OnStarUp(string name)
 	{
 		m_isClicked = false;
 	}

@@ -29,8 +29,8 @@ public class StackDialog : AY_DialogView
 
         if (m_PreloadStreamAsset)
         {
-            var arr = GetComponentsInChildren<StreamTextureLoader>(true);
-            foreach (var i in arr) i.Load();
+            var streamTextures = GetComponentsInChildren<StreamTextureLoader>(true);
+            foreach (var streamTexture in streamTextures) streamTexture.Load();
         }
     }
 
@@ -48,13 +48,13 @@ public class StackDialog : AY_DialogView
         }
     }
 
-    private void OnArrowBtnClick(string t)
+    private void OnArrowBtnClick(string direction)
     {
-        if (t == "prev")
+        if (direction == "prev")
         {
             scroller.DoChange(scroller.GetCurrIndex() - 1);
         }
-        else if (t == "next")
+        else if (direction == "next")
         {
             scroller.DoChange(scroller.GetCurrIndex() + 1);
         }
