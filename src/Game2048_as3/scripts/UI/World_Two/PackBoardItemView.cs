@@ -35,10 +35,10 @@ public class PackBoardItemView : SYVORIX.AY_GridView.AY_GridItemViewBase, ILayou
     public override Vector2 MeasureSize(SYVORIX.AY_GridView.GridItem item)
     {
         float h = m_GridView.padding.top + m_GridView.padding.bottom;
-        var cnt = item.args as Hashtable[];
-        if (cnt != null && cnt.Length > 0)
+        var packs = item.args as Hashtable[];
+        if (packs != null && packs.Length > 0)
         {
-            h += (cnt.Length * (m_GridView.itemSize.y + m_GridView.spacing.y) - m_GridView.spacing.y);
+            h += (packs.Length * (m_GridView.itemSize.y + m_GridView.spacing.y) - m_GridView.spacing.y);
         }
 
         return new Vector2(m_ItemWidth, m_ShadowSize.y + m_TitleSize.y + h);
@@ -50,26 +50,26 @@ public class PackBoardItemView : SYVORIX.AY_GridView.AY_GridItemViewBase, ILayou
         m_TitleText.text = item.caption;
 
         var nonInteractableColorMultiplier = item.interactable ? 1f : 0.25f;// Note: 透明度设置
-        var c = m_TitleText.color; c.a = nonInteractableColorMultiplier;
-        m_TitleText.color = c;
+        var titleColor = m_TitleText.color; titleColor.a = nonInteractableColorMultiplier;
+        m_TitleText.color = titleColor;
 
-        var cnt = item.args as Hashtable[];
+        var packs = item.args as Hashtable[];
 
         m_LettersText.text = item.desc;
-        var c1 = m_LettersText.color; c1.a = nonInteractableColorMultiplier;
-        m_LettersText.color = c1;
+        var lettersColor = m_LettersText.color; lettersColor.a = nonInteractableColorMultiplier;
+        m_LettersText.color = lettersColor;
 
-        for (var i = 0; i < cnt.Length; i++)
+        for (var i = 0; i < packs.Length; i++)
         {
-            var pck = cnt[i]["packInfo"] as PackInfo;
-            var a = new Hashtable();
-            a["process"] = cnt[i]["process"];
-            a["levelCount"] = pck.levelCount;
+            var pck = packs[i]["packInfo"] as PackInfo;
+            var itemArgs = new Hashtable();
+            itemArgs["process"] = packs[i]["process"];
+            itemArgs["levelCount"] = pck.levelCount;
             m_GridView.AddItem(pck.title,
-                                         cnt[i]["icon"] as Sprite,
+                                         packs[i]["icon"] as Sprite,
                                          null,
-                                         (bool)cnt[i]["interactable"],
-                                         a);
+                                         (bool)packs[i]["interactable"],
+                                         itemArgs);
         }
 
         requestRemeasure = true;
