@@ -71,14 +71,13 @@ public class InviteDialog : AY_DialogView
             m_NonInvitableText.gameObject.SetActive(false);
         }
         U_InvitePrefab invitePrefab = null;
-        FBFriend[] array = friendList;
         int count = friendList.Length;
         for (int i = 0; i < count; i++){
             invitePrefab = UnityEngine.Object.Instantiate(InvitePrefab).GetComponent<U_InvitePrefab>();
             U_InvitePrefab.Init(invitePrefab);
             invitePrefab.transform.SetParent(InvitePool, true);
             invitePrefab.transform.localScale = Vector3.one;
-            U_InvitePrefab.Update(invitePrefab, array[i]);
+            U_InvitePrefab.Update(invitePrefab, friendList[i]);
             AllInvitePrefabs.Add(invitePrefab);
         }
         InvitePool.anchoredPosition = new Vector2(InvitePool.sizeDelta.x, 0.0f);

@@ -378,8 +378,7 @@ public class CreatePuzzleScreen : AY_ScreenView
         LevelInfo newLevel = new LevelInfo();
         LevelFactory.GenerateMap(old.mapSize, old.words);
         newLevel.FromJson(LevelFactory.GenerateMap(old.mapSize, old.words));
-        old = newLevel;
-        return old;
+        return newLevel;
     }
 
     void BtnCreatePuzzleSend()
