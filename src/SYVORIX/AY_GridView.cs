@@ -189,7 +189,7 @@ namespace SYVORIX
                     continue;
                 }
                 GameObject prefab = m_ItemPrefab != null ? m_ItemPrefab : AY_UIAssets.GetGridViewItem();
-                GameObject go = (GameObject)Instantiate(prefab);
+                GameObject go = Instantiate(prefab);
                 go.name = "Item" + item.itemIndex;
                 go.transform.SetParent(m_Content, false);
                 item.view = go.GetComponent<AY_GridItemViewBase>();

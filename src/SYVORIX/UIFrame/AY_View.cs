@@ -384,7 +384,7 @@ namespace SYVORIX.UIFrame
 
             if (template)
             {
-                GameObject gObject = (GameObject)Instantiate(template);
+                GameObject gObject = Instantiate(template);
                 view = gObject.GetComponent<AY_View>();
                 if (view != null)
                 {

@@ -42,7 +42,7 @@ public class PackItemView : SYVORIX.AY_GridView.AY_GridItemViewBase
                     c.gameObject.SetActive(false);
                 }
             }
-            var go = (GameObject)GameObject.Instantiate(m_lastItemPrefab);
+            var go = GameObject.Instantiate(m_lastItemPrefab);
             go.name = "ComingSoon";
             go.SetParentAndAlign(parent.gameObject);
             go.transform.SetSiblingIndex(0);
