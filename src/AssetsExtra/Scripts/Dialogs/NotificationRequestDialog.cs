@@ -43,7 +43,7 @@ public class NotificationRequestDialog : AY_DialogView
             AY_Data.SetBool("eventrecorder", "NotificationRequestPop", true);
             AY_Notification.RegisterLocal();
             int giftHint = AY_Data.GetInt("appparams", "nt_gift_hint", ParamsUtils.GetDefault<int>("nt_gift_hint"));
-            HintMgr.IncreaseHint(giftHint, 115 , giftHint + "_0" , 1f);
+            HintMgr.IncreaseHint(giftHint, AY_ItemMgr.GET_ITEM_SOURCE_NOTIFICATION , giftHint + "_0" , 1f);
         });
 
     }
