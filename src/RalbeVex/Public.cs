@@ -12,7 +12,7 @@ namespace RalbeVex.Public {
 		public class AY_Puzzle {
 				private const string logTag = "puzzle";
 
-				private const string severUrl = "https://api.example/p/";
+				private const string serverUrl = "https://api.example/p/";
 
 				public static void CreatePuzzle(string puzzleJson, Action<string> callback) {
 						JSONNode posJson = JSONNode.Parse("{}");
@@ -33,7 +33,7 @@ namespace RalbeVex.Public {
 						int timeout = 10;
 						WWWForm form = new WWWForm();
 						form.AddField("createpuzzle", posJson.ToString());
-						AY_Helper.NetworkHelper(severUrl, timeout, form, (WWW www) => {
+						AY_Helper.NetworkHelper(serverUrl, timeout, form, (WWW www) => {
 								int ret = 1;
 								if (www.isDone) {
 										AY_DebugForAY.Log(logTag, "CreatePuzzle: " + www.text);
@@ -78,7 +78,7 @@ namespace RalbeVex.Public {
 						int timeout = 10;
 						WWWForm form = new WWWForm();
 						form.AddField("fetchpuzzle", posJson.ToString());
-						AY_Helper.NetworkHelper(severUrl, timeout, form, (WWW www) => {
+						AY_Helper.NetworkHelper(serverUrl, timeout, form, (WWW www) => {
 								int ret = 1;
 								string puzzleInfo = string.Empty;
 								if (www.isDone) {
@@ -129,7 +129,7 @@ namespace RalbeVex.Public {
 
 						WWWForm form = new WWWForm();
 						form.AddField("passpuzzle", posJson.ToString());
-						AY_Helper.NetworkHelper(severUrl, form, (WWW www) => {
+						AY_Helper.NetworkHelper(serverUrl, form, (WWW www) => {
 								bool ret = false;
 								if (string.IsNullOrEmpty(www.error)) {
 										JSONNode json = JSONNode.Parse(www.text);
