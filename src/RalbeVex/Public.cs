@@ -16,7 +16,7 @@ namespace RalbeVex.Public {
 
 				public static void CreatePuzzle(string puzzleJson, Action<string> callback) {
 						JSONNode posJson = JSONNode.Parse("{}");
-						posJson[logTag] = puzzleJson;
+						posJson["puzzle"] = puzzleJson;
 						posJson["target"].AsInt = AY_Utils.GetTargetType();
 						posJson["device_model"] = SystemInfo.deviceModel;
 						posJson["device_type"].AsInt = AY_Utils.GetDeviceType();
@@ -84,13 +84,13 @@ namespace RalbeVex.Public {
 								if (www.isDone) {
 										if (string.IsNullOrEmpty(www.error)) {
 												JSONNode json = JSONNode.Parse(www.text);
-												if (json != null && json["result"] != null && json["result"].AsInt == 1 && json[logTag] != null) {
+												if (json != null && json["result"] != null && json["result"].AsInt == 1 && json["puzzle"] != null) {
 														ret = 0;
 														if (callback != null) {
-																callback(ret, json[logTag].Value);
+																callback(ret, json["puzzle"].Value);
 														}
 
-														JSONNode jsonData = JSONNode.Parse(json[logTag].Value);
+														JSONNode jsonData = JSONNode.Parse(json["puzzle"].Value);
 														if (jsonData != null && jsonData["words"] != null) {
 																puzzleInfo = jsonData["words"].Count.ToString();
 														}
