@@ -282,14 +282,14 @@ public class Player
 				{
 					info.HasMainLevelReward = true;
 					int reward = AY_Data.GetInt("appparams","levelup_reward",ParamsUtils.GetDefault<int>("levelup_reward"));
-					HintMgr.IncreaseHint (reward,101,reward+"_0",packRewardAlertDelay);
+					HintMgr.IncreaseHint (reward,AY_ItemMgr.GET_ITEM_SOURCE_PASS_LEVEL,reward+"_0",packRewardAlertDelay);
 				}
 			}
 
 		}
 
 		// -----------------------------------------------------------------
-		AY_GTA.TrackeventLevelEnd (1, mapsize, tryPressCount, SelectedLevel);
+		AY_GTA.TrackeventLevelEnd (AY_GTA.LevelEndStatus.Successed, mapsize, tryPressCount, SelectedLevel);
 
 		if (IsNewLevel () && IsMainLevelFinished ())
 		{
@@ -327,12 +327,12 @@ public class Player
 		if (isRewardDailyLevel (dailyLevel))
 		{
 			int value = AY_Data.GetInt ("appparams", "dp_reward_hint", ParamsUtils.GetDefault<int> ("dp_reward_hint"));
-			HintMgr.IncreaseHint (value, 102, value + "_0");
+			HintMgr.IncreaseHint (value, AY_ItemMgr.GET_ITEM_SOURCE_DAILY_PUZZLE, value + "_0");
 		}
 		// 存储完成
 		SaveDailyTopFinishedLevel (dailyLevel);
 		NotificationMgr.ModifyDailyNotificationOnDailyFinished ();
-		AY_GTA.TrackeventLevelEnd (1, mapSize, tryPressCount,0);
+		AY_GTA.TrackeventLevelEnd (AY_GTA.LevelEndStatus.Successed, mapSize, tryPressCount,0);
 
 		ADHelper.ShowADInterstitial ();
 
@@ -353,7 +353,7 @@ public class Player
 		info.IsMainLevelFinished = false;
 		info.IsAllLevelFinished = false;
 
-		AY_GTA.TrackeventLevelEnd (1, mapSize, tryPressCount,0);
+		AY_GTA.TrackeventLevelEnd (AY_GTA.LevelEndStatus.Successed, mapSize, tryPressCount,0);
 
 		// 服务器统计通过数
 		AY_Puzzle.PassPuzzle(fetchedPuzzleID,null);

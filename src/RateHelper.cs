@@ -83,7 +83,7 @@ public class RateHelper
 	public static void HandleQuestionnaireCmpl()
 	{
 		int reward = AY_Data.GetInt("appparams","qu_reward",ParamsUtils.GetDefault<int>("qu_reward"));
-		HintMgr.IncreaseHint(reward,103,reward+"_0",0.017f);
+		HintMgr.IncreaseHint(reward,AY_ItemMgr.GET_ITEM_SOURCE_QU_REWARD,reward+"_0",0.017f);
 		AY_Data.SetBool("apprecorder","QuCmpl",true,true);
 	}
 

@@ -57,10 +57,10 @@ public class HintMgr
         if (json["item_id"].Value == "hint")
         {
             int source = json["item_source"].AsInt;
-            if (source == 1 || source == 2)
+            if (source == AY_ItemMgr.GET_ITEM_SOURCE_PURCHASE || source == AY_ItemMgr.GET_ITEM_SOURCE_RESTORE)
             {
                 AY_ViewManager.ShowMessage("Hint", GetHintMsg(json["item_count"].AsInt));
-                if (source == 2)
+                if (source == AY_ItemMgr.GET_ITEM_SOURCE_RESTORE)
                 {
                     onHintIncrease.Invoke(json["item_count"].AsInt);
                 }
