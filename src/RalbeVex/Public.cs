@@ -289,7 +289,7 @@ namespace RalbeVex.Public {
 				/// <summary>
 				/// Result code of a failed share.
 				/// </summary>
-				public const int RESULE_CODE_FAILED = 1;
+				public const int RESULT_CODE_FAILED = 1;
 
 				/// <summary>
 				/// External permission grant successed.
@@ -586,7 +586,7 @@ namespace RalbeVex.Public {
 					nativeShareClass.CallStatic(methodName, args);
 			} else {
 					if (args.Length > 0) {
-							AY_ShareHelper.InvokeAction(args[0].ToString(), RESULE_CODE_FAILED);
+							AY_ShareHelper.InvokeAction(args[0].ToString(), RESULT_CODE_FAILED);
 					}
 			}
 	}
@@ -685,7 +685,7 @@ namespace RalbeVex.Public {
       AY_Android.OpenAlertDialog(AY_LocalizationForAY.GetText("fb_account_title", string.Empty),AY_LocalizationForAY.GetText("fb_account_msg", string.Empty),AY_LocalizationForAY.GetText("btn_ok", string.Empty),() => {
         if (callback != null)
         {
-          callback(RESULE_CODE_FAILED);
+          callback(RESULT_CODE_FAILED);
         }
       });
 
@@ -706,7 +706,7 @@ namespace RalbeVex.Public {
       AY_Android.OpenAlertDialog(AY_LocalizationForAY.GetText("tw_account_title", string.Empty),AY_LocalizationForAY.GetText("tw_account_msg", string.Empty),AY_LocalizationForAY.GetText("btn_ok", string.Empty),() => {
         if (callback != null)
         {
-          callback(RESULE_CODE_FAILED);
+          callback(RESULT_CODE_FAILED);
         }
       });
     }
