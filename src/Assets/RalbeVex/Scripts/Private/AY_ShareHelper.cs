@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using RalbeVex.Public;
 
 namespace RalbeVex.Private
 {
@@ -60,7 +61,7 @@ namespace RalbeVex.Private
             {
 				if (actionsDic[id] != null)
 	            {
-                    actionsDic[id](1);
+                    actionsDic[id](AY_Share.RESULT_CODE_FAILED);
 				}
 				actionsDic.Remove (id);
 			}
@@ -73,7 +74,7 @@ namespace RalbeVex.Private
             {
 				if (actionsDic[id] != null)
 				{
-	                actionsDic[id](0);
+	                actionsDic[id](AY_Share.RESULT_CODE_SUCCESSED);
 				}
 
 				actionsDic.Remove (id);
@@ -87,7 +88,7 @@ namespace RalbeVex.Private
 			{
 				if (actionsDic[id] != null)
 				{
-					actionsDic[id](1);
+					actionsDic[id](AY_Share.RESULT_GRANT_EXTERNAL_FAILED);
 				}
 
 				actionsDic.Remove (id);
@@ -101,7 +102,7 @@ namespace RalbeVex.Private
 			{
 				if (actionsDic[id] != null)
 				{
-					actionsDic[id](0);
+					actionsDic[id](AY_Share.RESULT_GRANT_EXTERNAL_SUCCESSED);
 				}
 
 				actionsDic.Remove (id);
