@@ -20,9 +20,9 @@ public class ShareHelper
 			}
 			else
 			{
-				RalbeVex.Public.AY_Share.ShareWithFacebook((success)=>
+				RalbeVex.Public.AY_Share.ShareWithFacebook((result)=>
 					{
-						if (success == 0) // success
+						if (result == AY_Share.RESULT_CODE_SUCCESSED)
 						{
 							GameApp.player.SetMeData("apprecorder",RecordKey.FBShareOnce,true,saveNow:true);
 							if (callback != null) callback(true,true);
@@ -39,9 +39,9 @@ public class ShareHelper
 			}
 			else
 			{
-				RalbeVex.Public.AY_Share.ShareWithTwitter(AY_Localization.GetText("TwitterShareMessage"),(success)=>
+				RalbeVex.Public.AY_Share.ShareWithTwitter(AY_Localization.GetText("TwitterShareMessage"),(result)=>
 					{
-						if (success == 0)
+						if (result == AY_Share.RESULT_CODE_SUCCESSED)
 						{
 							GameApp.player.SetMeData("apprecorder",RecordKey.TwitterShareOnce,true,saveNow:true);
 							if (callback != null) callback(true,true);
@@ -55,28 +55,28 @@ public class ShareHelper
 	{
 		if (platform == Platform.Twitter)
 		{
-			RalbeVex.Public.AY_Share.ShareWithTwitter(AY_Localization.GetText("TwitterShareMessage"),(success)=>
+			RalbeVex.Public.AY_Share.ShareWithTwitter(AY_Localization.GetText("TwitterShareMessage"),(result)=>
 				{
 					bool tobeRewarded = false;
-					if (success == 0 && !GameApp.player.GetMeData("apprecorder",RecordKey.ShareStage + stageIndex,false))
+					if (result == AY_Share.RESULT_CODE_SUCCESSED && !GameApp.player.GetMeData("apprecorder",RecordKey.ShareStage + stageIndex,false))
 					{
 						GameApp.player.SetMeData("apprecorder",RecordKey.ShareStage + stageIndex,true,saveNow:true);
 						tobeRewarded = true;
 					}
-					if (callback != null) callback(success==0,tobeRewarded);
+					if (callback != null) callback(result==AY_Share.RESULT_CODE_SUCCESSED,tobeRewarded);
 				},"app");
 		}
 		else if (platform == Platform.Facebook)
 		{
-			RalbeVex.Public.AY_Share.ShareWithFacebook((success)=>
+			RalbeVex.Public.AY_Share.ShareWithFacebook((result)=>
 				{
 					bool tobeRewarded = false;
-					if (success == 0 && !GameApp.player.GetMeData("apprecorder",RecordKey.ShareStage + stageIndex,false))
+					if (result == AY_Share.RESULT_CODE_SUCCESSED && !GameApp.player.GetMeData("apprecorder",RecordKey.ShareStage + stageIndex,false))
 					{
 						GameApp.player.SetMeData("apprecorder",RecordKey.ShareStage + stageIndex,true,saveNow:true);
 						tobeRewarded = true;
 					}
-					if (callback != null) callback(success==0,tobeRewarded);
+					if (callback != null) callback(result==AY_Share.RESULT_CODE_SUCCESSED,tobeRewarded);
 				},"app");
 		}
 	}
