@@ -39,8 +39,8 @@ public static class NotificationMgr
         string title = AY_Localization.GetText("NotifacationAndroidTitle");
         string ticker = AY_Localization.GetText("NotifacationAndroidTicker");
         string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
-        bool endSticky = true;
-        string soundFile = string.Empty;
+        bool isRepeat = true;
+        string notificationSource = string.Empty;
 
         LevelMgr lvlMgr = GameApp.levelMgr;
 
@@ -49,13 +49,13 @@ public static class NotificationMgr
             if (lvlMgr.IsEffectiveDailyLevel)
             {
                 // 明天发送每日一题通知
-                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, 0, notifyHour, notifyMinute, endSticky, soundFile);
+                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, 0, notifyHour, notifyMinute, isRepeat, notificationSource);
             }
             else
             {
                 // 过几天发送每日一题通知
                 int offset = lvlMgr.NextEffectiveDailyLevel - lvlMgr.CurrentDailyLevel;
-                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, offset, notifyHour, notifyMinute, endSticky, soundFile);
+                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, offset, notifyHour, notifyMinute, isRepeat, notificationSource);
             }
         }
     }
@@ -72,11 +72,11 @@ public static class NotificationMgr
         JSONArray notifacationMessages = GetNotifacationMessages();
 
         string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
-        bool endSticky = true;
-        int moveToLast = 1;
-        string soundFile = string.Empty;
+        bool isRepeat = true;
+        int afterDays = 1;
+        string notificationSource = string.Empty;
 
-        AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, moveToLast, notifyHour, notifyMinute, endSticky, soundFile);
+        AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, afterDays, notifyHour, notifyMinute, isRepeat, notificationSource);
     }
 
 }
