@@ -19,18 +19,18 @@ public static class NotificationMgr
     // 初始化，应用运行时本地通知
     public static void Init()
     {
-        ModifyDailyNotificationOnRun(GetNotifacationMessages());
+        ModifyDailyNotificationOnRun(GetNotificationMessages());
     }
 
     // 得到本地通知语句
-    public static JSONArray GetNotifacationMessages()
+    public static JSONArray GetNotificationMessages()
     {
-        JSONArray notifacationMessages = AY_Data.GetJsonNode(AY_Localization.Language, "NotifacationMessages").AsArray;
-        return notifacationMessages;
+        JSONArray notificationMessages = AY_Data.GetJsonNode(AY_Localization.Language, "NotifacationMessages").AsArray;
+        return notificationMessages;
     }
         
     // 应用运行时修改每日一题通知
-    private static void ModifyDailyNotificationOnRun(JSONArray notifacationMessages)
+    private static void ModifyDailyNotificationOnRun(JSONArray notificationMessages)
     {
         string[] splits = AY_Data.GetString("appparams", "dp_nt_t", ParamsUtils.GetDefault<string>("dp_nt_t")).Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
         int.TryParse(splits[0], out notifyHour);
@@ -38,7 +38,7 @@ public static class NotificationMgr
 
         string title = AY_Localization.GetText("NotifacationAndroidTitle");
         string ticker = AY_Localization.GetText("NotifacationAndroidTicker");
-        string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
+        string msg = (string)notificationMessages[UnityEngine.Random.Range(0, notificationMessages.Count)];
         bool isRepeat = true;
         string notificationSource = string.Empty;
 
@@ -69,9 +69,9 @@ public static class NotificationMgr
 
         string title = AY_Localization.GetText("NotifacationAndroidTitle");
         string ticker = AY_Localization.GetText("NotifacationAndroidTicker");
-        JSONArray notifacationMessages = GetNotifacationMessages();
+        JSONArray notificationMessages = GetNotificationMessages();
 
-        string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
+        string msg = (string)notificationMessages[UnityEngine.Random.Range(0, notificationMessages.Count)];
         bool isRepeat = true;
         int afterDays = 1;
         string notificationSource = string.Empty;
