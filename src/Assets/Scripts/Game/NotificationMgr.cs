@@ -25,8 +25,7 @@ public static class NotificationMgr
     // 得到本地通知语句
     public static JSONArray GetNotificationMessages()
     {
-        JSONArray notificationMessages = AY_Data.GetJsonNode(AY_Localization.Language, "NotifacationMessages").AsArray;
-        return notificationMessages;
+        return AY_Data.GetJsonNode(AY_Localization.Language, "NotifacationMessages").AsArray;
     }
         
     // 应用运行时修改每日一题通知
