@@ -155,8 +155,7 @@ public class LevelMgr
 
     public int GetPackUnlocked(int level)
     {
-        int pk = ConvertToPack(level);
-        return pk;
+        return ConvertToPack(level);
     }
 
     public int GetPackIndex(PackInfo info)
@@ -197,8 +196,7 @@ public class LevelMgr
 
     private int GetLevelCount(string categ = LEVEL_CATEG_NORMAL)
     {
-        SimpleJSON.JSONNode node = levelDict[categ];
-        return node.Count;
+        return levelDict[categ].Count;
     }
 
     public int levelCount
@@ -220,8 +218,7 @@ public class LevelMgr
     // 根据关卡，获取大关标题
     public string GetMainLevelTitle(int mainLevel)
     {
-        PackInfo info = packs[mainLevel - 1];
-        return info.title;
+        return packs[mainLevel - 1].title;
     }
 
     public string GetSpecialMainLevelTitle(string tag, int mainLevel)
