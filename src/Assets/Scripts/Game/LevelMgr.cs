@@ -59,24 +59,24 @@ public class LevelMgr
                 if (key.StartsWith("title_"))
                     packInfo.specTitles.Add(key.Substring(6), packNode[key].Value);
             }
-            PackSizeInfo yesSizeInfo = null;
+            PackSizeInfo packSizeInfo = null;
             foreach (PackSizeInfo sizeInfo in sizesList)
             {
                 if (sizeInfo.value.Equals(packInfo.size))
                 {
-                    yesSizeInfo = sizeInfo;
+                    packSizeInfo = sizeInfo;
                     break;
                 }
             }
-            if (yesSizeInfo == null)
+            if (packSizeInfo == null)
             {
-                yesSizeInfo = new PackSizeInfo();
-                yesSizeInfo.value = packInfo.size;
-                sizesList.Add(yesSizeInfo);
+                packSizeInfo = new PackSizeInfo();
+                packSizeInfo.value = packInfo.size;
+                sizesList.Add(packSizeInfo);
             }
-            List<PackInfo> tmpList = new List<PackInfo>(yesSizeInfo.packs);
+            List<PackInfo> tmpList = new List<PackInfo>(packSizeInfo.packs);
             tmpList.Add(packInfo);
-            yesSizeInfo.packs = tmpList.ToArray();
+            packSizeInfo.packs = tmpList.ToArray();
             if (levelval.Length > 1)
             {
                 packInfo.levelBegin = int.Parse(levelval[0]);
@@ -113,10 +113,10 @@ public class LevelMgr
         int sizeIndex = -1;
         for (int i = 0; i < _packSizes.Length; i++)
         {
-            PackInfo[] _packs = _packSizes[i].packs;
-            for (int j = 0; j < _packs.Length; j++)
+            PackInfo[] sizePacks = _packSizes[i].packs;
+            for (int j = 0; j < sizePacks.Length; j++)
             {
-                if (_packs[j] == info)
+                if (sizePacks[j] == info)
                 {
                     sizeIndex = i;
                     break;
