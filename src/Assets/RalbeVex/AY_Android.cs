@@ -227,8 +227,7 @@ namespace RalbeVex.Private
 				AndroidJavaClass secureClass = new AndroidJavaClass("android.provider.Settings$Secure");
 				string androidId = secureClass.CallStatic<string>("getString", contentObj, "android_id");
 
-				string md5Id = RalbeVex.Public.AY_File.MD5Encrypt(androidId).ToUpper();
-				return md5Id;
+				return RalbeVex.Public.AY_File.MD5Encrypt(androidId).ToUpper();
 			} else {
 				return "SIMULATOR";
 			}
@@ -241,8 +240,7 @@ namespace RalbeVex.Private
 
 				AndroidJavaObject fileObj = contextObj.Call<AndroidJavaObject>("getFilesDir");
 
-				string internalStoragePath = fileObj.Call<string>("getAbsolutePath");
-				return internalStoragePath;
+				return fileObj.Call<string>("getAbsolutePath");
 			} else {
 				return Application.persistentDataPath;
 			}
@@ -255,8 +253,7 @@ namespace RalbeVex.Private
 
 				AndroidJavaObject fileObj = contextObj.Call<AndroidJavaObject>("getExternalFilesDir", null);
 
-				string externalStoragePath = fileObj.Call<string>("getAbsolutePath");
-				return externalStoragePath;
+				return fileObj.Call<string>("getAbsolutePath");
 			} else {
 				return Application.persistentDataPath;
 			}

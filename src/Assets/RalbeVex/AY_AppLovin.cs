@@ -26,8 +26,7 @@ namespace RalbeVex.Private
 			string appLovinID = RalbeVex.Public.AY_Data.GetString("appparams", "ad_applovin_id", string.Empty);
 			if (!string.IsNullOrEmpty(appLovinID)) {
 				if (listener == null) {
-					AY_AppLovinListener appLovinListener = new GameObject("AY_AppLovinListener", typeof(AY_AppLovinListener)).GetComponent<AY_AppLovinListener>();
-					listener = appLovinListener;
+					listener = new GameObject("AY_AppLovinListener", typeof(AY_AppLovinListener)).GetComponent<AY_AppLovinListener>();
 				}
 				listener.onRewardAdComplete = OnRewardAdComplete;
 				AppLovin.SetUnityAdListener(listener.name);
