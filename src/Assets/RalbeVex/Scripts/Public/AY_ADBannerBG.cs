@@ -20,8 +20,7 @@ namespace RalbeVex.Public
                 return;
             }
 
-            AY_ADBannerBG prefab = null;
-            prefab = Resources.Load<AY_ADBannerBG>(prefabPath);
+            AY_ADBannerBG prefab = Resources.Load<AY_ADBannerBG>(prefabPath);
 
             if (prefab == null)
             {
@@ -34,7 +33,7 @@ namespace RalbeVex.Public
                 prefab = Resources.Load<AY_ADBannerBG>(defaultPrefabPath);
             }
 
-            instance = GameObject.Instantiate(prefab) as AY_ADBannerBG;
+            instance = GameObject.Instantiate(prefab);
 
             instance.name = "AY_ADBannerBG";
 
