@@ -387,7 +387,7 @@ namespace RalbeVex.Public {
 					string storagePath = (ret == RESULT_GRANT_EXTERNAL_SUCCESSED) ? AY_File.GetExternalStoragePath() : AY_File.GetInternalStoragePath();
 					string imagePath = SaveImage(texture, storagePath);
 					if (ret == RESULT_GRANT_EXTERNAL_SUCCESSED) {
-							ShareFromExteral(message, imagePath, callback);
+							ShareFromExternal(message, imagePath, callback);
 					} else {
 							Share(message, imagePath, callback);
 					}
@@ -419,12 +419,12 @@ namespace RalbeVex.Public {
     return path;
   }
   
-	public static void ShareFromExteral(string message, string imagePath, Action<int> callback = null)
+	public static void ShareFromExternal(string message, string imagePath, Action<int> callback = null)
   {
 		AY_GTA.TrackeventShare("classics", message, string.Empty);
     callback = CreateCallback(AY_Share.logTag,callback);
     
-    ShareFromExteralAndroid(message,imagePath,callback);
+    ShareFromExternalAndroid(message,imagePath,callback);
   }
 
   
@@ -439,7 +439,7 @@ namespace RalbeVex.Public {
   public static bool CheckExternalPermission()
   {
     
-    return CheckExternalPermissionAndorid();
+    return CheckExternalPermissionAndroid();
   }
 
   
@@ -626,7 +626,7 @@ namespace RalbeVex.Public {
     NativeShareClassCallStatic("RequestExternalPermission",sequence.ToString());
   }
 
-  private static bool CheckExternalPermissionAndorid()
+  private static bool CheckExternalPermissionAndroid()
   {
    if (nativeShareClass != null) {
 			return nativeShareClass.CallStatic<bool>("CheckExternalPermission");
@@ -658,7 +658,7 @@ namespace RalbeVex.Public {
     NativeShareClassCallStatic("ShareAllContentFromExternal", sequence.ToString(), title, message, url, imagePath, "Choose to share...");
   }
 
-  private static void ShareFromExteralAndroid(string message, string imagePath, Action<int> callback)
+  private static void ShareFromExternalAndroid(string message, string imagePath, Action<int> callback)
   {
     int sequence = AY_ShareHelper.AddAction(callback);
     
