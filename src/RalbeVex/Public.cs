@@ -552,17 +552,17 @@ namespace RalbeVex.Public {
   public static string GetShareLink(string mode = "app", int level = 0)
   {
 
-    string baseCashUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html?rt={5}";
+    string baseShareUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html?rt={5}";
 
-    string realUrl = string.Format(baseCashUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level,WWW.EscapeURL(AY_GTA.GetBase64Params()));
+    string realUrl = string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level,WWW.EscapeURL(AY_GTA.GetBase64Params()));
 	
     return realUrl;
   }
 
   public static string GetBaseShareLink(string mode = "app", int level = 0)
   {
-    string baseCashUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html";
-    string realUrl = string.Format(baseCashUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level);
+    string baseShareUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html";
+    string realUrl = string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level);
 
     return realUrl;
   }
