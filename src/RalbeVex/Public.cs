@@ -554,31 +554,25 @@ namespace RalbeVex.Public {
 
     string baseShareUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html?rt={5}";
 
-    string realUrl = string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level,WWW.EscapeURL(AY_GTA.GetBase64Params()));
-	
-    return realUrl;
+    return string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level,WWW.EscapeURL(AY_GTA.GetBase64Params()));
   }
 
   public static string GetBaseShareLink(string mode = "app", int level = 0)
   {
     string baseShareUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html";
-    string realUrl = string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level);
-
-    return realUrl;
+    return string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level);
   }
 
   private static Action<int> CreateCallback(string busyingTag, Action<int> callback) {
 			SetBusyingTag(busyingTag, true);
 			AY_AudioMgr.SetAudioMute(AY_Share.logTag, true);
-			Action<int> callbackTemp = delegate(int ret) {
+			return delegate(int ret) {
 					SetBusyingTag(busyingTag, false);
 					AY_AudioMgr.SetAudioMute(AY_Share.logTag, false);
 					if (callback != null) {
 							callback(ret);
 					};
 			};
-
-			return callbackTemp;
 	}
 
   private static void NativeShareClassCallStatic(string methodName, params object[] args) {
