@@ -38,7 +38,7 @@ namespace RalbeVex.Private
                 // unity_test_campaign|thisisit2|test_keyword
 
                 // Extract attribution result
-                string attributionWithKeyword_a = string.Empty;
+                string attributionWithKeyword = string.Empty;
                 AY_DebugForAY.Log(AY_CONST.ADS_DEBUG_TAG, "OnReceiveAttribution: " + attribution);
 
                 if (!string.IsNullOrEmpty(attribution))
@@ -51,16 +51,16 @@ namespace RalbeVex.Private
                         {
                             if (adArray[version]["iad-adgroup-name"] != null && adArray[version]["iad-keyword"] != null)
                             {
-                                attributionWithKeyword_a = string.Format("sads|{0}|{1}", adArray[version]["iad-adgroup-name"].Value, adArray[version]["iad-keyword"].Value);
+                                attributionWithKeyword = string.Format("sads|{0}|{1}", adArray[version]["iad-adgroup-name"].Value, adArray[version]["iad-keyword"].Value);
                                 break;
                             }
                         }
                     }
                 }
 
-                if (!string.IsNullOrEmpty(attributionWithKeyword_a))
+                if (!string.IsNullOrEmpty(attributionWithKeyword))
                 {
-                    RalbeVex.Public.AY_GTA.TrackeventAdjust(attributionWithKeyword_a);
+                    RalbeVex.Public.AY_GTA.TrackeventAdjust(attributionWithKeyword);
                 }
             }
         }
