@@ -68,7 +68,7 @@ namespace RalbeVex.Private
 		/// </summary>
 		public override void RequestInterstitial ()
 		{
-			if (interstitialLoading && (Time.time - lastInterstitialRequestTime < intersitialRequestTimeout)) {
+			if (interstitialLoading && (Time.time - lastInterstitialRequestTime < interstitialRequestTimeout)) {
 				AY_DebugForAY.LogWarning("ads", "AY_AppLovin RequestInterstitial load busying!");
 				return;
 			}
@@ -82,7 +82,7 @@ namespace RalbeVex.Private
 		bool interstitialLoading = false;
 		bool hasInterstitial = false;
 		float lastInterstitialRequestTime = 0;
-		const int intersitialRequestTimeout = 120;
+		const int interstitialRequestTimeout = 120;
 
 		public override bool ShowInterstitial (SimpleJSON.JSONNode adData, string adTag)
 		{
