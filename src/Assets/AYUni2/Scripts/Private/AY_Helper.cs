@@ -255,7 +255,7 @@ namespace RalbeVex.Private
         /// </summary>
         public static void NetworkHelper(string url, WWWForm wwwForm = null, System.Action<WWW> callback = null)
         {
-            instance.StartCoroutine(NetworkHelperEnumetator(url, wwwForm, callback));
+            instance.StartCoroutine(NetworkHelperEnumerator(url, wwwForm, callback));
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace RalbeVex.Private
         /// </summary>
         public static void NetworkHelper(string url, int timeout, WWWForm wwwForm, System.Action<WWW> callback)
         {
-            instance.StartCoroutine(NetworkHelperEnumetator(url, timeout, wwwForm, callback));
+            instance.StartCoroutine(NetworkHelperEnumerator(url, timeout, wwwForm, callback));
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace RalbeVex.Private
         /// </summary>
         public static void NetworkHelper(string url, string jsonStr, System.Action<WWW> callback = null, Dictionary<string, string> headers = null)
         {
-            instance.StartCoroutine(NetworkHelperEnumetator(url, jsonStr, callback, headers));
+            instance.StartCoroutine(NetworkHelperEnumerator(url, jsonStr, callback, headers));
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace RalbeVex.Private
         /// </summary>
         public static void NetworkHelper(string url, int timeout, string jsonStr, System.Action<WWW> callback = null, Dictionary<string, string> headers = null)
         {
-            instance.StartCoroutine(NetworkHelperEnumetator(url, timeout, jsonStr, callback, headers));
+            instance.StartCoroutine(NetworkHelperEnumerator(url, timeout, jsonStr, callback, headers));
         }
 
 
@@ -342,7 +342,7 @@ namespace RalbeVex.Private
             }
         }
 
-        private static System.Collections.IEnumerator NetworkHelperEnumetator(string url, WWWForm wwwForm = null, System.Action<WWW> callback = null)
+        private static System.Collections.IEnumerator NetworkHelperEnumerator(string url, WWWForm wwwForm = null, System.Action<WWW> callback = null)
         {
             WWW www = null;
             if (wwwForm == null)
@@ -361,7 +361,7 @@ namespace RalbeVex.Private
             }
         }
 
-        private static System.Collections.IEnumerator NetworkHelperEnumetator(string url, int timeout, WWWForm wwwForm, System.Action<WWW> callback)
+        private static System.Collections.IEnumerator NetworkHelperEnumerator(string url, int timeout, WWWForm wwwForm, System.Action<WWW> callback)
         {
             WWW www = null;
             if (wwwForm == null)
@@ -407,7 +407,7 @@ namespace RalbeVex.Private
             }
         }
 
-        private static System.Collections.IEnumerator NetworkHelperEnumetator(string url, string jsonStr, System.Action<WWW> callback = null, Dictionary<string, string> headers = null)
+        private static System.Collections.IEnumerator NetworkHelperEnumerator(string url, string jsonStr, System.Action<WWW> callback = null, Dictionary<string, string> headers = null)
         {
             WWW www = null;
             if (jsonStr == null)
@@ -434,7 +434,7 @@ namespace RalbeVex.Private
             }
         }
 
-        private static System.Collections.IEnumerator NetworkHelperEnumetator(string url, int timeout, string jsonStr, System.Action<WWW> callback = null, Dictionary<string, string> headers = null)
+        private static System.Collections.IEnumerator NetworkHelperEnumerator(string url, int timeout, string jsonStr, System.Action<WWW> callback = null, Dictionary<string, string> headers = null)
         {
             WWW www = null;
             if (jsonStr == null)
