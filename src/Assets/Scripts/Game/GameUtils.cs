@@ -8,31 +8,31 @@ using UnityEngine.UI;
 
 public class GameUtils
 {
-    public static void WaitForFramesDo(int frameCount = 1, Action fuc = null)
+    public static void WaitForFramesDo(int frameCount = 1, Action callback = null)
     {
-        GameApp.Instance.StartCoroutine(ToWaitForFramesDo(frameCount, fuc));
+        GameApp.Instance.StartCoroutine(ToWaitForFramesDo(frameCount, callback));
     }
-    public static void WaitForSecondsDo(float seconds = 1f, Action fuc = null)
+    public static void WaitForSecondsDo(float seconds = 1f, Action callback = null)
     {
-        GameApp.Instance.StartCoroutine(ToWaitForSecondsDo(seconds, fuc));
+        GameApp.Instance.StartCoroutine(ToWaitForSecondsDo(seconds, callback));
     }
-    private static IEnumerator ToWaitForSecondsDo(float seconds, Action fuc)
+    private static IEnumerator ToWaitForSecondsDo(float seconds, Action callback)
     {
         yield return new WaitForSeconds(seconds);
-        if (fuc != null)
+        if (callback != null)
         {
-            fuc();
+            callback();
         }
     }
-    private static IEnumerator ToWaitForFramesDo(int frameCount, Action fuc)
+    private static IEnumerator ToWaitForFramesDo(int frameCount, Action callback)
     {
         while (frameCount-- > 0)
         {
             yield return null;
         }
-        if (fuc != null)
+        if (callback != null)
         {
-            fuc();
+            callback();
         }
     }
 
