@@ -103,7 +103,7 @@ namespace RalbeVex.Public
             {
                 if (IsRegisterLocalRequestShown() > 0 && IsLocalRegistered() <= 0)
                 {
-                    AY_Utils.OpenAlertDialogNoBlod(AY_LocalizationForAY.GetText("notify_open_settings_title", string.Empty),
+                    AY_Utils.OpenAlertDialogNoBold(AY_LocalizationForAY.GetText("notify_open_settings_title", string.Empty),
                         AY_LocalizationForAY.GetText("notify_open_settings_msg", string.Empty),
                         AY_LocalizationForAY.GetText("notify_open_settings_ok", string.Empty),
                         AY_LocalizationForAY.GetText("notify_open_settings_cancel", string.Empty),

@@ -131,7 +131,7 @@ namespace RalbeVex.Public
         /// <summary>
         /// Two-button dialog without bold buttons (iOS style); Android shows the plain dialog.
         /// </summary>
-        public static void OpenAlertDialogNoBlod(string title, string message, string okLabel, string cancelLabel, Action actionOK, Action actionCancel = null)
+        public static void OpenAlertDialogNoBold(string title, string message, string okLabel, string cancelLabel, Action actionOK, Action actionCancel = null)
         {
             AY_Android.OpenAlertDialog(title, message, okLabel, cancelLabel, actionOK, actionCancel);
         }
