@@ -246,7 +246,7 @@ namespace RalbeVex.Public
             }
         }
 
-        public static void MarkRegisterLocalRequstShown()
+        public static void MarkRegisterLocalRequestShown()
         {
         }
 

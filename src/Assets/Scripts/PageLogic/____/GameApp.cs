@@ -35,7 +35,7 @@ public class GameApp: AY_BaseGameApp
 		int.TryParse(verRange[1], out toVer);
 		if (AY_RalbeVex.GetVersionBeforeUpdate() >= fromVer && AY_RalbeVex.GetVersionBeforeUpdate() < toVer)
 		{
-			AY_Notification.MarkRegisterLocalRequstShown();
+			AY_Notification.MarkRegisterLocalRequestShown();
 		}
 		int transferItem=AY_Data.GetInt("sys","transfer_item_data_finished",0);
 		if(transferItem==0)
