@@ -35,7 +35,7 @@ public class HintWordsMgr
 
 
     // 判断是否有效的提示词语
-    public bool IsValidhintWords(string str)
+    public bool IsValidHintWords(string str)
     {
         bool mark = false;
         for (int i = 0; i < wordsList.Count; i++)

@@ -985,7 +985,7 @@ public class CoreController : MonoBehaviour
 
         if (word.Length == 2)
         {
-            if (hintWordsMgr.IsValidhintWords(word))
+            if (hintWordsMgr.IsValidHintWords(word))
             {
                 isValidWord = true;
             }
