@@ -23,7 +23,7 @@ namespace RalbeVex.Public {
         private const string SOURCE_ITEM = "source_item";
         private const string DEST_ITEM = "dest_item";
         private const string SOURCE_COUNT = "source_count";
-        private const string DEST_COUONT = "dest_count";
+        private const string DEST_COUNT = "dest_count";
 
         public const string EVENT_RECEIVE_ITEM = "event_receive_item";
 
@@ -69,7 +69,7 @@ namespace RalbeVex.Public {
                     goods.sourceCount = count;
                 }
 
-                if (int.TryParse(jsonNodeItem[key][DEST_COUONT].Value, out count))
+                if (int.TryParse(jsonNodeItem[key][DEST_COUNT].Value, out count))
                 {
                     goods.destCount = count;
                 }
