@@ -12,11 +12,11 @@ namespace RalbeVex.Public {
 		public class AY_Puzzle {
 				private const string logTag = "puzzle";
 
-				private const string severUrl = "https://api.example/p/";
+				private const string serverUrl = "https://api.example/p/";
 
 				public static void CreatePuzzle(string puzzleJson, Action<string> callback) {
 						JSONNode posJson = JSONNode.Parse("{}");
-						posJson[logTag] = puzzleJson;
+						posJson["puzzle"] = puzzleJson;
 						posJson["target"].AsInt = AY_Utils.GetTargetType();
 						posJson["device_model"] = SystemInfo.deviceModel;
 						posJson["device_type"].AsInt = AY_Utils.GetDeviceType();
@@ -33,7 +33,7 @@ namespace RalbeVex.Public {
 						int timeout = 10;
 						WWWForm form = new WWWForm();
 						form.AddField("createpuzzle", posJson.ToString());
-						AY_Helper.NetworkHelper(severUrl, timeout, form, (WWW www) => {
+						AY_Helper.NetworkHelper(serverUrl, timeout, form, (WWW www) => {
 								int ret = 1;
 								if (www.isDone) {
 										AY_DebugForAY.Log(logTag, "CreatePuzzle: " + www.text);
@@ -78,19 +78,19 @@ namespace RalbeVex.Public {
 						int timeout = 10;
 						WWWForm form = new WWWForm();
 						form.AddField("fetchpuzzle", posJson.ToString());
-						AY_Helper.NetworkHelper(severUrl, timeout, form, (WWW www) => {
+						AY_Helper.NetworkHelper(serverUrl, timeout, form, (WWW www) => {
 								int ret = 1;
 								string puzzleInfo = string.Empty;
 								if (www.isDone) {
 										if (string.IsNullOrEmpty(www.error)) {
 												JSONNode json = JSONNode.Parse(www.text);
-												if (json != null && json["result"] != null && json["result"].AsInt == 1 && json[logTag] != null) {
+												if (json != null && json["result"] != null && json["result"].AsInt == 1 && json["puzzle"] != null) {
 														ret = 0;
 														if (callback != null) {
-																callback(ret, json[logTag].Value);
+																callback(ret, json["puzzle"].Value);
 														}
 
-														JSONNode jsonData = JSONNode.Parse(json[logTag].Value);
+														JSONNode jsonData = JSONNode.Parse(json["puzzle"].Value);
 														if (jsonData != null && jsonData["words"] != null) {
 																puzzleInfo = jsonData["words"].Count.ToString();
 														}
@@ -129,7 +129,7 @@ namespace RalbeVex.Public {
 
 						WWWForm form = new WWWForm();
 						form.AddField("passpuzzle", posJson.ToString());
-						AY_Helper.NetworkHelper(severUrl, form, (WWW www) => {
+						AY_Helper.NetworkHelper(serverUrl, form, (WWW www) => {
 								bool ret = false;
 								if (string.IsNullOrEmpty(www.error)) {
 										JSONNode json = JSONNode.Parse(www.text);
@@ -289,7 +289,7 @@ namespace RalbeVex.Public {
 				/// <summary>
 				/// Result code of a failed share.
 				/// </summary>
-				public const int RESULE_CODE_FAILED = 1;
+				public const int RESULT_CODE_FAILED = 1;
 
 				/// <summary>
 				/// External permission grant successed.
@@ -387,7 +387,7 @@ namespace RalbeVex.Public {
 					string storagePath = (ret == RESULT_GRANT_EXTERNAL_SUCCESSED) ? AY_File.GetExternalStoragePath() : AY_File.GetInternalStoragePath();
 					string imagePath = SaveImage(texture, storagePath);
 					if (ret == RESULT_GRANT_EXTERNAL_SUCCESSED) {
-							ShareFromExteral(message, imagePath, callback);
+							ShareFromExternal(message, imagePath, callback);
 					} else {
 							Share(message, imagePath, callback);
 					}
@@ -419,12 +419,12 @@ namespace RalbeVex.Public {
     return path;
   }
   
-	public static void ShareFromExteral(string message, string imagePath, Action<int> callback = null)
+	public static void ShareFromExternal(string message, string imagePath, Action<int> callback = null)
   {
 		AY_GTA.TrackeventShare("classics", message, string.Empty);
     callback = CreateCallback(AY_Share.logTag,callback);
     
-    ShareFromExteralAndroid(message,imagePath,callback);
+    ShareFromExternalAndroid(message,imagePath,callback);
   }
 
   
@@ -439,7 +439,7 @@ namespace RalbeVex.Public {
   public static bool CheckExternalPermission()
   {
     
-    return CheckExternalPermissionAndorid();
+    return CheckExternalPermissionAndroid();
   }
 
   
@@ -552,33 +552,27 @@ namespace RalbeVex.Public {
   public static string GetShareLink(string mode = "app", int level = 0)
   {
 
-    string baseCashUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html?rt={5}";
+    string baseShareUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html?rt={5}";
 
-    string realUrl = string.Format(baseCashUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level,WWW.EscapeURL(AY_GTA.GetBase64Params()));
-	
-    return realUrl;
+    return string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level,WWW.EscapeURL(AY_GTA.GetBase64Params()));
   }
 
   public static string GetBaseShareLink(string mode = "app", int level = 0)
   {
-    string baseCashUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html";
-    string realUrl = string.Format(baseCashUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level);
-
-    return realUrl;
+    string baseShareUrl = "http://share.example/nfs/a{0}_v{1}_t{2}_m{3}_l{4}.html";
+    return string.Format(baseShareUrl,AY_Data.GetString("appcfg","aid",string.Empty),AY_Data.GetString("appcfg","ver",string.Empty),AY_Utils.GetTargetType(),mode,level);
   }
 
   private static Action<int> CreateCallback(string busyingTag, Action<int> callback) {
 			SetBusyingTag(busyingTag, true);
 			AY_AudioMgr.SetAudioMute(AY_Share.logTag, true);
-			Action<int> callbackTemp = delegate(int ret) {
+			return delegate(int ret) {
 					SetBusyingTag(busyingTag, false);
 					AY_AudioMgr.SetAudioMute(AY_Share.logTag, false);
 					if (callback != null) {
 							callback(ret);
 					};
 			};
-
-			return callbackTemp;
 	}
 
   private static void NativeShareClassCallStatic(string methodName, params object[] args) {
@@ -586,7 +580,7 @@ namespace RalbeVex.Public {
 					nativeShareClass.CallStatic(methodName, args);
 			} else {
 					if (args.Length > 0) {
-							AY_ShareHelper.InvokeAction(args[0].ToString(), RESULE_CODE_FAILED);
+							AY_ShareHelper.InvokeAction(args[0].ToString(), RESULT_CODE_FAILED);
 					}
 			}
 	}
@@ -626,7 +620,7 @@ namespace RalbeVex.Public {
     NativeShareClassCallStatic("RequestExternalPermission",sequence.ToString());
   }
 
-  private static bool CheckExternalPermissionAndorid()
+  private static bool CheckExternalPermissionAndroid()
   {
    if (nativeShareClass != null) {
 			return nativeShareClass.CallStatic<bool>("CheckExternalPermission");
@@ -658,7 +652,7 @@ namespace RalbeVex.Public {
     NativeShareClassCallStatic("ShareAllContentFromExternal", sequence.ToString(), title, message, url, imagePath, "Choose to share...");
   }
 
-  private static void ShareFromExteralAndroid(string message, string imagePath, Action<int> callback)
+  private static void ShareFromExternalAndroid(string message, string imagePath, Action<int> callback)
   {
     int sequence = AY_ShareHelper.AddAction(callback);
     
@@ -685,7 +679,7 @@ namespace RalbeVex.Public {
       AY_Android.OpenAlertDialog(AY_LocalizationForAY.GetText("fb_account_title", string.Empty),AY_LocalizationForAY.GetText("fb_account_msg", string.Empty),AY_LocalizationForAY.GetText("btn_ok", string.Empty),() => {
         if (callback != null)
         {
-          callback(RESULE_CODE_FAILED);
+          callback(RESULT_CODE_FAILED);
         }
       });
 
@@ -706,7 +700,7 @@ namespace RalbeVex.Public {
       AY_Android.OpenAlertDialog(AY_LocalizationForAY.GetText("tw_account_title", string.Empty),AY_LocalizationForAY.GetText("tw_account_msg", string.Empty),AY_LocalizationForAY.GetText("btn_ok", string.Empty),() => {
         if (callback != null)
         {
-          callback(RESULE_CODE_FAILED);
+          callback(RESULT_CODE_FAILED);
         }
       });
     }

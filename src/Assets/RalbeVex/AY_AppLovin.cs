@@ -26,8 +26,7 @@ namespace RalbeVex.Private
 			string appLovinID = RalbeVex.Public.AY_Data.GetString("appparams", "ad_applovin_id", string.Empty);
 			if (!string.IsNullOrEmpty(appLovinID)) {
 				if (listener == null) {
-					AY_AppLovinListener appLovinListener = new GameObject("AY_AppLovinListener", typeof(AY_AppLovinListener)).GetComponent<AY_AppLovinListener>();
-					listener = appLovinListener;
+					listener = new GameObject("AY_AppLovinListener", typeof(AY_AppLovinListener)).GetComponent<AY_AppLovinListener>();
 				}
 				listener.onRewardAdComplete = OnRewardAdComplete;
 				AppLovin.SetUnityAdListener(listener.name);
@@ -69,7 +68,7 @@ namespace RalbeVex.Private
 		/// </summary>
 		public override void RequestInterstitial ()
 		{
-			if (interstitialLoading && (Time.time - lastInterstitialRequestTime < intersitialRequestTimeout)) {
+			if (interstitialLoading && (Time.time - lastInterstitialRequestTime < interstitialRequestTimeout)) {
 				AY_DebugForAY.LogWarning("ads", "AY_AppLovin RequestInterstitial load busying!");
 				return;
 			}
@@ -83,7 +82,7 @@ namespace RalbeVex.Private
 		bool interstitialLoading = false;
 		bool hasInterstitial = false;
 		float lastInterstitialRequestTime = 0;
-		const int intersitialRequestTimeout = 120;
+		const int interstitialRequestTimeout = 120;
 
 		public override bool ShowInterstitial (SimpleJSON.JSONNode adData, string adTag)
 		{

@@ -19,18 +19,17 @@ public static class NotificationMgr
     // 初始化，应用运行时本地通知
     public static void Init()
     {
-        ModifyDailyNotificationOnRun(GetNotifacationMessages());
+        ModifyDailyNotificationOnRun(GetNotificationMessages());
     }
 
     // 得到本地通知语句
-    public static JSONArray GetNotifacationMessages()
+    public static JSONArray GetNotificationMessages()
     {
-        JSONArray notifacationMessages = AY_Data.GetJsonNode(AY_Localization.Language, "NotifacationMessages").AsArray;
-        return notifacationMessages;
+        return AY_Data.GetJsonNode(AY_Localization.Language, "NotifacationMessages").AsArray;
     }
         
     // 应用运行时修改每日一题通知
-    private static void ModifyDailyNotificationOnRun(JSONArray notifacationMessages)
+    private static void ModifyDailyNotificationOnRun(JSONArray notificationMessages)
     {
         string[] splits = AY_Data.GetString("appparams", "dp_nt_t", ParamsUtils.GetDefault<string>("dp_nt_t")).Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
         int.TryParse(splits[0], out notifyHour);
@@ -38,9 +37,9 @@ public static class NotificationMgr
 
         string title = AY_Localization.GetText("NotifacationAndroidTitle");
         string ticker = AY_Localization.GetText("NotifacationAndroidTicker");
-        string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
-        bool endSticky = true;
-        string soundFile = string.Empty;
+        string msg = (string)notificationMessages[UnityEngine.Random.Range(0, notificationMessages.Count)];
+        bool isRepeat = true;
+        string notificationSource = string.Empty;
 
         LevelMgr lvlMgr = GameApp.levelMgr;
 
@@ -49,13 +48,13 @@ public static class NotificationMgr
             if (lvlMgr.IsEffectiveDailyLevel)
             {
                 // 明天发送每日一题通知
-                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, 0, notifyHour, notifyMinute, endSticky, soundFile);
+                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, 0, notifyHour, notifyMinute, isRepeat, notificationSource);
             }
             else
             {
                 // 过几天发送每日一题通知
                 int offset = lvlMgr.NextEffectiveDailyLevel - lvlMgr.CurrentDailyLevel;
-                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, offset, notifyHour, notifyMinute, endSticky, soundFile);
+                AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, offset, notifyHour, notifyMinute, isRepeat, notificationSource);
             }
         }
     }
@@ -69,14 +68,14 @@ public static class NotificationMgr
 
         string title = AY_Localization.GetText("NotifacationAndroidTitle");
         string ticker = AY_Localization.GetText("NotifacationAndroidTicker");
-        JSONArray notifacationMessages = GetNotifacationMessages();
+        JSONArray notificationMessages = GetNotificationMessages();
 
-        string msg = (string)notifacationMessages[UnityEngine.Random.Range(0, notifacationMessages.Count)];
-        bool endSticky = true;
-        int moveToLast = 1;
-        string soundFile = string.Empty;
+        string msg = (string)notificationMessages[UnityEngine.Random.Range(0, notificationMessages.Count)];
+        bool isRepeat = true;
+        int afterDays = 1;
+        string notificationSource = string.Empty;
 
-        AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, moveToLast, notifyHour, notifyMinute, endSticky, soundFile);
+        AY_Notification.AddNotification(title, msg, ticker, msg, dailyPuzzleNotificationId, afterDays, notifyHour, notifyMinute, isRepeat, notificationSource);
     }
 
 }
