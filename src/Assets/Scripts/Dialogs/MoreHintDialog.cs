@@ -63,7 +63,7 @@ public class MoreHintDialog : AY_DialogView
                         GameUtils.WaitForSecondsDo(setBtnDelay, () =>
                         {
                             int giftHint = AY_Data.GetInt("appparams", "sa_gift_hint", ParamsUtils.GetDefault<int>("sa_gift_hint"));
-                            HintMgr.IncreaseHint(giftHint, AY_ItemMgr.GET_ITEM_SOURCE_FB_SHARE, giftHint + "_0" , 0.017f);
+                            HintMgr.IncreaseHint(giftHint, 114, giftHint + "_0" , 0.017f);
                         });
                     }
                 }

@@ -174,7 +174,7 @@ public class WinMainLevelScreen : AY_ScreenView
 					GameUtils.WaitForSecondsDo(1f,()=>{	
 
 						int hint = AY_Data.GetInt("appparams", "share_gift_hint", ParamsUtils.GetDefault<int>("share_gift_hint"));
-						HintMgr.IncreaseHint(hint, AY_ItemMgr.GET_ITEM_SOURCE_FB_SHARE, hint + "_2", 0.017f);
+						HintMgr.IncreaseHint(hint, 114, hint + "_2", 0.017f);
 					});
 				}
 			});
