@@ -49,23 +49,23 @@ namespace SYVORIX.UIFrame
             }
         }
 
-        private IEnumerator ToWaitForFramesDo(int frameCount, Action fuc) {
+        private IEnumerator ToWaitForFramesDo(int frameCount, Action callback) {
             while(frameCount-- > 0)
                 yield return null;
-            fuc();
+            callback();
         }
 
-        protected void WaitForFramesDo(int frameCount = 1, Action fuc = null) {
-            StartCoroutine(ToWaitForFramesDo(frameCount, fuc));
+        protected void WaitForFramesDo(int frameCount = 1, Action callback = null) {
+            StartCoroutine(ToWaitForFramesDo(frameCount, callback));
         }
 
-        private IEnumerator ToWaitForSecondsDo(float seconds, Action fuc) {
+        private IEnumerator ToWaitForSecondsDo(float seconds, Action callback) {
             yield return new WaitForSeconds(seconds);
-            fuc();
+            callback();
         }
 
-        protected void WaitForSecondsDo(float seconds = 1, Action fuc = null) {
-            StartCoroutine(ToWaitForSecondsDo(seconds, fuc));
+        protected void WaitForSecondsDo(float seconds = 1, Action callback = null) {
+            StartCoroutine(ToWaitForSecondsDo(seconds, callback));
         }
 
         #endregion
