@@ -209,29 +209,29 @@ public class CoreController : MonoBehaviour
     HintWordsMgr hintWordsMgr { get { return GameApp.hintWordsMgr; } }
 
     //动画部分
-    IEnumerator ToWaitForFramesDo(int frameCount, System.Action fuc)
+    IEnumerator ToWaitForFramesDo(int frameCount, System.Action callback)
     {
         while (frameCount --> 0)
         {
             yield return null;
         }
 
-        fuc();
+        callback();
     }
-    private void WaitForFramesDo(int frameCount = 1, System.Action fuc = null)
+    private void WaitForFramesDo(int frameCount = 1, System.Action callback = null)
     {
-        StartCoroutine(ToWaitForFramesDo(frameCount, fuc));
+        StartCoroutine(ToWaitForFramesDo(frameCount, callback));
     }
 
-    IEnumerator ToWaitForSecondsDo(float seconds, System.Action fuc)
+    IEnumerator ToWaitForSecondsDo(float seconds, System.Action callback)
     {
         yield return new WaitForSeconds(seconds);
-        fuc();
+        callback();
     }
 
-    private void WaitForSecondsDo(float seconds = 1F, System.Action fuc = null)
+    private void WaitForSecondsDo(float seconds = 1F, System.Action callback = null)
     {
-        StartCoroutine(ToWaitForSecondsDo(seconds, fuc));
+        StartCoroutine(ToWaitForSecondsDo(seconds, callback));
     }
 
     private bool canSwipeChar = true;
